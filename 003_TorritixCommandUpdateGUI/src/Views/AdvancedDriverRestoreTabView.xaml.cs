@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+namespace Torritix.CommandUpdate.GUI.Views
+{
+    public partial class AdvancedDriverRestoreTabView : UserControl
+    {
+        public AdvancedDriverRestoreTabView()
+        {
+            // No data context is set here; it is inherited from the hosting element.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+namespace Torritix.CommandUpdate.GUI.Views
+{
+    public partial class DownloadLocationView : UserControl
+    {
+        public DownloadLocationView()
+        {
+            // No data context is set here; it is inherited from the hosting element.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Torritix.CommandUpdate.Core
+{
+    /// <summary>
+    /// Values are explicit, so stored numbers keep their meaning if members move.
+    /// </summary>
+    public enum ScheduledExecutionModes
+    {
+        Off = 0,
+        On = 1
+    }
+}

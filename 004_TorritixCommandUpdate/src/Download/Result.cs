@@ -1,0 +1,16 @@
+namespace Torritix.CommandUpdate.Download
+{
+    /// <summary>
+    /// Values are implicit, so reordering members changes their numbers.
+    /// </summary>
+    public enum Result
+    {
+        Success,
+        Cancelled,
+        FatalError,
+        Error,
+        Failure,
+        Queued,
+        Started,
+    }
+}

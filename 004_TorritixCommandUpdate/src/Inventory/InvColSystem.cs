@@ -1,0 +1,23 @@
+namespace Torritix.CommandUpdate.Inventory
+{
+    /// <summary>
+    /// Inventory system record; SystemID is never null.
+    /// </summary>
+    public class InvColSystem
+    {
+        private string _systemID = string.Empty;
+
+        public string SystemID
+        {
+            get
+            {
+                return _systemID;
+            }
+            set
+            {
+                // A null assignment is stored as an empty string.
+                value = (value == null) ? _systemID = string.Empty : _systemID = value;
+            }
+        }
+    }
+}
