@@ -81,6 +81,9 @@ namespace Torritix.Clarity.Controls
                 // subclass sets a different id.
                 WindowStackId = Guid.Empty.ToString();
                 SizeChanged += OnSizeChanged;
+                // Subclasses are other types, so the Torritix_Window style of the application
+                // resources (ResourceLibrary.xaml) is referenced here; a Style set in markup wins.
+                SetResourceReference(StyleProperty, typeof(Torritix_Window));
             }
 
         #endregion

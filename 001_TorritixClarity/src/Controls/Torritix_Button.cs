@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Torritix.Clarity.Controls
+{
+    /// <summary>
+    /// Button with the Clarity look; its style is keyed by this type in ResourceLibrary.xaml.
+    /// </summary>
+    public class Torritix_Button : Button
+    {
+    }
+}
