@@ -7,12 +7,9 @@ namespace Torritix.Clarity.Controls
 {
     /// <summary>
     /// Title bar for a window without system chrome: the window's icon and title, and the
-    /// minimise, maximise and close buttons that HasMinimize, HasMaximize and HasClose show.
-    /// Dragging it moves the window; a double click maximises or restores it when HasMaximize
-    /// is set. The look comes from the Torritix_WindowHeader style in ResourceLibrary.xaml.
+    /// close button that HasClose shows. Dragging it moves the window.
+    /// The look comes from the Torritix_WindowHeader style in ResourceLibrary.xaml.
     /// </summary>
-    [TemplatePart(Name = "PART_Minimize", Type = typeof(ButtonBase))]
-    [TemplatePart(Name = "PART_Maximize", Type = typeof(ButtonBase))]
     [TemplatePart(Name = "PART_Close", Type = typeof(ButtonBase))]
     public class Torritix_WindowHeader : Control
     {
@@ -24,26 +21,8 @@ namespace Torritix.Clarity.Controls
                 set { SetValue(HasCloseProperty, value); }
             }
 
-            public bool HasMinimize
-            {
-                get { return (bool)GetValue(HasMinimizeProperty); }
-                set { SetValue(HasMinimizeProperty, value); }
-            }
-
-            public bool HasMaximize
-            {
-                get { return (bool)GetValue(HasMaximizeProperty); }
-                set { SetValue(HasMaximizeProperty, value); }
-            }
-
             public static readonly DependencyProperty HasCloseProperty = DependencyProperty.Register(
                 "HasClose", typeof(bool), typeof(Torritix_WindowHeader), new FrameworkPropertyMetadata(false));
-
-            public static readonly DependencyProperty HasMinimizeProperty = DependencyProperty.Register(
-                "HasMinimize", typeof(bool), typeof(Torritix_WindowHeader), new FrameworkPropertyMetadata(false));
-
-            public static readonly DependencyProperty HasMaximizeProperty = DependencyProperty.Register(
-                "HasMaximize", typeof(bool), typeof(Torritix_WindowHeader), new FrameworkPropertyMetadata(false));
 
         #endregion
 
@@ -51,19 +30,7 @@ namespace Torritix.Clarity.Controls
         {
             base.OnApplyTemplate();
 
-            ButtonBase button = Template.FindName("PART_Minimize", this) as ButtonBase;
-            if(button != null)
-            {
-                button.Click += Minimize_Click;
-            }
-
-            button = Template.FindName("PART_Maximize", this) as ButtonBase;
-            if(button != null)
-            {
-                button.Click += Maximize_Click;
-            }
-
-            button = Template.FindName("PART_Close", this) as ButtonBase;
+            ButtonBase button = Template.FindName("PART_Close", this) as ButtonBase;
             if(button != null)
             {
                 button.Click += Close_Click;
@@ -83,42 +50,7 @@ namespace Torritix.Clarity.Controls
                 return;
             }
 
-            if(e.ClickCount == 2)
-            {
-                if(HasMaximize)
-                {
-                    ToggleMaximize(window);
-                }
-            }
-            else
-            {
-                window.DragMove();
-            }
-            e.Handled = true;
-        }
-
-        private void ToggleMaximize(Window window)
-        {
-            window.WindowState = (window.WindowState == WindowState.Maximized) ? WindowState.Normal : WindowState.Maximized;
-        }
-
-        private void Minimize_Click(object sender, RoutedEventArgs e)
-        {
-            Window window = Window.GetWindow(this);
-            if(window != null)
-            {
-                window.WindowState = WindowState.Minimized;
-            }
-            e.Handled = true;
-        }
-
-        private void Maximize_Click(object sender, RoutedEventArgs e)
-        {
-            Window window = Window.GetWindow(this);
-            if(window != null)
-            {
-                ToggleMaximize(window);
-            }
+            window.DragMove();
             e.Handled = true;
         }
 
