@@ -1,6 +1,5 @@
 using System.Threading;
 using Torritix.CommandUpdate.Core;
-using Torritix.CommandUpdate.Core.Common;
 namespace Torritix.CommandUpdate.CLI
 {
     /// <summary>

@@ -1291,7 +1291,7 @@ namespace Torritix.CommandUpdate.CLI
         /// </summary>
         private static string TryDecrypt(string data)
         {
-            var cryptor = new Cryptor("<CRYPTOR_KEY>", true);
+            var cryptor = new Cryptor("SETTINGS_KEY_PLACEHOLDER", true);
             try
             {
                 return cryptor.DecryptText(data);

@@ -88,7 +88,7 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Setup
                 __exitCode = ReturnCodes.BadCmdSpec;
             }
             PreferencesSettingsProvider.SettingsRegistryPath = (Core.InternalSettings.Default.RegistryPreferences);
-            PreferencesSettingsProvider.Mode = PreferencesSettingsProviderModes.ReadWrite;
+            PreferencesSettingsProvider.Mode = PreferencesSettingsProviderModes.RegistryStorage;
 
             try
             {

@@ -47,7 +47,17 @@ namespace Torritix.CommandUpdate.Apply
         InvalidDigitalSignature,
         InvalidMD5Checksum,
         PowerAdapterRequired,
-        BitLockerAndTpmInUse
+        BitLockerAndTpmInUse,
+        ErrorRebootRequired,
+        PreCheck,
+
+        // Names the CLI and Commands use for the states above.
+        Success = Succeeded,
+        Installing = Running,
+        NeedReboot = RequiresReboot,
+        SuccessRebootRequired = RequiresReboot,
+        RebootRequired = RebootingSystem,
+        Error = ExitedWithErrors
     }
 
     public enum DriverUpdateType
@@ -61,6 +71,8 @@ namespace Torritix.CommandUpdate.Apply
     {
         CreatingRestorePoint,
         ApplyingDrivers,
+        RestorePoint = CreatingRestorePoint,
+        Installation = ApplyingDrivers,
     }
 
     public delegate void InfDriversCompleteCallback(List<InfDriver> driversList);

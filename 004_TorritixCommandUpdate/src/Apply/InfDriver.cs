@@ -1,5 +1,4 @@
 using System;
-using Torritix.CommandUpdate.Catalog;
 using Torritix.CommandUpdate.Core;
 
 namespace Torritix.CommandUpdate.Apply

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
-using Torritix.CommandUpdate.Catalog;
 using Torritix.CommandUpdate.Core;
 
 namespace Torritix.CommandUpdate.Apply

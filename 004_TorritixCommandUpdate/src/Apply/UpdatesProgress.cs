@@ -7,7 +7,10 @@ namespace Torritix.CommandUpdate.Apply
     {
         PreparingUpdates,
         CreatingRestorePoint,
-        ApplyingUpdates
+        ApplyingUpdates,
+        AuthenticodeValidate = PreparingUpdates,
+        CreateRestorePoint = CreatingRestorePoint,
+        Install = ApplyingUpdates
     }
 
     /// <summary>

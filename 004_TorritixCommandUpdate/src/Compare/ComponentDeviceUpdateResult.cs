@@ -1,4 +1,3 @@
-using Torritix.CommandUpdate.Compare.DriverPackageAnalysis;
 using Torritix.CommandUpdate.Core;
 using Torritix.CommandUpdate.Logging;
 using Torritix.CommandUpdate.Query;

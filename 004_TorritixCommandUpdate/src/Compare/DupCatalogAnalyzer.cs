@@ -10,7 +10,6 @@ using Torritix.CommandUpdate.Query;
 using Torritix.CommandUpdate.Core;
 using Torritix.CommandUpdate.Inventory;
 using Torritix.CommandUpdate.Compare;
-using Torritix.CommandUpdate.Config;
 using Torritix.CommandUpdate.Logging;
 using Torritix.CommandUpdate.Utilities;
 using System.Linq;

@@ -8,5 +8,7 @@ namespace Torritix.CommandUpdate.Core
     {
         PDK = 1, //Main PDK Catalog (with either updates, drivers, or both)
         ISV = 2, //3rd party ISV Catalog (with either updates, drivers, or both)
+        Internal = PDK,
+        ISVCatalog = ISV,
     }
 }

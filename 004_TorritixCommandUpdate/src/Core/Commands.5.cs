@@ -2,7 +2,6 @@ using Torritix.CommandUpdate.Apply;
 using Torritix.CommandUpdate.Compare;
 using Torritix.CommandUpdate.Download;
 using Torritix.CommandUpdate.Inventory;
-using Torritix.CommandUpdate.Inventory.Resources;
 using Torritix.CommandUpdate.Logging;
 using Torritix.CommandUpdate.Query;
 using Torritix.CommandUpdate.Utilities;

@@ -10,7 +10,6 @@ using System.Windows;
 using Torritix.CommandUpdate.Compare;
 using Torritix.CommandUpdate.Preferences;
 using Torritix.CommandUpdate.Logging;
-using Torritix.CommandUpdate.AppInterface;
 using System.Text.RegularExpressions;
 using System.Text;
 using System.IO;

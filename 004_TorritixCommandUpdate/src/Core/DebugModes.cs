@@ -7,5 +7,7 @@ namespace Torritix.CommandUpdate.Core
     {
         Off = 0,
         On = 1,
+        Info = On,
+        KeepTempFiles = On,
     }
 }

@@ -6,6 +6,7 @@ namespace Torritix.CommandUpdate.Core
     public enum InterfaceModes
     {
         Normal = 0,
-        Silent = 1
+        Silent = 1,
+        GUI = Normal
     }
 }

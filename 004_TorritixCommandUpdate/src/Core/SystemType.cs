@@ -10,6 +10,7 @@ namespace Torritix.CommandUpdate.Core
         Laptop,
         Tablet,
         Tower,
-        AllInOne
+        AllInOne,
+        Unknown = Auto
     }
 }

@@ -56,7 +56,7 @@ namespace Torritix.CommandUpdate.Preferences
     /// <summary>
     /// Defaults to Settings.xml beside the running executable, not the working directory.
     /// </summary>
-    protected static string __settingsCollectionFilePath = Path.Combine(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName), "Settings.xml");
+    protected static string __settingsCollectionFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.xml");
 
     /// <summary>
     /// Importer property access to the Saved settings collection speeds up nested operations - 

@@ -1,6 +1,5 @@
 using Torritix.CommandUpdate.Download;
 using Torritix.CommandUpdate.Logging;
-using Torritix.CommandUpdate.Logging.Exceptions;
 using Torritix.CommandUpdate.Utilities;
 using System;
 using System.Collections.Generic;

@@ -9,5 +9,6 @@ namespace Torritix.CommandUpdate.Scan
         Success = 0,
         SomeFailures = 1,
         TotalFailure = 2,
+        ScanComplete = Success,
     }
 }

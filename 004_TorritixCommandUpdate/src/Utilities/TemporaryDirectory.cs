@@ -26,7 +26,7 @@ namespace Torritix.CommandUpdate.Utilities
         /// <param name="createAsDirectory">requested as directory or file</param>
         public TemporaryDirectory(bool createAsDirectory)
         {
-            this.DirectoryName = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            this.DirectoryName = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
         }
 
         /// <summary>
@@ -53,6 +53,8 @@ namespace Torritix.CommandUpdate.Utilities
 
         #region Properties
         public string DirectoryName { get; set; }
+
+        public string Path => DirectoryName;
         #endregion
 
         #region Methods
@@ -77,7 +79,7 @@ namespace Torritix.CommandUpdate.Utilities
             {
                 do
                 {
-                    tempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                    tempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
                 } while (Directory.Exists(tempDir));
                 
                 directories.Add(TemporaryDirectory.CreateInternal(tempDir));
