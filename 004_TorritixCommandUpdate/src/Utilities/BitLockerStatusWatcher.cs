@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Management;
+using Torritix.CommandUpdate.Core;
 using Torritix.CommandUpdate.Logging;
 
 namespace Torritix.CommandUpdate.Utilities
@@ -8,7 +9,7 @@ namespace Torritix.CommandUpdate.Utilities
     /// <summary>
     /// Sets up and Enables a DeviceWatcher with a delegate that will respond when Device-State changes
     /// </summary>
-    public class BitLockerStatusWatcher
+    public partial class BitLockerStatusWatcher
     {
         /// <summary>
         /// Delegate that is called when DeviceWatcher sees a device state change

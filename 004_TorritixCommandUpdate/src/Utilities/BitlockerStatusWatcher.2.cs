@@ -4,7 +4,7 @@ using System.Management;
 
 namespace Torritix.CommandUpdate.Utilities
 {
-    public class BitLockerStatusWatcher : IDisposable
+    public partial class BitLockerStatusWatcher : IDisposable
     {
         #region Private and Public Variables
 

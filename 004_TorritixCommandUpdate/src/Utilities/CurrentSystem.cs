@@ -84,7 +84,7 @@ namespace Torritix.CommandUpdate.Utilities
 			bool powerAdapterConnected = false;
 
 			// Unknown and Offline both count as not connected.
-			PowerLineStatus status = SystemInformation.PowerStatus.PowerLineStatus;
+			PowerLineStatus status = new WMI().GetPowerLineStatus();
 			powerAdapterConnected = status == PowerLineStatus.Online;
 			if (powerAdapterConnected != _powerLastState)
 			{

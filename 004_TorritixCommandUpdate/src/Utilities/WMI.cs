@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Principal;
 using System.Management;
+using System.Windows.Forms;
 
 using Torritix.CommandUpdate.Logging;
 
@@ -433,6 +434,61 @@ namespace Torritix.CommandUpdate.Utilities
             log.WriteToLog(entry);
 
             return success;
+        }
+
+        /// <summary>
+        /// Reads from Win32_Battery whether the system runs on AC power: BatteryStatus 2 (AC, not
+        /// discharging) and 6-9 (charging) mean Online, other values Offline. A system without a
+        /// battery runs on AC power, so no instance gives Online; a failed query gives Unknown.
+        /// </summary>
+        public PowerLineStatus GetPowerLineStatus()
+        {
+            Logger log = new Logger();
+
+            // Log Entry - Function Enter
+            LogEntry entry = new LogEntry
+            {
+                Level = LogLevel.Debug,
+                Message = "Enter function"
+            };
+            log.WriteToLog(entry);
+
+            PowerLineStatus results = PowerLineStatus.Online;
+
+            string scope = @"root\CIMV2";
+            string query = "SELECT BatteryStatus FROM Win32_Battery";
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+                {
+                    foreach (ManagementObject instance in searcher.Get())
+                    {
+                        UInt16 batteryStatus = (UInt16)instance["BatteryStatus"];
+                        results = (batteryStatus == 2 || (batteryStatus >= 6 && batteryStatus <= 9)) ? PowerLineStatus.Online : PowerLineStatus.Offline;
+                        break;
+                    }
+                }
+
+                // Logging
+                entry = new LogEntry
+                {
+                    Level = LogLevel.Debug,
+                    Message = "WMI Query Results"
+                };
+                entry.Data.Add("Scope", scope);
+                entry.Data.Add("Query", query);
+                entry.Data.Add("Result", results.ToString());
+                log.WriteToLog(entry);
+            }
+            catch (ManagementException ex)
+            {
+                ex.Data.Add("Scope", scope);
+                ex.Data.Add("Query", query);
+                log.WriteToLog(ex);
+                results = PowerLineStatus.Unknown;
+            }
+
+            return results;
         }
 
         /// <summary>
