@@ -386,7 +386,7 @@ namespace Torritix.CommandUpdate.CLI
         {
             // Any status other than Completed, including partial or cancelled downloads, is
             // treated as a failure.
-            if (results.Status != DownloadStatusValue.Completed)
+            if (results.Status != DownloadStatusValue.SUCCESS)
             {
                 DownloadCab_Failed(new ApplicationException("Driver library download failed"));
                 return;

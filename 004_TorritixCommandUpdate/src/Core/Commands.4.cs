@@ -399,12 +399,12 @@ namespace Torritix.CommandUpdate.Core
             // On success, each package object's FilePath is pointed at its downloaded copy, so
             // later steps read the local file. Tokens that failed, or whose file is missing, keep
             // their original path.
-            if (result.Status == DownloadStatus.StatusCode.OK)
+            if (result.Status == DownloadStatusValue.SUCCESS)
             {
                 // Upon successful download, need to change local file path to be new location
                 foreach (Token<DriverPackage> resultObj in _dvrcabDownloadManager.GetDownloads())
                 {
-                    if (resultObj.Result == DownloadStatus.StatusCode.OK && File.Exists(resultObj.DestinationPath))
+                    if (resultObj.Result == Result.Success && File.Exists(resultObj.DestinationPath))
                     {
                         resultObj.Object.FilePath = resultObj.DestinationPath;
                     }                     

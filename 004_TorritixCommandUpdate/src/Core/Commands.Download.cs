@@ -78,7 +78,7 @@ namespace Torritix.CommandUpdate.Core
             List<SoftwareComponent> components = new List<SoftwareComponent>();
             foreach (Token<Component> downloadToken in _downloader.GetDownloads())
             {
-                if (downloadToken.Result == DownloadStatusResult.Success)
+                if (downloadToken.Result == Result.Success)
                 {
                     if (downloadToken.Object is SoftwareComponent)
                     {

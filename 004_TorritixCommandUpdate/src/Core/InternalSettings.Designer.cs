@@ -567,7 +567,7 @@ namespace Torritix.CommandUpdate.Core
 
 		[global::System.Configuration.ApplicationScopedSetting]
 		[global::System.Diagnostics.DebuggerNonUserCode]
-		[global::System.Configuration.DefaultSettingValue(@"^([a-zA-Z]:\\|\\\\)")]
+		[global::System.Configuration.DefaultSettingValue(@"^([a-zA-Z]:\\|\\\\|/)")]
 		public string RegexLocalCatalogPath
 		{
 			get

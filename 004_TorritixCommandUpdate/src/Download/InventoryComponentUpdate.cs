@@ -232,9 +232,6 @@ namespace Torritix.CommandUpdate.Download
                 }
 
                 retAvailable.UpdateVersion = ic.VendorVersion;
-                // Only VersionEqual and VersionGreater set the flag below; any other result leaves
-                // it as it was before this comparison, which is false unless the local file was
-                // missing.
                 VersionCompareResult compareResult = Versioning.VersionCompare(localInventoryCollectorVersion, ic.VendorVersion);
 
                 LogEntry entry = new LogEntry();
@@ -257,10 +254,10 @@ namespace Torritix.CommandUpdate.Download
                 entry.Level = LogLevel.Diagnostic;
                 _logger.WriteToLog(entry);
 
-                if (compareResult == VersionCompareResult.VersionEqual)
+                if (compareResult == VersionCompareResult.VersionEqual || compareResult == VersionCompareResult.VersionLesser)
                 {
-                    // An equal version is still reinstalled, so a local copy with the same version
-                    // is replaced by the catalog file.
+                    // A newer catalog version is installed; an equal version is still reinstalled,
+                    // so a local copy with the same version is replaced by the catalog file.
                     retAvailable.IsUpdateAvailable = true;              // We want to replace the file in this case.
                 }
                 else if (compareResult == VersionCompareResult.VersionGreater)          // Downgrade possible only with internal settings override
@@ -472,7 +469,7 @@ namespace Torritix.CommandUpdate.Download
             DownloadTask downloader = new DownloadTask();
             source = downloader.Download(source);
 
-            if (source.Result == Torritix.CommandUpdate.Core.TorritixUpdateResultType.Success)
+            if (source.Result == Result.Success)
             {
                 entry = new LogEntry();
                 entry.Level = LogLevel.Debug;

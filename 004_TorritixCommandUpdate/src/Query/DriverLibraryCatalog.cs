@@ -322,7 +322,7 @@ namespace Torritix.CommandUpdate.Query
       logger.WriteToLog(logEntry);
 
       dlToken = dlTask.Download(dlToken);
-      if (dlToken.Result == TaskResult.Success)
+      if (dlToken.Result == Result.Success)
       {
         // On success the token's DestinationPath holds the downloaded file; on failure an empty
         // string is returned.

@@ -918,7 +918,7 @@ namespace Torritix.CommandUpdate.Query
             ApplicationLogger.WriteToLog(LogMessage);
             token = downloadTask.Download(token);
 
-            if (token.Result == TokenResult.Success)
+            if (token.Result == Result.Success)
             {
                 LogMessage = new LogEntry() { Level = LogLevel.Debug, Message = "Download Successfull" };
                 ApplicationLogger.WriteToLog(LogMessage);

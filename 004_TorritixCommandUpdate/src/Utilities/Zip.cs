@@ -114,4 +114,15 @@ namespace Torritix.CommandUpdate.Utilities
         }
        
     }
+
+    /// <summary>
+    /// Packs the files of a folder (not its subfolders) into a zip file.
+    /// </summary>
+    public static class ZipFile
+    {
+        public static bool CreateZipFile(string sourceDirectory, string zipPath)
+        {
+            return Zip.Create(Directory.GetFiles(sourceDirectory).ToList(), zipPath);
+        }
+    }
 }
