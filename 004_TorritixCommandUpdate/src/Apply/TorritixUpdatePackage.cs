@@ -108,7 +108,7 @@ namespace Torritix.CommandUpdate.Apply
                 if(Is3xDUP && UpdateType.ToUpper()!="BIOS")
                    drive = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 else
-                   drive = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+                   drive = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System) + Path.DirectorySeparatorChar);
                 string root = Path.Combine(drive, "torritix\\updatepackage\\log");
                 // The log takes the package file name with a .txt extension, for example
                 // "pkg123.exe" becomes "pkg123.txt".

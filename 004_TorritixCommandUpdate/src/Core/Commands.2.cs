@@ -1030,7 +1030,7 @@ namespace Torritix.CommandUpdate.Core
             // lack those fields.
             data.Add( "Version", update.Version ); //Date not included since it is not available for this update type
             data.Add( "UpdateType", update.ReleaseType );
-            data.Add( "Category", update.Category );
+            data.Add( "Category", update.DriverCategory );
 
             string rebootRequired = update.State == DriverUpdateState.RequiresReboot ? "Yes" : "No";
             data.Add( "Reboot", rebootRequired );

@@ -664,7 +664,7 @@ namespace Torritix.CommandUpdate.Core
                 var systemId = _scanInventory.GetSystemID();
                 var osInfo = _scanInventory.GetOperatingSystemInfo();
                 //Identify System Manifest 
-                _dvrlibManifestPath = Path.Combine(_dvrcabExtractionPath, _dvrLibManifestInternalFilePath.TrimStart('\\'));
+                _dvrlibManifestPath = Path.Combine(_dvrcabExtractionPath, _dvrLibManifestInternalFilePath.TrimStart('\\', '/'));
                 if (File.Exists(_dvrlibManifestPath))
                 {
                     _dvrcabManifestContent = XmlSerialized.LoadFromFile<DriverLibraryManifest>(_dvrlibManifestPath);
