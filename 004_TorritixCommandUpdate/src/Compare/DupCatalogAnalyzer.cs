@@ -441,7 +441,7 @@ namespace Torritix.CommandUpdate.Compare
                                 report = string.Format("Package {0} ({1} version {2}) {3} match for {4} ({5} version {6})", catalogComponent.ReleaseID,
                                                            componentDeviceUpdateResult.CatalogName, componentDeviceUpdateResult.CatalogVersion, matchMsg,
                                                            componentDeviceUpdateResult.CatalogComponentDeviceId, componentDeviceUpdateResult.ICDevName, componentDeviceUpdateResult.ICVersion);
-                                this.AddReportMessage(report);
+                                this.AddReportMessage("{0}", report);
 
                             }
                         });

@@ -620,8 +620,9 @@ namespace Torritix.CommandUpdate.Core
                 //Check to make sure user settings path is not pointing to system directory.
                 var systemRoot = Environment.GetFolderPath(Environment.SpecialFolder.System);
                 // This is a plain prefix test done after lowercasing. Any path under the System
-                // folder is refused and leads into the revert path below.
-                if (UserSettings.Default.TempBaseDownloadDirectory.ToLowerInvariant().StartsWith(systemRoot.ToLowerInvariant()))
+                // folder is refused and leads into the revert path below; a host without a System
+                // folder (empty path, which every path starts with) has none to refuse.
+                if (systemRoot.Length > 0 && UserSettings.Default.TempBaseDownloadDirectory.ToLowerInvariant().StartsWith(systemRoot.ToLowerInvariant()))
                     throw new Exception("The System directory and its subdirectories are not valid download locations");
 
                 if (!Directory.Exists(UserSettings.Default.TempDownloadDirectory))

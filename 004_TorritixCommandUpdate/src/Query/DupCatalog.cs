@@ -810,9 +810,9 @@ namespace Torritix.CommandUpdate.Query
             foreach (var component in this.Manifest.SoftwareComponents)
             {
                 var fileName = System.IO.Path.GetFileName(component.FilePath);
-                // The manifest path is appended to the base with backslashes, so "FOLDER/a.exe"
-                // under base C:\Repo becomes C:\Repo\FOLDER\a.exe before the containment check.
-                var destination = System.IO.Path.Combine(new string[] { baseLocation + @"\" + component.ManifestPath.Replace('/', '\\') });
+                // The manifest path is appended to the base with the directory separator, so
+                // "FOLDER/a.exe" under base C:\Repo becomes C:\Repo\FOLDER\a.exe before the containment check.
+                var destination = System.IO.Path.Combine(new string[] { baseLocation + System.IO.Path.DirectorySeparatorChar + component.ManifestPath.Replace('/', System.IO.Path.DirectorySeparatorChar) });
                 // Components whose resolved target leaves the catalog folder are skipped and
                 // logged rather than downloaded, so Save never writes outside the directory of the
                 // saved catalog file.
@@ -836,7 +836,7 @@ namespace Torritix.CommandUpdate.Query
             foreach (var inventoryComponent in this.Manifest.InventoryComponents)
             {
                 var fileName = System.IO.Path.GetFileName(inventoryComponent.FilePath);
-                var destination = System.IO.Path.Combine(new string[] { baseLocation + @"\" + inventoryComponent.ManifestPath.Replace('/', '\\') });
+                var destination = System.IO.Path.Combine(new string[] { baseLocation + System.IO.Path.DirectorySeparatorChar + inventoryComponent.ManifestPath.Replace('/', System.IO.Path.DirectorySeparatorChar) });
                 if (!IsWithinBaseLocation(baseLocation, destination))
                 {
                     LogMessage = new LogEntry() { Level = LogLevel.Debug, Message = "Skip file outside catalog location" };
@@ -857,7 +857,7 @@ namespace Torritix.CommandUpdate.Query
             foreach (var prerequisite in this.Manifest.Prerequisites.SoftwareComponents)
             {
                 var fileName = System.IO.Path.GetFileName(prerequisite.FilePath);
-                var destination = System.IO.Path.Combine(new string[] { baseLocation + @"\" + prerequisite.ManifestPath.Replace('/', '\\') });
+                var destination = System.IO.Path.Combine(new string[] { baseLocation + System.IO.Path.DirectorySeparatorChar + prerequisite.ManifestPath.Replace('/', System.IO.Path.DirectorySeparatorChar) });
                 if (!IsWithinBaseLocation(baseLocation, destination))
                 {
                     LogMessage = new LogEntry() { Level = LogLevel.Debug, Message = "Skip file outside catalog location" };
@@ -890,7 +890,7 @@ namespace Torritix.CommandUpdate.Query
             // with base C:\Repo, C:\RepoX\a.exe is rejected while C:\Repo\a.exe is accepted.
             // GetFullPath resolves ".." segments first, so a manifest path that climbs out of the
             // base is caught here.
-            var baseFullPath = System.IO.Path.GetFullPath(baseLocation + @"\");
+            var baseFullPath = System.IO.Path.GetFullPath(baseLocation + System.IO.Path.DirectorySeparatorChar);
             var destinationFullPath = System.IO.Path.GetFullPath(destination);
             return destinationFullPath.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase);
         }

@@ -1,0 +1,34 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Torritix.CommandUpdate.Tests.Commands
+{
+    /// <summary>
+    /// The sample repository (stubs/repository/source), made into a folder by
+    /// stubs/make-repository.py with the update package and inventory collector stand-ins built
+    /// beside the tests.
+    /// </summary>
+    internal static class SampleRepository
+    {
+        public static string Make(string folder, int port = 8765)
+        {
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string arguments = string.Format("\"{0}\" --standin \"{1}\" --collector \"{2}\" --port {4} \"{3}\"",
+                Path.Combine(baseDirectory, "stubs", "make-repository.py"),
+                Path.Combine(baseDirectory, "UpdatePackage.exe"),
+                Path.Combine(baseDirectory, "InventoryCollector.exe"),
+                folder, port);
+            using (Process process = Process.Start(new ProcessStartInfo("python3", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException("make-repository.py failed: " + process.ExitCode);
+                }
+            }
+            return folder;
+        }
+    }
+}
