@@ -1,7 +1,3 @@
-using System;
-
-using Logger = Torritix.CommandUpdate.Logging.Logger;
-
 namespace Torritix.CommandUpdate.Scheduling
 {
     /// <summary>
@@ -9,38 +5,7 @@ namespace Torritix.CommandUpdate.Scheduling
     /// the one named schedule task through schtasks.exe like TaskScheduler does, so the schedule,
     /// the settings written back and the tasks removed are the same on every version.
     /// </summary>
-    [System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.LinkDemand, Flags = System.Security.Permissions.SecurityPermissionFlag.ControlThread)]
-    public class AtScheduler : IScheduler
+    public class AtScheduler : TaskScheduler
     {
-        private IScheduler _scheduler;
-        private Logger _logger = new Logger();
-
-        public AtScheduler()
-        {
-            try
-            {
-                _scheduler = new TaskScheduler();
-            }
-            catch (Exception ex)
-            {
-                _logger.WriteToLog(ex);
-                throw;
-            }
-        }
-
-        public IScheduleInfo GetSchedule()
-        {
-            return _scheduler.GetSchedule();
-        }
-
-        public void SetSchedule(IScheduleInfo schedule)
-        {
-            _scheduler.SetSchedule(schedule);
-        }
-
-        public void ClearSchedule()
-        {
-            _scheduler.ClearSchedule();
-        }
     }
 }
