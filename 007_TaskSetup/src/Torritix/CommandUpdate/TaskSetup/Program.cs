@@ -48,6 +48,8 @@ namespace Torritix.CommandUpdate.TaskSetup
     [STAThread]
     static int Main(string[] args)
     {
+      AppDomain.CurrentDomain.SetPrincipalPolicy(System.Security.Principal.PrincipalPolicy.WindowsPrincipal);
+
       string processName = "TaskSetup";
       // The fixed name above is used only if the process name cannot be read.
       using (Process process = Process.GetCurrentProcess())
