@@ -66,7 +66,7 @@ namespace Torritix.CommandUpdate.GUI.Converters
 
                     switch((ComponentUrgencyType)parameter)
                     {
-                        case ComponentUrgencyType.Critical:
+                        case ComponentUrgencyType.Urgent:
                             // A Format1 string takes {0} selected, {1} total and {2} size text.
                             // Format2 has no size and is used when nothing is selected.
                             if (selectedItems > 0)
