@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Torritix.Clarity.Controls;
 using Torritix.CommandUpdate.Core;
+using Torritix.CommandUpdate.GUI.ViewModels;
 using MessageBox = Torritix.Clarity.Controls.Torritix_MessageBox;
 namespace Torritix.CommandUpdate.GUI.Views
 {
@@ -17,6 +18,26 @@ namespace Torritix.CommandUpdate.GUI.Views
             // PreviewTextInput.
             port.AddHandler(CommandManager.ExecutedEvent, new RoutedEventHandler(CommandExecuted), true);
             port.PreviewTextInput += ProxyPort_PreviewTextInput;
+
+            // A PasswordBox's text cannot be bound: it is copied to and from the settings view
+            // model while the view is shown (Load, import and restore defaults change it too).
+            password.PasswordChanged += (sender, e) => ViewModel["ProxyPassword"] = password.Password;
+            Loaded += (sender, e) => { ViewModel.PropertyChanged += ShowPassword; ShowPassword(this, null); };
+            Unloaded += (sender, e) => ViewModel.PropertyChanged -= ShowPassword;
+        }
+
+        private SettingsViewModel ViewModel
+        {
+            get { return (SettingsViewModel)DataContext; }
+        }
+
+        private void ShowPassword(object sender, EventArgs e)
+        {
+            string saved = (string)ViewModel["ProxyPassword"];
+            if (password.Password != saved)
+            {
+                password.Password = saved;
+            }
         }
 
         /// <summary>

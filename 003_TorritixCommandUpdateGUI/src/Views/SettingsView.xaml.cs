@@ -9,6 +9,8 @@ namespace Torritix.CommandUpdate.GUI.Views
         public SettingsView()
         {
             InitializeComponent();
+            // A window that opens again shows the saved settings, not the edits of the last one.
+            _vm.Load();
             // Set after InitializeComponent, so XAML bindings resolve against the settings view
             // model.
             DataContext = _vm;

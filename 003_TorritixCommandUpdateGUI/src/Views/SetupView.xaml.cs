@@ -9,6 +9,7 @@ namespace Torritix.CommandUpdate.GUI.Views
         public SetupView()
         {
             InitializeComponent();
+            _vm.Load();
             DataContext = _vm;
             // Out-of-box runs replace the title after InitializeComponent; otherwise the XAML
             // title stays.

@@ -476,6 +476,39 @@ namespace Torritix.CommandUpdate.Core
 			}
 		}
 
+		// What a scheduled (unattended) run of the GUI does, and how many minutes it waits before
+		// a restart an update needs (the GUI's RebootWaitOption values; 0 = no restart). Edited
+		// on the settings screen's schedule tab (issue 11).
+		[global::System.Configuration.UserScopedSetting]
+		[global::System.Diagnostics.DebuggerNonUserCode]
+		[global::System.Configuration.DefaultSettingValue(@"ScanNotify")]
+		public global::Torritix.CommandUpdate.Core.AutomationModes AutomationMode
+		{
+			get
+			{
+				return (global::Torritix.CommandUpdate.Core.AutomationModes)this["AutomationMode"];
+			}
+			set
+			{
+				this["AutomationMode"] = value;
+			}
+		}
+
+		[global::System.Configuration.UserScopedSetting]
+		[global::System.Diagnostics.DebuggerNonUserCode]
+		[global::System.Configuration.DefaultSettingValue(@"0")]
+		public int RebootWait
+		{
+			get
+			{
+				return (int)this["RebootWait"];
+			}
+			set
+			{
+				this["RebootWait"] = value;
+			}
+		}
+
 		[global::System.Configuration.UserScopedSetting]
 		[global::System.Diagnostics.DebuggerNonUserCode]
 		[global::System.Configuration.DefaultSettingValue(@"True")]
