@@ -140,8 +140,9 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
         /// <summary>
         /// Brings the main window forward: shown if it was never shown (an unattended run),
         /// restored if minimised, then activated. A click on an alert also stops its reminders.
+        /// (Internal: the update page hands the tray back to it after an unattended run.)
         /// </summary>
-        private void TaskTrayEventHandler(object sender, TaskTrayEventArgs e)
+        internal void TaskTrayEventHandler(object sender, TaskTrayEventArgs e)
         {
             if (e.EventType == TaskTrayEventType.AlertClose)
             {
