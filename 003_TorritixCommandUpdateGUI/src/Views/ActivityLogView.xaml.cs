@@ -12,6 +12,8 @@ namespace Torritix.CommandUpdate.GUI.Views
             // Set after InitializeComponent, so XAML bindings resolve against the activity log
             // view model.
             DataContext = _vm;
+            // The view model is kept for the whole run; each opening reads its data again.
+            _vm.Load();
         }
     }
 }

@@ -22,6 +22,8 @@ namespace Torritix.CommandUpdate.GUI.Views
         {
             InitializeComponent();
             DataContext = _vm;
+            // The view model is kept for the whole run; each opening reads its data again.
+            _vm.Load();
         }
     }
 }
