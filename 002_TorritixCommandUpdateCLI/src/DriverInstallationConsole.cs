@@ -265,19 +265,18 @@ namespace Torritix.CommandUpdate.CLI
         {
             switch (result)
             {
-                case DetermineSystemDriverLibraryResult.OperationSuccess:
+                case DetermineSystemDriverLibraryResult.Success:
                     DownloadCab(systemCab);
                     break;
 
                 // Unknown and unsupported operating systems share a message; none of these
                 // terminal cases change ReturnCode.
-                case DetermineSystemDriverLibraryResult.OperatingSystemUnknown:
-                case DetermineSystemDriverLibraryResult.OperatingSystemNotSupported:
+                case DetermineSystemDriverLibraryResult.OsNotFound:
                     Program.DisplayMessage("This feature is not currently available for your system model and/or operating system version. ");
                     IsRunning = false;
                     break;
 
-                case DetermineSystemDriverLibraryResult.SystemModelNotSupported:
+                case DetermineSystemDriverLibraryResult.ModelNotSupported:
                     Program.DisplayMessage("This application does not currently support your system model. ");
                     IsRunning = false;
                     break;
@@ -444,22 +443,22 @@ namespace Torritix.CommandUpdate.CLI
 
             switch (result)
             {
-                case VerifyDriverLibraryResult.VerifySuccess:
+                case VerifyDriverLibraryResult.ValidForSystem:
 
                     Program.DisplayMessage(string.Format("Driver library validation completed..."), true, true);
 
                     ExtractCab(path);
                     break;
 
-                case VerifyDriverLibraryResult.InvalidSystemDriverList:
+                case VerifyDriverLibraryResult.ModelMismatch:
                     Program.DisplayMessage("Verification of the driver library for this particular system model failed. For resolution, please contact your system administrator. ");
                     IsRunning = false;
                     break;
-                case VerifyDriverLibraryResult.InvalidOperatingSystemDriverList:
+                case VerifyDriverLibraryResult.OsMismatch:
                     Program.DisplayMessage("Verification of the driver library for this particular operating system failed. For resolution, please contact your system administrator. ");
                     IsRunning = false;
                     break;
-                case VerifyDriverLibraryResult.InvalidDriversInDriverList:
+                case VerifyDriverLibraryResult.NoDriverDataFound:
                     Program.DisplayMessage("The contents of the drivers in the driver library cannot be located. For resolution, please contact your system administrator. ");
                     IsRunning = false;
                     break;

@@ -396,7 +396,7 @@ namespace Torritix.CommandUpdate.CLI
                 {
                     DisplayMessage(COMBINATION_OF_OPTIONS_IS_INVALID, consoleOnly: false);
                     ShowHelp();
-                    Exit(ReturnCodes.Error);
+                    ReturnCode = ReturnCodes.Error;
                 }
             }
             catch ( Exception ex ) {
@@ -442,10 +442,10 @@ namespace Torritix.CommandUpdate.CLI
             // continues. Failure of the default location ends the run with Error.
             switch ( ApiCommand.CreateSandboxDirectory() )
             {
-                case CreateSandboxDirectoryResult.ErrorUsingUserDirectory:
+                case CreateSandboxDirectoryResult.ValueReverted:
                     DisplayMessage("The current Download File Location setting is unreachable or not accessible. The value of this setting has been reverted back to the default.");
                     break;
-                case CreateSandboxDirectoryResult.ErrorUsingDefaultDirectory:
+                case CreateSandboxDirectoryResult.UnrecoverableError:
                     DisplayMessage("The default Download File Location setting is unreachable or not accessible. ");
                     Exit(ReturnCodes.Error);
                     break;
@@ -614,7 +614,7 @@ namespace Torritix.CommandUpdate.CLI
             usage.Add(@"    /removeFromIgnoreList - Remove a component ID from the ignore list. The <value> needs to be passed in as the option.");
             usage.Add(string.Empty);
 
-            usage.Add(@"    /deleteFromIgnoreList - Delete the ignore list.");
+            usage.Add(@"    /deleteIgnoreList - Delete the ignore list.");
             usage.Add(string.Empty);
 
             usage.Add(@"    /report - Create an XML report of the updates. Components in the ignore list shall not be shown in the report. [value] is the report file path (e.g.  C:\Temp\DCUReport.xml).");
@@ -654,7 +654,7 @@ namespace Torritix.CommandUpdate.CLI
                 else
                 {
                     // Word Wrapping
-                    var lines = Program.ApiCommand.ReWrapText(line, Console.BufferWidth - 15);
+                    var lines = Program.ApiCommand.ReWrapText(line, (Console.IsOutputRedirected ? 80 : Console.BufferWidth) - 15);
                     if (lines.Count > 1)
                     {
                         if (line.StartsWith("    "))

@@ -12,6 +12,7 @@ namespace Torritix.CommandUpdate.CLI
     using Torritix.CommandUpdate.Logging;
     using Torritix.CommandUpdate.Query;
     using Torritix.CommandUpdate.Scan;
+    using Torritix.CommandUpdate.Utilities;
 
     /// <summary>
     /// This class defines the report commands.
@@ -313,7 +314,7 @@ namespace Torritix.CommandUpdate.CLI
                 // applicable ones and then drop hidden release IDs.
                 if (InternalSettings.Default.CatalogType != ClientCatalogType.ISVCatalog)
                 {
-                    list = available.Where(component => component.SystemApplicability == SystemApplicabilityType.SYSAPP_APPLICABLE).ToList<ComponentInfo>();
+                    list = available.Where(component => component.SystemApplicability == SystemApplicabilityType.Config).ToList<ComponentInfo>();
 
                     // The hidden list may be separated by commas, spaces or both, and empty
                     // entries are dropped. For example "A1, B2,,C3" gives A1, B2 and C3, matched

@@ -231,7 +231,7 @@ namespace Torritix.CommandUpdate.CLI
       // available." message.
       if (available != null)
       {
-        updates = available.Where(update => update.SystemApplicability == SystemApplicabilityType.Applicable).ToList();
+        updates = available.Where(update => update.SystemApplicability == SystemApplicabilityType.Config).ToList();
 
         // Hidden IDs may be separated by commas, spaces or both; with RemoveEmptyEntries, "A, B"
         // gives ["A","B"].
@@ -244,7 +244,7 @@ namespace Torritix.CommandUpdate.CLI
         {
           // BIOS and firmware are dropped first when running on battery. The BitLocker check below
           // then runs on what is left, so it never lists an update that was already skipped here.
-          skippedupdates = updates.Where(update => update.UpdateType == ComponentUpdateType.Bios || update.UpdateType == ComponentUpdateType.Firmware).ToList();
+          skippedupdates = updates.Where(update => update.UpdateType == ComponentUpdateType.BIOS || update.UpdateType == ComponentUpdateType.Firmware).ToList();
           if (skippedupdates.Count > 0)
           {
             Program.DisplayMessage("Warning: One or more available updates will be skipped, because the system power adapter is not connected. (" +
@@ -261,7 +261,7 @@ namespace Torritix.CommandUpdate.CLI
         {
           // This reassigns skippedupdates. If the power check skipped items and this one finds
           // none, the count is 0 and the empty-result message says "No updates are available."
-          skippedupdates = updates.Where(update => update.UpdateType == ComponentUpdateType.Bios || update.UpdateType == ComponentUpdateType.Firmware).ToList();
+          skippedupdates = updates.Where(update => update.UpdateType == ComponentUpdateType.BIOS || update.UpdateType == ComponentUpdateType.Firmware).ToList();
           if (skippedupdates.Count > 0)
           {
             Program.DisplayMessage("Warning: One or more available updates will be skipped, because they could cause the system to become locked by BitLocker. (" +
@@ -360,7 +360,7 @@ namespace Torritix.CommandUpdate.CLI
 
       if (updates.Count > 0)
       {
-        if (updates.Any(update => update.UpdateType == ComponentUpdateType.Bios || update.UpdateType == ComponentUpdateType.Firmware))
+        if (updates.Any(update => update.UpdateType == ComponentUpdateType.BIOS || update.UpdateType == ComponentUpdateType.Firmware))
         {
           Program.DisplayMessage("Warning: The power adapter and any peripheral devices such as Torritix type-C docks must not be disconnected from the system while installing BIOS and/or firmware updates. " +
                                  "Disconnecting such devices during installation may lead to system instability or unusable peripheral devices.");
@@ -463,7 +463,7 @@ namespace Torritix.CommandUpdate.CLI
 
       try
       {
-        Program.ApiCommand.InstallUpdates(Apply_Complete, Apply_Failed, Apply_UpdateProgress, Apply_UpdateCompleted, Apply_UpdateStateChange, allowReboot: true);
+        Program.ApiCommand.InstallUpdates(Apply_Complete, Apply_Failed, Apply_UpdateProgress, Apply_UpdateCompleted, Apply_UpdateStateChange, supressAttendedModeInstalls: true);
         // The counters are reset after InstallUpdates returns. This assumes no progress or state
         // callback fires before the call returns.
         _numProgress = 1;
@@ -588,7 +588,7 @@ namespace Torritix.CommandUpdate.CLI
         message += " (Reboot Required)";
       }
 
-      Program.DisplayMessage(message, title: "Installation Complete");
+      Program.DisplayMessage(message, msgForLog: "Installation Complete");
       IsRunning = false;
     }
 
