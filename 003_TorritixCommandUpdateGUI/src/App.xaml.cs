@@ -409,6 +409,12 @@ namespace Torritix.CommandUpdate.GUI
                     // sets MainWindow.Instance, but it is never shown.
                     if (IsRunningUnattended)
                     {
+                        // The out-of-box run is the first run: the setup window asks for the
+                        // schedule before the run goes on.
+                        if (IsRunningOutOfBoxExperience)
+                        {
+                            new Views.SetupView().ShowDialog();
+                        }
                         MainViewModel.Update.Initialize();
                     }
                     else if (IsRunningChainedUpdate)

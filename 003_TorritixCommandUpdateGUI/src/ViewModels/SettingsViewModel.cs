@@ -308,8 +308,9 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
 
         /// <summary>
         /// Saves the changed values no policy enforces, then makes sure the download folder can be
-        /// used (CreateSandboxDirectory, which falls back to the default folder) and sets the
-        /// schedule from the saved values (or clears it when scheduled runs are off).
+        /// used (CreateSandboxDirectory, which falls back to the default folder), sets the
+        /// schedule from the saved values (or clears it when scheduled runs are off) and, when the
+        /// update filters changed, has the update page filter its result again.
         /// </summary>
         private void Apply()
         {
@@ -325,12 +326,14 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                 }
 
                 bool downloadPathChanged = false;
+                bool filtersChanged = false;
                 foreach (KeyValuePair<string, object> setting in _values)
                 {
                     if (Editable[setting.Key] && !Equals(UserSettings.Default[setting.Key], setting.Value))
                     {
                         UserSettings.Default[setting.Key] = setting.Value;
                         downloadPathChanged |= setting.Key == "DownloadPath";
+                        filtersChanged |= setting.Key.StartsWith("Filter");
                     }
                 }
                 UserSettings.Default.Save();
@@ -358,6 +361,11 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                 else
                 {
                     MainViewModel.ApiCommand.ClearSchedule();
+                }
+
+                if (filtersChanged)
+                {
+                    MainViewModel.Update.ReFilterUpdates();
                 }
 
                 CloseWindow();

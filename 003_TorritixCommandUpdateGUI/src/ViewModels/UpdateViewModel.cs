@@ -638,12 +638,30 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                 Log(string.Format(Text("localUpdatesFoundLogFormat"), _updates.Count(update => !update.IsHidden)), data);
                 CurrentState = StateCheckAvailableUpdates;
 
-                // Runs nobody watches go straight on: unattended runs and the first download of
-                // a chained update.
-                if (App.IsRunningUnattended || (App.IsRunningChainedUpdate && InternalSettings.Default.IsFirstDownloadForCU))
+                // Runs nobody watches go straight on: unattended runs (unless their AutomationMode
+                // only checks and tells) and the first download of a chained update.
+                if (App.IsRunningUnattended && UserSettings.Default.AutomationMode == AutomationModes.ScanNotify)
+                {
+                    EndUnattended(App.ReturnCodes.Normal, "localUpdatesAvailableAlert");
+                }
+                else if (App.IsRunningUnattended || (App.IsRunningChainedUpdate && InternalSettings.Default.IsFirstDownloadForCU))
                 {
                     Download();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The settings window changed the update filters: while a check's result is shown, the
+        /// core filters the last check's updates again (no new scan) and the result is decided anew.
+        /// </summary>
+        public void ReFilterUpdates()
+        {
+            List<ComponentInfo> updates;
+            if ((CurrentState == StateCheckAvailableUpdates || CurrentState == StateCheckAllUpdatesHidden || CurrentState == StateCheckNoAvailableUpdates) &&
+                (updates = MainViewModel.ApiCommand.ReFilterUpdates()) != null)
+            {
+                DetermineUpdates_Complete(updates, true, string.Empty);
             }
         }
 
@@ -957,6 +975,11 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                 CurrentState = StateUpdateDownloadsTotalFail;
                 EndUnattended(App.ReturnCodes.Error, "localDownloadsFailedAlert");
             }
+            else if (App.IsRunningUnattended && UserSettings.Default.AutomationMode == AutomationModes.ScanDownloadNotify)
+            {
+                CurrentState = failed.Count > 0 ? StateUpdateDownloadsPartialFail : StateUpdateDownloadsReady;
+                EndUnattended(App.ReturnCodes.Normal, "localUpdatesDownloadedAlert");
+            }
             else if (failed.Count > 0)
             {
                 CurrentState = StateUpdateDownloadsPartialFail;
@@ -1113,7 +1136,9 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
 
         /// <summary>
         /// Complete, or complete with restart; with the auto-restart option (attended) or the
-        /// AutoReboot setting (unattended) the restart follows at once.
+        /// AutoReboot setting (unattended) the restart follows at once. An unattended run in
+        /// ScanDownloadApplyReboot mode restarts after RebootWait minutes (0: it does not), unless
+        /// the user has taken the run over by then.
         /// </summary>
         private void Install_Complete()
         {
@@ -1138,6 +1163,21 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                 if (autoRestart)
                 {
                     Restart();
+                    return;
+                }
+                if (App.IsRunningUnattended && UserSettings.Default.AutomationMode == AutomationModes.ScanDownloadApplyReboot && UserSettings.Default.RebootWait > 0)
+                {
+                    App.ShowTaskTrayAlertText(string.Format(Text("localRestartWaitAlertFormat"), UserSettings.Default.RebootWait), false);
+                    DispatcherTimer timer = new DispatcherTimer() { Interval = TimeSpan.FromMinutes(UserSettings.Default.RebootWait) };
+                    timer.Tick += (sender, e) =>
+                    {
+                        timer.Stop();
+                        if (App.IsRunningUnattended)
+                        {
+                            Restart();
+                        }
+                    };
+                    timer.Start();
                     return;
                 }
                 EndUnattended(App.ReturnCodes.RebootRequired, "localUpdatesInstalledRestartAlert");
