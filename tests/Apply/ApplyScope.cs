@@ -49,15 +49,7 @@ namespace Torritix.CommandUpdate.Tests.Apply
             string arguments = string.Format("\"{0}\" --standin \"{1}\" \"{2}\" ReleaseID={3} ExitCode={4} {5}",
                 DataPath("make-package.sh"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdatePackage.exe"),
                 package, releaseID, exitCode, string.Join(" ", identity.Select(i => "\"" + i + "\"")));
-            using (Process process = Process.Start(new ProcessStartInfo("bash", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                {
-                    throw new InvalidOperationException("make-package.sh failed: " + process.ExitCode);
-                }
-            }
+            TestProcess.RunScript("bash", arguments);
             return package;
         }
 

@@ -33,7 +33,7 @@ namespace Torritix.CommandUpdate.Tests.Cli
 
         public CliRepository()
         {
-            SourceRoot = FindSourceRoot();
+            SourceRoot = TestProcess.SourceRoot;
             int port = FreePort();
             BaseUrl = "http://127.0.0.1:" + port;
             Folder = Commands.SampleRepository.Make(Path.Combine(Path.GetTempPath(), "tcu-repo-" + Guid.NewGuid().ToString("N")), port);
@@ -82,43 +82,6 @@ namespace Torritix.CommandUpdate.Tests.Cli
             Directory.Delete(Folder, true);
         }
 
-        internal static (int ExitCode, string Output) Run(string file, string arguments, string workingDirectory,
-                                                          IDictionary<string, string> environment, int timeout)
-        {
-            var info = new ProcessStartInfo(file, arguments)
-            {
-                WorkingDirectory = workingDirectory,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            if (environment != null)
-            {
-                foreach (var pair in environment)
-                {
-                    info.EnvironmentVariables[pair.Key] = pair.Value;
-                }
-            }
-            var output = new StringBuilder();
-            using (var process = new Process { StartInfo = info })
-            {
-                process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
-                process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
-                process.Start();
-                process.BeginOutputReadLine();
-                process.BeginErrorReadLine();
-                if (!process.WaitForExit(timeout))
-                {
-                    process.Kill();
-                    throw new TimeoutException(file + " " + arguments + " did not finish: " + output);
-                }
-                process.WaitForExit();
-                lock (output)
-                {
-                    return (process.ExitCode, output.ToString());
-                }
-            }
-        }
 
         private static int FreePort()
         {
@@ -129,19 +92,6 @@ namespace Torritix.CommandUpdate.Tests.Cli
             return port;
         }
 
-        private static string FindSourceRoot()
-        {
-            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (directory != null && !File.Exists(Path.Combine(directory.FullName, "TorritixCommandUpdate.slnx")))
-            {
-                directory = directory.Parent;
-            }
-            if (directory == null)
-            {
-                throw new DirectoryNotFoundException("Source root (TorritixCommandUpdate.slnx) not found above " + AppDomain.CurrentDomain.BaseDirectory);
-            }
-            return directory.FullName;
-        }
     }
 
     /// <summary>
@@ -220,7 +170,7 @@ namespace Torritix.CommandUpdate.Tests.Cli
                 { "PATH", Path.Combine(_repository.SourceRoot, "stubs", "schtasks") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH") }
             };
             string args = string.Join(" ", arguments.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a));
-            return CliRepository.Run("mono", "\"" + Path.Combine(App, "TorritixCommandUpdateCLI.exe") + "\" " + args, Folder, environment, 300000);
+            return TestProcess.Run("mono", "\"" + Path.Combine(App, "TorritixCommandUpdateCLI.exe") + "\" " + args, Folder, environment, 300000);
         }
 
         /// <summary>The value of a property of the machine-file instance of a WMI class whose match property has the given value.</summary>

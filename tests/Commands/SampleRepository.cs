@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 
 namespace Torritix.CommandUpdate.Tests.Commands
@@ -19,15 +18,7 @@ namespace Torritix.CommandUpdate.Tests.Commands
                 Path.Combine(baseDirectory, "UpdatePackage.exe"),
                 Path.Combine(baseDirectory, "InventoryCollector.exe"),
                 folder, port);
-            using (Process process = Process.Start(new ProcessStartInfo("python3", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                {
-                    throw new InvalidOperationException("make-repository.py failed: " + process.ExitCode);
-                }
-            }
+            TestProcess.RunScript("python3", arguments);
             return folder;
         }
     }

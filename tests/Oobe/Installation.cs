@@ -67,18 +67,7 @@ namespace Torritix.CommandUpdate.Tests.Oobe
 
         public Dictionary<string, string> Environment { get; } = new Dictionary<string, string>();
 
-        public static string RepositoryRoot
-        {
-            get
-            {
-                string dir = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(dir, "TorritixCommandUpdate.slnx")))
-                {
-                    dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-                }
-                return dir;
-            }
-        }
+        public static string RepositoryRoot => TestProcess.SourceRoot;
 
         /// <summary>
         /// Runs a program of the installation (or a stand-in) from the installation folder and
@@ -86,33 +75,16 @@ namespace Torritix.CommandUpdate.Tests.Oobe
         /// </summary>
         public int Run(string program, string arguments, out string output)
         {
-            var info = new ProcessStartInfo();
+            string file = program;
             if (Type.GetType("Mono.Runtime") != null && program.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)
                 && !program.EndsWith("schtasks.exe", StringComparison.OrdinalIgnoreCase))
             {
-                info.FileName = Process.GetCurrentProcess().MainModule.FileName;
-                info.Arguments = "\"" + program + "\" " + arguments;
+                file = Process.GetCurrentProcess().MainModule.FileName;
+                arguments = "\"" + program + "\" " + arguments;
             }
-            else
-            {
-                info.FileName = program;
-                info.Arguments = arguments;
-            }
-            info.UseShellExecute = false;
-            info.RedirectStandardOutput = true;
-            info.RedirectStandardError = true;
-            info.WorkingDirectory = Root;
-            foreach (KeyValuePair<string, string> pair in Environment)
-            {
-                info.EnvironmentVariables[pair.Key] = pair.Value;
-            }
-            using (Process process = Process.Start(info))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                output = process.StandardOutput.ReadToEnd() + error.Result;
-                process.WaitForExit();
-                return process.ExitCode;
-            }
+            var result = TestProcess.Run(file, arguments, Root, Environment, 300000);
+            output = result.Output;
+            return result.ExitCode;
         }
 
         public int Run(string program, string arguments)
