@@ -1,7 +1,5 @@
 using System;
-using System.Configuration;
 using System.IO;
-using Torritix.CommandUpdate.Preferences;
 
 namespace Torritix.CommandUpdate.Core
 {
@@ -9,7 +7,7 @@ namespace Torritix.CommandUpdate.Core
     /// The program's own settings. Values derived from settings are plain properties; a stored
     /// policy overrides the saved values each time the settings are loaded.
     /// </summary>
-    public sealed partial class InternalSettings : IHasPolicySupport
+    public sealed partial class InternalSettings
     {
         /// <summary>
         /// Registry key of the ignore list: value name = component ID, value data = description.
@@ -35,36 +33,6 @@ namespace Torritix.CommandUpdate.Core
         public string[] ISVCatalogsPaths
         {
             get { return IsvCatalog.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries); }
-        }
-
-        public SettingsCollection Policy
-        {
-            get { return PreferencesSettingsProvider.LoadPolicy(GetType().Name); }
-            set { PreferencesSettingsProvider.SavePolicy(GetType().Name, value); }
-        }
-
-        public SettingsCollection GetPolicy()
-        {
-            return Policy;
-        }
-
-        public void SetPolicy(SettingsCollection policy)
-        {
-            Policy = policy;
-        }
-
-        /// <summary>
-        /// Saves the one setting <paramref name="propertyName"/> if it was changed.
-        /// </summary>
-        public void Save(string propertyName)
-        {
-            PreferencesSettingsProvider.SaveOne(this, propertyName);
-        }
-
-        protected override void OnSettingsLoaded(object sender, SettingsLoadedEventArgs e)
-        {
-            base.OnSettingsLoaded(sender, e);
-            PreferencesSettingsProvider.ApplyPolicy(this, Policy);
         }
     }
 }

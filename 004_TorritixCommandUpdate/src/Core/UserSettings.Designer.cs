@@ -4,7 +4,7 @@ namespace Torritix.CommandUpdate.Core
 
 	[global::System.Configuration.SettingsProvider(typeof(global::Torritix.CommandUpdate.Preferences.PreferencesSettingsProvider))]
 	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "12.0.0.0")]
-	public sealed partial class UserSettings : global::System.Configuration.ApplicationSettingsBase
+	public sealed partial class UserSettings : global::Torritix.CommandUpdate.Preferences.PolicySettingsBase
 	{
 		private static UserSettings defaultInstance = (UserSettings)global::System.Configuration.SettingsBase.Synchronized(new UserSettings());
 

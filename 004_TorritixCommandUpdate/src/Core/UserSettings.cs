@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
-using Torritix.CommandUpdate.Preferences;
 
 namespace Torritix.CommandUpdate.Core
 {
@@ -12,7 +11,7 @@ namespace Torritix.CommandUpdate.Core
     /// The user's settings. Values derived from settings are plain properties; a stored policy
     /// overrides the saved values each time the settings are loaded.
     /// </summary>
-    public sealed partial class UserSettings : IHasPolicySupport
+    public sealed partial class UserSettings
     {
         /// <summary>
         /// The catalog locations of <see cref="Catalog"/>, separated by ',' or ';'.
@@ -78,36 +77,6 @@ namespace Torritix.CommandUpdate.Core
             }
             names.Sort(StringComparer.Ordinal);
             return names;
-        }
-
-        public SettingsCollection Policy
-        {
-            get { return PreferencesSettingsProvider.LoadPolicy(GetType().Name); }
-            set { PreferencesSettingsProvider.SavePolicy(GetType().Name, value); }
-        }
-
-        public SettingsCollection GetPolicy()
-        {
-            return Policy;
-        }
-
-        public void SetPolicy(SettingsCollection policy)
-        {
-            Policy = policy;
-        }
-
-        /// <summary>
-        /// Saves the one setting <paramref name="propertyName"/> if it was changed.
-        /// </summary>
-        public void Save(string propertyName)
-        {
-            PreferencesSettingsProvider.SaveOne(this, propertyName);
-        }
-
-        protected override void OnSettingsLoaded(object sender, SettingsLoadedEventArgs e)
-        {
-            base.OnSettingsLoaded(sender, e);
-            PreferencesSettingsProvider.ApplyPolicy(this, Policy);
         }
     }
 }
