@@ -5,6 +5,11 @@ using Torritix.CommandUpdate.Core;
 using Torritix.CommandUpdate.Preferences;
 using Xunit;
 
+// Tests set process environment variables (TORRITIX_HOST, XDG_DATA_HOME) that the code under
+// every other test reads, and a setenv beside another thread's getenv can crash the runtime: the
+// test collections run one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Torritix.CommandUpdate.Tests.Foundation
 {
     /// <summary>
