@@ -13,10 +13,9 @@ using Xunit;
 namespace Torritix.CommandUpdate.Tests.Cli
 {
     /// <summary>
-    /// The CLI runs start many Mono processes; they run apart from the other collections so that
-    /// tests timing their own child processes are not slowed by them.
+    /// The CLI tests share one served sample repository.
     /// </summary>
-    [CollectionDefinition(Name, DisableParallelization = true)]
+    [CollectionDefinition(Name)]
     public class CliCollection : ICollectionFixture<CliRepository>
     {
         public const string Name = "Command-line program";
