@@ -222,8 +222,7 @@ namespace Torritix.CommandUpdate.CLI
             {
                 Program.Log.WriteToLog("Unable to get system information");
                 Program.DisplayMessage("Error: Advance driver restore aborted. Unable to get system information. ");
-                // ReturnCode is left unchanged on this path, unlike the other failure handlers,
-                // which set FatalError.
+                Program.ReturnCode = ReturnCodes.FatalError;
                 IsRunning = false;
             }
         }

@@ -277,8 +277,8 @@ namespace Torritix.CommandUpdate.CLI
             ex.Data.Add("Error", "CLI-RC4");
             Program.Log.WriteToLog(ex);
 
-            // Unlike the other failure paths, this one leaves ReturnCode unchanged.
             Program.DisplayMessage("Error: Check for updates ended.  (Determining updates failed)");
+            Program.ReturnCode = ReturnCodes.FatalError;
             this.IsRunning = false;
         }
 

@@ -111,6 +111,22 @@ namespace Torritix.CommandUpdate.Tests.Cli
         }
 
         [Fact]
+        public void Report_WithAMissingCatalog_EndsWithAFatalError()
+        {
+            // With no catalog the program falls back to the Torritix catalog: here one the server lacks.
+            using (var machine = new CliMachine(_repository, CliMachine.Setting("TorritixClientRepository", _repository.BaseUrl + "/none.cab")))
+            {
+                File.Delete(machine.FullPath("TorritixClientCatalog.cab")); // the setting the missing one reverts to
+
+                var run = machine.Run("/report", "report.xml", "/catalog", "missing.cab");
+
+                Assert.Equal((int)ReturnCodes.FatalError, run.ExitCode);
+                Assert.Contains("(Determining updates failed)", run.Output);
+                Assert.False(File.Exists(machine.FullPath("report.xml")));
+            }
+        }
+
+        [Fact]
         public void ReportIsv_ListsTheCertifiedDriverForTheInventoriedDevice()
         {
             using (var machine = new CliMachine(_repository))
