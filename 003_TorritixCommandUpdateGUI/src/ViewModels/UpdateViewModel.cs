@@ -64,10 +64,16 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
 
         /// <summary>
         /// Raised on every new run and on cancel; a callback of an older run finds another
-        /// number and is dropped, so a cancelled step never moves the page.
+        /// number and is dropped, so a cancelled step never moves the page on (its complete or
+        /// error callback can only end the cancel, OnUi).
         /// </summary>
         private int _runId;
         private bool _isCancelling;
+        /// <summary>
+        /// What ends the cancel the page waits for: the cancel callback of the step, or the step's
+        /// own complete or error callback when the step ended or failed first (OnUi's endsStep).
+        /// </summary>
+        private Action _endCancel;
         /// <summary>
         /// The step to repeat with "retry" after an error.
         /// </summary>
@@ -523,8 +529,8 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             try
             {
                 MainViewModel.ApiCommand.UpdateInventoryCollector(
-                    result => OnUi(run, () => UpdateInventoryCollector_Complete(result, next)),
-                    ex => OnUi(run, () => StepFailed(ex, "GUI-UVM3")));
+                    result => OnUi(run, () => UpdateInventoryCollector_Complete(result, next), endsStep: true),
+                    ex => OnUi(run, () => StepFailed(ex, "GUI-UVM3"), endsStep: true));
             }
             catch (Exception ex)
             {
@@ -560,8 +566,8 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             try
             {
                 MainViewModel.ApiCommand.ScanSystem(
-                    new ScanSystemComplete(result => OnUi(run, () => Scan_Complete(result))),
-                    new FatalError(ex => OnUi(run, () => StepFailed(ex, "GUI-UVM4"))));
+                    new ScanSystemComplete(result => OnUi(run, () => Scan_Complete(result), endsStep: true)),
+                    new FatalError(ex => OnUi(run, () => StepFailed(ex, "GUI-UVM4"), endsStep: true)));
             }
             catch (Exception ex)
             {
@@ -1059,8 +1065,8 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             try
             {
                 MainViewModel.ApiCommand.InstallUpdates(
-                    packages => OnUi(run, () => Install_Complete()),
-                    ex => OnUi(run, () => UpdateFailed(ex, "GUI-UVM9")),
+                    packages => OnUi(run, () => Install_Complete(), endsStep: true),
+                    ex => OnUi(run, () => UpdateFailed(ex, "GUI-UVM9"), endsStep: true),
                     progress => OnUi(run, () => Install_Progress(progress)),
                     package => OnUi(run, () => _numProgress++),
                     package => OnUi(run, () => Install_PackageStateChange(package)),
@@ -1250,8 +1256,8 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             try
             {
                 MainViewModel.ApiCommand.ScanSystem(
-                    new ScanSystemComplete(result => OnUi(run, () => RestoreScan_Complete(result))),
-                    new FatalError(ex => OnUi(run, () => StepFailed(ex, "GUI-UVM11"))));
+                    new ScanSystemComplete(result => OnUi(run, () => RestoreScan_Complete(result), endsStep: true)),
+                    new FatalError(ex => OnUi(run, () => StepFailed(ex, "GUI-UVM11"), endsStep: true)));
             }
             catch (Exception ex)
             {
@@ -1458,8 +1464,8 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             try
             {
                 MainViewModel.ApiCommand.InstallInfDrivers(
-                    list => OnUi(run, () => InstallDrivers_Complete(list)),
-                    ex => OnUi(run, () => StepFailed(ex, "GUI-UVM16")),
+                    list => OnUi(run, () => InstallDrivers_Complete(list), endsStep: true),
+                    ex => OnUi(run, () => StepFailed(ex, "GUI-UVM16"), endsStep: true),
                     progress => OnUi(run, () => ProgressText = Text(progress == InfDriversInstallProgress.RestorePoint ? "localProgressRestorePoint" : "localProgressInstallingDrivers")),
                     driver => OnUi(run, () => _numProgress++),
                     driver => OnUi(run, () => InstallDrivers_StateChange(driver)));
@@ -1544,7 +1550,8 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
         #region Cancel, retry, errors
         /// <summary>
         /// Cancels the running step with the core's cancel call of that step. Steps whose cancel
-        /// reports back stay on their state ("cancelling") until it does.
+        /// reports back stay on their state ("cancelling") until it does, or until the step's own
+        /// complete or error callback comes instead.
         /// </summary>
         private void Cancel()
         {
@@ -1555,18 +1562,18 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
 
             Commands api = MainViewModel.ApiCommand;
             int run = ++_runId;
-            CancelRequestComplete done = () => OnUi(run, Cancelled);
+            CancelRequestComplete done = () => OnUi(run, EndCancel);
 
             switch (CurrentState)
             {
                 case StateCheckInvColUpdate:
                 case StateRestoreInvColUpdate:
-                    WaitForCancel();
+                    WaitForCancel(Cancelled);
                     api.UpdateInventoryCollector_Cancel(done);
                     break;
                 case StateCheckScanning:
                 case StateRestoreScanning:
-                    WaitForCancel();
+                    WaitForCancel(Cancelled);
                     api.ScanSystem_Cancel(done);
                     break;
                 case StateCheckDeterminingUpdates:
@@ -1580,8 +1587,8 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                     Cancelled();
                     break;
                 case StateUpdateInstalling:
-                    WaitForCancel();
-                    api.InstallUpdates_Cancel(() => OnUi(run, Install_Complete));
+                    WaitForCancel(Install_Complete);
+                    api.InstallUpdates_Cancel(done);
                     break;
                 case StateRestoreDetermineCabFile:
                     api.DetermineSystemDriverLibrary_Cancel();
@@ -1600,8 +1607,8 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                     Cancelled();
                     break;
                 case StateRestoreInstalling:
-                    WaitForCancel();
-                    api.InstallCabDrivers_Cancel(() => OnUi(run, () => InstallDrivers_Complete(null)));
+                    WaitForCancel(() => InstallDrivers_Complete(null));
+                    api.InstallCabDrivers_Cancel(done);
                     break;
                 default:
                     Cancelled();
@@ -1609,10 +1616,21 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             }
         }
 
-        private void WaitForCancel()
+        private void WaitForCancel(Action end)
         {
             _isCancelling = true;
+            _endCancel = end;
             ProgressText = Text("localCancelling");
+        }
+
+        /// <summary>
+        /// Ends the cancel once; a later callback of the cancel or of the step is dropped.
+        /// </summary>
+        private void EndCancel()
+        {
+            _isCancelling = false;
+            _runId++;
+            _endCancel();
         }
 
         private void Cancelled()
@@ -1713,15 +1731,22 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
 
         #region Helpers
         /// <summary>
-        /// Runs a core callback on the UI thread, unless its run was cancelled or replaced.
+        /// Runs a core callback on the UI thread, unless its run was cancelled or replaced. The
+        /// complete or error callback (endsStep) of the step a cancel waits for ends the cancel:
+        /// the step ended or failed before the cancel reached it, and the core calls no cancel
+        /// callback then.
         /// </summary>
-        private void OnUi(int run, Action action)
+        private void OnUi(int run, Action action, bool endsStep = false)
         {
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 if (run == _runId)
                 {
                     action();
+                }
+                else if (endsStep && _isCancelling && run == _runId - 1)
+                {
+                    EndCancel();
                 }
             }));
         }
