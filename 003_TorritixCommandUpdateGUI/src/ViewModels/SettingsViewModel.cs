@@ -277,6 +277,15 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
         }
 
         /// <summary>
+        /// The saved settings the update catalog is loaded from (DupCatalog's
+        /// LoadFirstAvailableUpdateSource); the core keeps a loaded catalog until CatalogRefresh.
+        /// </summary>
+        private static string CatalogSource
+        {
+            get { return string.Join("|", UserSettings.Default.Catalog, InternalSettings.Default.IsvCatalog, InternalSettings.Default.CatalogType); }
+        }
+
+        /// <summary>
         /// Reads the edited copy and the policy locks from UserSettings; the window calls it each
         /// time it opens.
         /// </summary>
@@ -309,8 +318,9 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
         /// <summary>
         /// Saves the changed values no policy enforces, then makes sure the download folder can be
         /// used (CreateSandboxDirectory, which falls back to the default folder), sets the
-        /// schedule from the saved values (or clears it when scheduled runs are off) and, when the
-        /// update filters changed, has the update page filter its result again.
+        /// schedule from the saved values (or clears it when scheduled runs are off), has the next
+        /// check load a changed update source and, when the update filters changed, has the update
+        /// page filter its result again; the update page shows the advanced driver restore setting.
         /// </summary>
         private void Apply()
         {
@@ -325,6 +335,7 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                     }
                 }
 
+                string source = CatalogSource;
                 bool downloadPathChanged = false;
                 bool filtersChanged = false;
                 foreach (KeyValuePair<string, object> setting in _values)
@@ -337,6 +348,10 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                     }
                 }
                 UserSettings.Default.Save();
+                if (CatalogSource != source)
+                {
+                    MainViewModel.ApiCommand.CatalogRefresh();
+                }
 
                 if (downloadPathChanged)
                 {
@@ -367,6 +382,7 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                 {
                     MainViewModel.Update.ReFilterUpdates();
                 }
+                MainViewModel.Update.OnPropertyChanged("IsAdvancedDriverRestoreEnabled");
 
                 CloseWindow();
             }
@@ -378,7 +394,8 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
 
         /// <summary>
         /// Replaces the saved settings with those of a settings file (ImportUserSettings, which also
-        /// sets the schedule they hold) and shows them.
+        /// sets the schedule they hold) and shows them; a changed update source is loaded at the
+        /// next check, and the update page shows the advanced driver restore setting.
         /// </summary>
         private void Import()
         {
@@ -387,7 +404,13 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             {
                 try
                 {
+                    string source = CatalogSource;
                     MainViewModel.ApiCommand.ImportUserSettings(dialog.FileName);
+                    if (CatalogSource != source)
+                    {
+                        MainViewModel.ApiCommand.CatalogRefresh();
+                    }
+                    MainViewModel.Update.OnPropertyChanged("IsAdvancedDriverRestoreEnabled");
                     Load();
                     App.ShowWindowAlert("localSettingsImported", MessageBoxImage.Information);
                 }
@@ -427,7 +450,13 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             {
                 try
                 {
+                    string source = CatalogSource;
                     MainViewModel.ApiCommand.RestoreDefaultSettings();
+                    if (CatalogSource != source)
+                    {
+                        MainViewModel.ApiCommand.CatalogRefresh();
+                    }
+                    MainViewModel.Update.OnPropertyChanged("IsAdvancedDriverRestoreEnabled");
                     Load();
                 }
                 catch (Exception ex)

@@ -1782,7 +1782,10 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             }
         }
 
-        private void OnPropertyChanged(string name)
+        /// <summary>
+        /// (Internal: the settings window tells the page that IsAdvancedDriverRestoreEnabled was saved.)
+        /// </summary>
+        internal void OnPropertyChanged(string name)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
