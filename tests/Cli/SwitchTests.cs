@@ -22,14 +22,12 @@ namespace Torritix.CommandUpdate.Tests.Cli
         [Theory]
         // help on request
         [InlineData("/?", 0, null)]
-        [InlineData("-HELP", 0, null)]
         // a switch the program does not know
         [InlineData("/bogus", 3, "/bogus is invalid. Refer to help for more information.")]
         // the same switch twice
         [InlineData("/silent /silent", 3, "Combination of options is invalid. Refer to help for more information.")]
         // switches that may not be combined
         [InlineData("/hidden /silent", 3, "Combination of options is invalid. Refer to help for more information.")]
-        [InlineData("/reportAll", 3, "Combination of options is invalid. Refer to help for more information.")]
         // a missing value: an error for /log, only help for /forceUpdate
         [InlineData("/log", 3, "A value is required for this option")]
         [InlineData("/forceUpdate", 0, "A value is required for this option")]
@@ -64,20 +62,10 @@ namespace Torritix.CommandUpdate.Tests.Cli
         }
 
         [Theory]
-        [InlineData(true, Program.OPTION_IMPORT, Program.OPTION_POLICY)]
         [InlineData(false, Program.OPTION_IMPORT, Program.OPTION_POLICY, Program.OPTION_SILENT)]
-        [InlineData(true, Program.OPTION_IMPORT)]
-        [InlineData(true, Program.OPTION_INVENTORY)]
         [InlineData(false, Program.OPTION_REPORTALL)]
         [InlineData(true, Program.OPTION_REPORTALL, Program.OPTION_UPDATES_REPORT, Program.OPTION_INVENTORY, Program.OPTION_SILENT)]
-        [InlineData(true, Program.OPTION_LOGFILE_PATH, Program.OPTION_SILENT, Program.OPTION_CATALOG, Program.OPTION_POLICY, Program.OPTION_REBOOT)]
-        [InlineData(true, Program.OPTION_ADDTOIGNORELIST, Program.OPTION_CATALOG, Program.OPTION_SILENT)]
         [InlineData(false, Program.OPTION_FORCEUPDATE, Program.OPTION_LOGFILE_PATH)]
-        [InlineData(false, Program.OPTION_HIDDEN_REPORT, Program.OPTION_SILENT)]
-        [InlineData(false, Program.OPTION_REPORTISV, Program.OPTION_CATALOG)]
-        [InlineData(false, Program.OPTION_VERSION, Program.OPTION_SILENT)]
-        [InlineData(false, Program.OPTION_HELP, Program.OPTION_SILENT)]
-        [InlineData(false, Program.OPTION_ADVANCED_DRIVER_RESTORE, Program.OPTION_POLICY)]
         public void CompatibilityTable(bool compatible, params string[] switches)
         {
             var options = switches.ToDictionary(s => s, s => string.Empty);

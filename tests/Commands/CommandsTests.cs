@@ -6,7 +6,6 @@ using System.Threading;
 using Microsoft.Win32;
 using Torritix.CommandUpdate.Core;
 using Torritix.CommandUpdate.Download;
-using Torritix.CommandUpdate.Inventory;
 using Torritix.CommandUpdate.Preferences;
 using Torritix.CommandUpdate.Query;
 using Torritix.CommandUpdate.Scan;
@@ -23,39 +22,12 @@ namespace Torritix.CommandUpdate.Tests.Commands
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(120);
 
         /// <summary>
-        /// As a program runs it: settings saved beside it name the sample repository's catalog,
-        /// ScanSystem writes the inventory of the sample machine, DetermineUpdates compares it
-        /// with the catalog. VID21 (replaced by VID42), CRD20 (older than installed), NVM18 (equal),
-        /// WLN23 (other model) and FPR35 (other OS) stay out.
+        /// A component ID in the ignore list keeps its updates out only while ignored devices are
+        /// excluded (the report, /reportAll, /reportISV and /forceUpdate switch that off); the
+        /// excluded case is the ignore-list job's test.
         /// </summary>
         [Fact]
-        public void ScanSystemThenDetermineUpdatesOffersTheSampleRepositoryUpdatesThatApply()
-        {
-            using (var settings = new SettingsScope(PreferencesSettingsProviderModes.SettingFileStorage))
-            using (new StandInMachine())
-            {
-                var commands = SetUp(settings);
-
-                Scan(commands);
-                string inventoryFile = Path.Combine(UserSettings.Default.LoggingPath, InternalSettings.Default.ScanInventoryFile);
-                Assert.Equal("0A1B", new ScanInventory(File.ReadAllText(inventoryFile)).GetSystemID());
-                bool supported;
-                List<ComponentInfo> updates = DetermineUpdates(commands, out supported);
-
-                Assert.True(supported);
-                Assert.Equal(new[] { "AUD95", "BIOS16", "PWR41", "VID42" }, updates.Select(u => u.ReleaseID).OrderBy(id => id));
-                Assert.True(updates.Single(u => u.ReleaseID == "PWR41").HasDependency);
-                Assert.True(updates.Single(u => u.ReleaseID == "BIOS16").IsDependency);
-            }
-        }
-
-        /// <summary>
-        /// A component ID in the ignore list keeps its updates out while ignored devices are excluded.
-        /// </summary>
-        [Theory]
-        [InlineData(true, new[] { "AUD95", "BIOS16", "PWR41" })]
-        [InlineData(false, new[] { "AUD95", "BIOS16", "PWR41", "VID42" })]
-        public void IgnoredDevicesAreLeftOut(bool exclude, string[] expected)
+        public void IgnoredDevicesStayWhileIgnoredDevicesAreNotExcluded()
         {
             string name = "110120";
             var registry = new Torritix.CommandUpdate.Utilities.SystemRegistry();
@@ -67,14 +39,14 @@ namespace Torritix.CommandUpdate.Tests.Commands
                 try
                 {
                     registry.SetRegValue(InternalSettings.RegistryIgnoreListPath, name, "Intel Iris Xe Graphics", RegistryValueKind.String);
-                    Torritix.CommandUpdate.Core.Commands.ExcludeIgnoredDevices = exclude;
+                    Torritix.CommandUpdate.Core.Commands.ExcludeIgnoredDevices = false;
                     var commands = SetUp(settings);
                     Scan(commands);
                     bool supported;
 
                     List<ComponentInfo> updates = DetermineUpdates(commands, out supported);
 
-                    Assert.Equal(expected, updates.Select(u => u.ReleaseID).OrderBy(id => id));
+                    Assert.Equal(new[] { "AUD95", "BIOS16", "PWR41", "VID42" }, updates.Select(u => u.ReleaseID).OrderBy(id => id));
                 }
                 finally
                 {

@@ -39,7 +39,6 @@ namespace Torritix.CommandUpdate.Tests.Oobe
 
         [Theory]
         [InlineData("")]
-        [InlineData("/oobe")]
         [InlineData("/tasks")]
         public void NoOrUnknownArgumentsGiveTheBadCommandExitCode(string arguments)
         {

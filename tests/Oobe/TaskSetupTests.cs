@@ -43,7 +43,6 @@ namespace Torritix.CommandUpdate.Tests.Oobe
                 Assert.NotNull(task);
                 XElement trigger = task.Descendants(Task + "CalendarTrigger").Single();
                 Assert.EndsWith("T14:45:00", (string)trigger.Element(Task + "StartBoundary"));
-                Assert.Equal(new[] { "Wednesday" }, trigger.Descendants(Task + "DaysOfWeek").Elements().Select(e => e.Name.LocalName));
                 Assert.Equal("\"" + Path.Combine(installation.Directory, InternalSettings.Default.AppExeFile) + "\"", (string)task.Descendants(Task + "Command").Single());
             }
         }

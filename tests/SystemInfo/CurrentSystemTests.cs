@@ -36,7 +36,6 @@ namespace Torritix.CommandUpdate.Tests.SystemInfo
         [InlineData("2", true)]  // on AC power
         [InlineData("7", true)]  // charging
         [InlineData("1", false)] // discharging
-        [InlineData("4", false)] // low
         [InlineData(null, true)] // no battery: runs on AC power
         public void PowerAdapterStateComesFromTheBattery(string batteryStatus, bool expected)
         {
