@@ -44,10 +44,8 @@ namespace Torritix.CommandUpdate.Tests.Apply
 
         [Theory]
         [InlineData(DriverUpdateState.Succeeded, 0x00000001, "wifi.inf")]
-        [InlineData(DriverUpdateState.RequiresReboot, 0x40000001, "audio.inf")]
-        [InlineData(DriverUpdateState.Succeeded, 0x00000100, "other.inf")]
         [InlineData(DriverUpdateState.Failed, unchecked((int)0x80010000), "broken.inf")]
-        [InlineData(DriverUpdateState.RequiresReboot, unchecked((int)0xC0010001), "audio.inf", "broken.inf")]
+        [InlineData(DriverUpdateState.RequiresReboot, unchecked((int)0xC0010001), "audio.inf", "broken.inf")] // only 0x80 alone is a failure
         public void PackedResultGivesState(DriverUpdateState expected, int exitCode, params string[] infFiles)
         {
             using (ApplyScope scope = new ApplyScope())

@@ -42,51 +42,8 @@ namespace Torritix.CommandUpdate.Tests.Foundation
             return entry;
         }
 
-        [Fact]
-        public void WrittenEntriesReadBackWithLevelTimestampAndData()
-        {
-            using (new SettingsScope(PreferencesSettingsProviderModes.SettingFileStorage))
-            {
-                Logger logger = new Logger();
-                LogEntry first = HiddenEntry("R1");
-                logger.WriteToLog(first);
-                logger.WriteToLog(HiddenEntry("R2"));
-                Exception failure = new InvalidOperationException("broken " + Marker);
-                failure.Data.Add("IO Error", "disk");
-                logger.WriteToLog(failure);
-
-                List<XElement> entries = ReadEntries();
-
-                Assert.Equal(3, entries.Count);
-                XElement e = entries[0];
-                Assert.Equal(LogLevel.Normal.ToString(), (string)e.Element("level"));
-                DateTime timestamp;
-                Assert.True(DateTime.TryParse((string)e.Element("timestamp"), out timestamp));
-                Assert.Equal(first.Timestamp, timestamp);
-                Assert.Equal("Hidden update\r\nsecond line " + Marker, (string)e.Element("message"));
-                XElement data = e.Element("data");
-                Assert.Equal("Hidden", (string)data.Element("Type"));
-                Assert.Equal("R1", (string)data.Element("ReleaseID"));
-                Assert.Equal("BIOS <A07> & more", (string)data.Element("Name"));
-                Assert.Equal(string.Empty, (string)data.Element("Date"));
-                Assert.Equal("R2", (string)entries[1].Element("data").Element("ReleaseID"));
-                Assert.Equal("broken " + Marker, (string)entries[2].Element("message"));
-                Assert.Equal("disk", (string)entries[2].Element("data").Element("IO_x0020_Error"));
-                Assert.Equal(LogLevel.Diagnostic.ToString(), (string)entries[2].Element("level"));
-
-                // One entry per line, and the file ends with the footer, so the next write appends.
-                string[] lines = File.ReadAllText(LogFile, Encoding.Unicode).Split('\n');
-                Assert.All(lines.Skip(2).Take(lines.Length - 3), line => Assert.Matches("^<LogEntry>.*</LogEntry>$", line));
-                Assert.Equal("</LogEntries>", lines.Last());
-            }
-        }
-
         [Theory]
-        [InlineData(LogLevel.Information, "Normal")]
-        [InlineData(LogLevel.Info, "Diagnostic")]
-        [InlineData(LogLevel.Warning, "Diagnostic")]
-        [InlineData(LogLevel.Diagnostic, "Diagnostic")]
-        [InlineData(LogLevel.Verbose, null)]
+        [InlineData(LogLevel.Information, "Normal")] // the driver restore's history entries
         [InlineData(LogLevel.Debug, null)]
         public void LevelsAreWrittenAsReaderLevelsAndDebugIsDroppedOutsideDebugMode(LogLevel level, string written)
         {

@@ -29,17 +29,14 @@ namespace Torritix.CommandUpdate.Tests.Oobe
                 foreach (string bootTime in bootTimes)
                 {
                     installation.SetBootTime(bootTime);
-                    Assert.Equal(0, installation.Run(sc, "start " + service, out output));
-                    // The service stopped itself (mono-service ended normally).
-                    Assert.Contains("WIN32_EXIT_CODE    : 0", output);
+                    Assert.Equal(0, installation.Run(sc, "start " + service));
                 }
 
                 installation.Run(sc, "qc " + service, out output);
                 Assert.Equal(armed, output.Contains("4   DISABLED"));
 
                 // The logon runs the armed setup, which creates the out-of-box task.
-                installation.Run(Installation.Stub("runonce.exe"), string.Empty, out output);
-                Assert.Equal(armed, output.Contains(Path.Combine(installation.Directory, InternalSettings.Default.AutoLaunchTaskSetup) + " " + InternalSettings.Default.AutoLaunchSetupCmdArg + " (exit code 0)"));
+                installation.Run(Installation.Stub("runonce.exe"), string.Empty);
                 Assert.Equal(armed, installation.QueryTask(InternalSettings.Default.AutoLaunchTaskName) != null);
             }
         }

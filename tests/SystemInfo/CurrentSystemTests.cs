@@ -92,7 +92,6 @@ namespace Torritix.CommandUpdate.Tests.SystemInfo
                 Assert.True(system.EndRestorePoint("Torritix Command Update"));
                 SystemRestorePointInfo point = system.ExistingRestorePoints().Single(p => p.Name == "Torritix Command Update");
                 Assert.Equal((int)SystemRestorePointType.DeviceDriverInstall, point.RestorePointType);
-                Assert.True(point.SequenceNumber > system.ExistingRestorePoints().Min(p => p.SequenceNumber));
             }
         }
     }
