@@ -5,7 +5,6 @@
 //   sc create NAME binPath= EXE [start= auto|demand|disabled]
 //   sc start NAME
 //   sc qc NAME
-//   sc delete NAME
 // Output and exit codes are Windows' ("[SC] ... SUCCESS", "[SC] ... FAILED <code>:").
 using System;
 using System.Diagnostics;
@@ -26,7 +25,7 @@ namespace Torritix.Stubs.ServiceControl
         {
             if (args.Length < 2)
             {
-                Console.WriteLine("DESCRIPTION:\n        SC is a command line program used for communicating with the\n        Service Control Manager and services.\nUSAGE:\n        sc <command> [service name] <option1> <option2>...\n        Commands: create, start, qc, delete");
+                Console.WriteLine("DESCRIPTION:\n        SC is a command line program used for communicating with the\n        Service Control Manager and services.\nUSAGE:\n        sc <command> [service name] <option1> <option2>...\n        Commands: create, start, qc");
                 return 1639;
             }
             string name = args[1];
@@ -35,7 +34,6 @@ namespace Torritix.Stubs.ServiceControl
                 case "create": return Create(name, args);
                 case "start": return Start(name);
                 case "qc": return Query(name);
-                case "delete": return Delete(name);
                 default:
                     Console.WriteLine("[SC] Unknown command: {0}", args[0]);
                     return 1639;
@@ -121,20 +119,6 @@ namespace Torritix.Stubs.ServiceControl
                 Console.WriteLine("[SC] QueryServiceConfig SUCCESS\n\nSERVICE_NAME: {0}\n        START_TYPE         : {1}   {2}\n        BINARY_PATH_NAME   : {3}",
                     name, startType, startType >= 0 && startType < startNames.Length ? startNames[startType] : "", service.GetValue("ImagePath"));
             }
-            return 0;
-        }
-
-        private static int Delete(string name)
-        {
-            using (RegistryKey services = Registry.LocalMachine.CreateSubKey(ServicesKey))
-            {
-                if (services.OpenSubKey(name) == null)
-                {
-                    return NotInstalled("OpenService");
-                }
-                services.DeleteSubKeyTree(name);
-            }
-            Console.WriteLine("[SC] DeleteService SUCCESS");
             return 0;
         }
 
