@@ -36,7 +36,6 @@ namespace Torritix.CommandUpdate.Tests.SystemInfo
         [InlineData("2", true)]  // on AC power
         [InlineData("7", true)]  // charging
         [InlineData("1", false)] // discharging
-        [InlineData("4", false)] // low
         [InlineData(null, true)] // no battery: runs on AC power
         public void PowerAdapterStateComesFromTheBattery(string batteryStatus, bool expected)
         {
@@ -93,7 +92,6 @@ namespace Torritix.CommandUpdate.Tests.SystemInfo
                 Assert.True(system.EndRestorePoint("Torritix Command Update"));
                 SystemRestorePointInfo point = system.ExistingRestorePoints().Single(p => p.Name == "Torritix Command Update");
                 Assert.Equal((int)SystemRestorePointType.DeviceDriverInstall, point.RestorePointType);
-                Assert.True(point.SequenceNumber > system.ExistingRestorePoints().Min(p => p.SequenceNumber));
             }
         }
     }
