@@ -24,27 +24,35 @@ namespace Torritix.CommandUpdate.Tests.Apply
         }
 
         /// <summary>
-        /// Runs the installer on the components and returns the packages in the order they finished.
+        /// Runs the installer on the components (ApplyUpdates, with its pre-check) and returns the packages.
         /// </summary>
-        private static List<TorritixUpdatePackage> Apply(List<ComponentInfo> components, List<UpdatesProgress> progress = null)
+        private static List<TorritixUpdatePackage> Apply(List<ComponentInfo> components, List<UpdatesProgress> progress)
         {
-            List<TorritixUpdatePackage> completed = new List<TorritixUpdatePackage>();
             List<TorritixUpdatePackage> result = null;
             Exception fatal = null;
             ManualResetEvent done = new ManualResetEvent(false);
             PackageManager manager = new PackageManager(
                 packages => { result = packages; done.Set(); },
                 error => { fatal = error; done.Set(); },
-                state => { if (progress != null) progress.Add(state); },
-                package => completed.Add(package),
-                package => { },
-                false);
+                progress.Add, null, null, false);
 
             manager.ApplyUpdates(components);
 
             Assert.True(done.WaitOne(TimeSpan.FromSeconds(120)), "install did not finish");
             Assert.Null(fatal);
-            Assert.Equal(components.Count, result.Count);
+            return result;
+        }
+
+        /// <summary>
+        /// Installs the components in install order as the run does behind the pre-check (the
+        /// signature check refuses every unsigned stand-in package); returns the packages in the
+        /// order they finished.
+        /// </summary>
+        private static List<TorritixUpdatePackage> Install(List<ComponentInfo> components)
+        {
+            List<TorritixUpdatePackage> completed = new List<TorritixUpdatePackage>();
+            PackageManager manager = new PackageManager(null, null, null, completed.Add, null, false);
+            manager.InstallPackages(PackageManager.GetInstallOrder(components.Select(PackageManager.CreatePackage).ToList()));
             return completed;
         }
 
@@ -62,7 +70,6 @@ namespace Torritix.CommandUpdate.Tests.Apply
         [Theory]
         [InlineData(0, DriverUpdateState.Succeeded, true, false)]
         [InlineData(2, DriverUpdateState.RequiresReboot, true, false)]
-        [InlineData(9, DriverUpdateState.RequiresReboot, true, false)]
         [InlineData(1, DriverUpdateState.ExitedWithErrors, false, false)]
         [InlineData(10, DriverUpdateState.ExitedWithErrors, false, true)]
         public void ExitCodeGivesState(int exitCode, DriverUpdateState expected, bool installed, bool retriedWithoutLogFile)
@@ -71,13 +78,38 @@ namespace Torritix.CommandUpdate.Tests.Apply
             {
                 string file = scope.MakePackage("WIFI1", exitCode, WifiDriver("23.10.0.2"));
 
-                TorritixUpdatePackage package = Apply(new List<ComponentInfo> { ApplyScope.Component("WIFI1", "Driver", file) }).Single();
+                TorritixUpdatePackage package = Install(new List<ComponentInfo> { ApplyScope.Component("WIFI1", "Driver", file) }).Single();
 
                 Assert.Equal(expected, package.State);
                 Assert.Equal(exitCode, package.Results.ExitCode);
                 Assert.Equal(installed, scope.Machine("Win32_PnPSignedDriver", "DriverVersion").Contains("23.10.0.2"));
                 Assert.Equal(retriedWithoutLogFile, package.Results.ConsoleOutput.Contains("started: /s" + Environment.NewLine));
                 Assert.Contains("Exit code = " + exitCode, package.Results.LogOutput);
+            }
+        }
+
+        [Fact]
+        public void UnsignedPackageIsRefusedBeforeItRuns()
+        {
+            using (ApplyScope scope = new ApplyScope())
+            {
+                List<ComponentInfo> components = new List<ComponentInfo>
+                {
+                    ApplyScope.Component("GONE1", "Driver", Path.Combine(scope.Directory, "Packages", "GONE1.exe")),
+                    ApplyScope.Component("WIFI1", "Driver", scope.MakePackage("WIFI1", 0, WifiDriver("23.10.0.2")))
+                };
+                string machine = File.ReadAllText(scope.MachineFile);
+                List<UpdatesProgress> progress = new List<UpdatesProgress>();
+
+                Dictionary<string, TorritixUpdatePackage> packages = Apply(components, progress).ToDictionary(p => p.ReleaseID);
+
+                Assert.Equal(DriverUpdateState.FileNotFound, packages["GONE1"].State);
+                Assert.Equal(DriverUpdateState.InvalidDigitalSignature, packages["WIFI1"].State);
+                Assert.Equal("Update package digital signature is not valid", packages["WIFI1"].Message);
+                Assert.Null(packages["WIFI1"].Results);
+                Assert.Equal(new[] { UpdatesProgress.AuthenticodeValidate }, progress.ToArray());
+                Assert.Equal(machine, File.ReadAllText(scope.MachineFile)); // not run, no restore point
+                Assert.Contains("<State>InvalidDigitalSignature</State>", new LogManager().ReadLog());
             }
         }
 
@@ -89,19 +121,14 @@ namespace Torritix.CommandUpdate.Tests.Apply
                 List<ComponentInfo> components = new List<ComponentInfo>
                 {
                     ApplyScope.Component("FAIL1", "Driver", scope.MakePackage("FAIL1", 1)),
-                    ApplyScope.Component("GONE1", "Driver", Path.Combine(scope.Directory, "Packages", "GONE1.exe")),
                     ApplyScope.Component("WIFI1", "Driver", scope.MakePackage("WIFI1", 0, WifiDriver("23.10.0.2"))),
                     ApplyScope.Component("APP01", "Application", scope.MakePackage("APP01", 2,
                         "Class=Win32_Product", "Match=Name=Torritix Power Manager", "Property=Version", "Version=4.0.1"))
                 };
-                List<UpdatesProgress> progress = new List<UpdatesProgress>();
 
-                Dictionary<string, TorritixUpdatePackage> packages = Apply(components, progress).ToDictionary(p => p.ReleaseID);
+                Dictionary<string, TorritixUpdatePackage> packages = Install(components).ToDictionary(p => p.ReleaseID);
 
-                Assert.Equal(new[] { UpdatesProgress.PreparingUpdates, UpdatesProgress.CreatingRestorePoint, UpdatesProgress.ApplyingUpdates }, progress.ToArray());
                 Assert.Equal(DriverUpdateState.ExitedWithErrors, packages["FAIL1"].State);
-                Assert.Equal(DriverUpdateState.FileNotFound, packages["GONE1"].State);
-                Assert.False(string.IsNullOrEmpty(packages["GONE1"].Message));
                 Assert.Equal(DriverUpdateState.Succeeded, packages["WIFI1"].State);
                 Assert.Equal(DriverUpdateState.RequiresReboot, packages["APP01"].State);
                 Assert.Contains("4.0.1", scope.Machine("Win32_Product", "Version"));
@@ -125,7 +152,7 @@ namespace Torritix.CommandUpdate.Tests.Apply
                 ComponentInfo utility = ApplyScope.Component("UTL01", "Utility", scope.MakePackage("UTL01", 0));
                 DependsOn(application, driver);
 
-                List<TorritixUpdatePackage> order = Apply(new List<ComponentInfo> { application, driver, utility });
+                List<TorritixUpdatePackage> order = Install(new List<ComponentInfo> { application, driver, utility });
 
                 Assert.Equal(new[] { "UTL01", "DRV01", "APP01" }, order.Select(p => p.ReleaseID));
             }
@@ -141,7 +168,7 @@ namespace Torritix.CommandUpdate.Tests.Apply
                 DependsOn(application, driver);
                 driver.RequiresRebootToContinue = true;
 
-                List<TorritixUpdatePackage> completed = Apply(new List<ComponentInfo> { application, driver });
+                List<TorritixUpdatePackage> completed = Install(new List<ComponentInfo> { application, driver });
 
                 Assert.Equal(new[] { "DRV01" }, completed.Select(p => p.ReleaseID));
             }

@@ -29,53 +29,45 @@ namespace Torritix.CommandUpdate.Tests.Cli
         }
 
         [Fact]
-        public void DefaultRun_InstallsTheApplicableUpdates_AndASecondRunFindsNothing()
+        public void DefaultRun_RefusesEachUnsignedPackage_AndLeavesTheMachineAsItWas()
         {
             using (var machine = new CliMachine(_repository))
             {
                 WritePolicy(machine, "FilterDeviceCategory_Audio", "False");
+                string original = File.ReadAllText(machine.MachineFile);
 
                 var first = machine.Run("/log", "logs", "/catalog", "TorritixClientCatalog.cab", "/policy", "policy.xml", "/reboot");
 
                 Assert.Equal((int)ReturnCodes.Normal, first.ExitCode);
                 Assert.Contains("3 updates were selected.", first.Output);
-                Assert.Contains("Updates: 3 of 3 successful", first.Output);
-                Assert.Equal("31.0.101.4502", machine.DriverVersion(Graphics));
-                Assert.Equal("6.0.9225.1", machine.DriverVersion(Audio)); // left out by the policy's filter
-                Assert.Equal("1.6.0", machine.MachineValue("Win32_BIOS", null, null, "SMBIOSBIOSVersion"));
-                Assert.Equal("4.1.0", machine.MachineValue("Win32_Product", "IdentifyingNumber", PowerManager, "Version"));
-                Assert.Null(XDocument.Load(machine.MachineFile).Root.Element("Reboot")); // no update asked for one
+                Assert.Contains("Validating digital signatures...", first.Output);
+                Assert.Contains("Update package digital signature is not valid - VID42: Intel Iris Xe Graphics Driver", first.Output);
+                Assert.Contains("Updates: 0 of 3 successful", first.Output);
+                Assert.Equal(original, File.ReadAllText(machine.MachineFile)); // no package ran, no reboot asked for
                 Assert.True(File.Exists(machine.FullPath(Path.Combine("logs", CliMachine.LogFileName))));
 
-                // The policy held for that run only: the audio update is installed now.
-                var second = machine.Run("/silent");
+                Assert.Equal(string.Empty, machine.Run("/silent").Output.Trim());
 
-                Assert.Equal((int)ReturnCodes.Normal, second.ExitCode);
-                Assert.Equal(string.Empty, second.Output.Trim());
-                Assert.Equal("6.0.9500.1", machine.DriverVersion(Audio));
-
-                var third = machine.Run();
-
-                Assert.Equal((int)ReturnCodes.Normal, third.ExitCode);
-                Assert.Contains("No updates are available.", third.Output);
+                // The policy held for that run only: the audio update is selected now.
+                Assert.Contains("4 updates were selected.", machine.Run().Output);
             }
         }
 
         [Fact]
-        public void ForceUpdate_InstallsOnlyThatRelease_AndRefusesAnInvalidId()
+        public void ForceUpdate_TakesOnlyThatRelease_AndRefusesAnInvalidId()
         {
             using (var machine = new CliMachine(_repository))
             {
                 var invalid = machine.Run("/forceUpdate", "VID-42");
                 Assert.Contains("Invalid release ID.", invalid.Output);
-                Assert.Equal("30.0.101.1191", machine.DriverVersion(Graphics));
 
                 var forced = machine.Run("/forceUpdate", "VID42");
 
                 Assert.Equal((int)ReturnCodes.Normal, forced.ExitCode);
-                Assert.Contains("Updates: 1 of 1 successful", forced.Output);
-                Assert.Equal("31.0.101.4502", machine.DriverVersion(Graphics));
-                Assert.Equal("6.0.9225.1", machine.DriverVersion(Audio));
+                Assert.Contains("1 update selected.", forced.Output);
+                Assert.Contains("Update package digital signature is not valid - VID42: Intel Iris Xe Graphics Driver", forced.Output);
+                Assert.Contains("Updates: 0 of 1 successful", forced.Output);
+                Assert.Equal("30.0.101.1191", machine.DriverVersion(Graphics));
                 Assert.Contains("The specified update was not found", machine.Run("/forceUpdate", "NOSUCH1").Output);
             }
         }

@@ -95,42 +95,7 @@ namespace Torritix.CommandUpdate.Apply
 
                 if (installable.Count > 0 && !_cancelRequested)
                 {
-                    ReportProgress(UpdatesProgress.CreatingRestorePoint);
-                    CurrentSystem system = new CurrentSystem();
-                    bool restorePoint = InstallerRun.StartRestorePoint(system);
-
-                    ReportProgress(UpdatesProgress.ApplyingUpdates);
-                    // Packages that wait on a prerequisite which must reboot first are left
-                    // Pending; the run after the reboot installs them.
-                    HashSet<string> waitForReboot = new HashSet<string>();
-                    foreach (TorritixUpdatePackage package in installable)
-                    {
-                        if (_cancelRequested)
-                        {
-                            logger.WriteToLog("Install cancelled", LogLevel.Diagnostic);
-                            break;
-                        }
-                        if (GetPrerequisites(package).Any(waitForReboot.Contains))
-                        {
-                            waitForReboot.Add(package.ReleaseID);
-                            continue;
-                        }
-
-                        ChangeState(package, DriverUpdateState.Running);
-                        Install(package);
-                        ChangeState(package, package.State);
-                        PackageCompleted(package);
-
-                        if (package.RequiresRebootToContinue && package.IsResultSuccess)
-                        {
-                            waitForReboot.Add(package.ReleaseID);
-                        }
-                    }
-
-                    if (restorePoint)
-                    {
-                        system.EndRestorePoint(UserSettings.Default.SystemRestorePointName);
-                    }
+                    InstallPackages(installable);
                 }
             }
             catch (Exception exception)
@@ -151,7 +116,52 @@ namespace Torritix.CommandUpdate.Apply
             logger.WriteToLog("Exit function", LogLevel.Debug);
         }
 
-        private TorritixUpdatePackage CreatePackage(ComponentInfo component)
+        /// <summary>
+        /// Installs the packages that passed the pre-check, in order, within one system restore
+        /// point.
+        /// </summary>
+        internal void InstallPackages(List<TorritixUpdatePackage> installable)
+        {
+            Logger logger = new Logger();
+            ReportProgress(UpdatesProgress.CreatingRestorePoint);
+            CurrentSystem system = new CurrentSystem();
+            bool restorePoint = InstallerRun.StartRestorePoint(system);
+
+            ReportProgress(UpdatesProgress.ApplyingUpdates);
+            // Packages that wait on a prerequisite which must reboot first are left
+            // Pending; the run after the reboot installs them.
+            HashSet<string> waitForReboot = new HashSet<string>();
+            foreach (TorritixUpdatePackage package in installable)
+            {
+                if (_cancelRequested)
+                {
+                    logger.WriteToLog("Install cancelled", LogLevel.Diagnostic);
+                    break;
+                }
+                if (GetPrerequisites(package).Any(waitForReboot.Contains))
+                {
+                    waitForReboot.Add(package.ReleaseID);
+                    continue;
+                }
+
+                ChangeState(package, DriverUpdateState.Running);
+                Install(package);
+                ChangeState(package, package.State);
+                PackageCompleted(package);
+
+                if (package.RequiresRebootToContinue && package.IsResultSuccess)
+                {
+                    waitForReboot.Add(package.ReleaseID);
+                }
+            }
+
+            if (restorePoint)
+            {
+                system.EndRestorePoint(UserSettings.Default.SystemRestorePointName);
+            }
+        }
+
+        internal static TorritixUpdatePackage CreatePackage(ComponentInfo component)
         {
             return new TorritixUpdatePackage()
             {
@@ -225,6 +235,11 @@ namespace Torritix.CommandUpdate.Apply
             {
                 package.State = DriverUpdateState.FileNotFound;
                 package.Message = "Update package file not found";
+            }
+            else if (!new Secure(true).Verify(package.FilePath))
+            {
+                package.State = DriverUpdateState.InvalidDigitalSignature;
+                package.Message = "Update package digital signature is not valid";
             }
             else if (!string.IsNullOrEmpty(package.MD5Checksum) &&
                      !string.Equals(GetMD5(package.FilePath), package.MD5Checksum, StringComparison.OrdinalIgnoreCase))

@@ -59,6 +59,88 @@ namespace Torritix.CommandUpdate.Utilities
     }
     #endregion
 
+    #region WinTrustData
+    /// <summary>
+    /// Defines what WinVerifyTrust verifies and how: one file, no UI, no revocation check.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    internal class WinTrustData
+    {
+        /// <summary>
+        /// The sequential Unicode layout mirrors the native WINTRUST_DATA structure, so field order
+        /// and types must not change.
+        /// </summary>
+        uint StructSize = (uint)Marshal.SizeOf(typeof(WinTrustData));
+        IntPtr PolicyCallbackData = IntPtr.Zero;
+        IntPtr SIPClientData = IntPtr.Zero;
+        CertTrustDataUIChoice UIChoice = CertTrustDataUIChoice.None;
+        CertTrustDataRevocationChecks RevocationChecks = CertTrustDataRevocationChecks.None;
+        CertTrustDataChoice UnionChoice = CertTrustDataChoice.File;
+
+        /// <summary>
+        /// The WinTrustFileInfo marshalled into unmanaged memory, freed by the finalizer.
+        /// </summary>
+        IntPtr FileInfoPtr;
+        CertTrustDataStateAction StateAction = CertTrustDataStateAction.Ignore;
+        IntPtr StateData = IntPtr.Zero;
+        String URLReference = null;
+        CertTrustDataProvFlags ProvFlags = CertTrustDataProvFlags.RevocationCheckNone;
+        CertTrustDataUIContext UIContext = CertTrustDataUIContext.Execute;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="WinTrustData"/> class.
+        /// </summary>
+        /// <param name="_fileInfo">The file to verify.</param>
+        public WinTrustData(WinTrustFileInfo _fileInfo)
+        {
+            FileInfoPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+            Marshal.StructureToPtr(_fileInfo, FileInfoPtr, false);
+        }
+
+        /// <summary>
+        /// Finalizes an instance of the <see cref="WinTrustData"/> class.
+        /// </summary>
+        ~WinTrustData()
+        {
+            Marshal.FreeCoTaskMem(FileInfoPtr);
+        }
+    }
+    #endregion
+
+    #region WinTrust
+    /// <summary>
+    /// Windows' trust API (wintrust.dll).
+    /// </summary>
+    internal static class WinTrust
+    {
+        /// <summary>
+        /// No window: WinVerifyTrust shows no UI.
+        /// </summary>
+        private static readonly IntPtr NoWindow = new IntPtr(-1);
+
+        /// <summary>
+        /// WINTRUST_ACTION_GENERIC_VERIFY_V2: verifies a file's Authenticode signature.
+        /// </summary>
+        private static readonly Guid AuthenticodeVerify = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [DllImport("wintrust.dll", ExactSpelling = true, SetLastError = false, CharSet = CharSet.Unicode)]
+        private static extern WinVerifyTrustResult WinVerifyTrust([In] IntPtr hwnd, [In] [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, [In] WinTrustData pWVTData);
+
+        /// <summary>
+        /// Verifies the Authenticode signature of the file: that it is signed, that the signature
+        /// matches the file's content and that its chain ends at a trusted root.
+        /// </summary>
+        public static WinVerifyTrustResult VerifyEmbeddedSignature(string filePath)
+        {
+            WinTrustFileInfo fileInfo = new WinTrustFileInfo(filePath);
+            WinTrustData data = new WinTrustData(fileInfo);
+            WinVerifyTrustResult result = WinVerifyTrust(NoWindow, AuthenticodeVerify, data);
+            GC.KeepAlive(fileInfo);
+            return result;
+        }
+    }
+    #endregion
+
     #region WinTrustDataUIChoice
     /// <summary>
     /// This enum determines what UI is shown
