@@ -104,6 +104,8 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Service {
 				ppservice.WaitForStatus(ServiceControllerStatus.Stopped);
 			} catch (Exception e) {
 				logger.WriteToLog(e);
+			} finally {
+				ppservice.Dispose();
 			}
 			logEntry = new LogEntry { Level = LogLevel.Info, Message = "Exit function" };
 			logger.WriteToLog(logEntry);

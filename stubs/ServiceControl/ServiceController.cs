@@ -11,7 +11,7 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Service
     using System.ServiceProcess;
     using System.Threading;
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private const int SIGTERM = 15;
 
@@ -73,6 +73,13 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Service
             {
                 Thread.Sleep(250);
             }
+        }
+
+        /// <summary>
+        /// Holds no handle: a signal needs none.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         /// <summary>
