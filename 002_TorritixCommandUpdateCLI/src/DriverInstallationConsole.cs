@@ -205,7 +205,7 @@ namespace Torritix.CommandUpdate.CLI
 
                 //if no location setting is found in settings file or the advance settings is set to $DEFAULT$
                 //then retrieve the driver cab name from master cab file and download from public site
-                if (UserSettings.Default.DriverCabPath.ToUpper() == InternalSettings.Default.TorritixSymbol ||string.IsNullOrEmpty(UserSettings.Default.DriverCabPath))
+                if (string.IsNullOrEmpty(UserSettings.Default.DriverCabPath) || UserSettings.Default.DriverCabPath.ToUpper() == InternalSettings.Default.TorritixSymbol)
                 {
                     RetrieveSystemDriverCab();
                 }
@@ -251,7 +251,7 @@ namespace Torritix.CommandUpdate.CLI
             ex.Data.Add("Error", "CLI-DIC4");
             Program.Log.WriteToLog(ex);
             Program.DisplayMessage("Error: Advance driver restore aborted.  (Retrieve system driver library failed)");
-            // ReturnCode is not set here, so the process exits with whatever code it already had.
+            Program.ReturnCode = ReturnCodes.FatalError;
             IsRunning = false;
         }
 

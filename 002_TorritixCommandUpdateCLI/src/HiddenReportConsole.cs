@@ -106,6 +106,7 @@ namespace Torritix.CommandUpdate.CLI
             ex.Data.Add("Error", "CLI-HRC2");
             Program.Log.WriteToLog(ex);
             Program.DisplayMessage("Error: Check for hidden updates ended.  (Retrieving hidden updates failed)", true, true);
+            Program.ReturnCode = ReturnCodes.FatalError;
             IsRunning = false;
         }
 

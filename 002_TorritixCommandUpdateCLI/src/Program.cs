@@ -1200,9 +1200,10 @@ namespace Torritix.CommandUpdate.CLI
         }
 
         /// <summary>
-        /// Returns false when import or policy is missing, or when the import throws. Setup maps
-        /// the result to the exit code. After the file is imported, silent mode and log path are
-        /// evaluated again so the command-line switches are checked against the imported settings.
+        /// Returns false when import or policy is missing, when the policy file does not exist, or
+        /// when the import throws. Setup maps the result to the exit code. After the file is
+        /// imported, silent mode and log path are evaluated again so the command-line switches are
+        /// checked against the imported settings.
         /// </summary>
         private static bool EvaluatePolicyImport()
         {
@@ -1240,7 +1241,6 @@ namespace Torritix.CommandUpdate.CLI
             else
             {
                 DisplayMessage(string.Format("Policy file at specifed path ({0}) not found, action aborted.", policyPath));
-                wasPolicyImported = true;
             }
             return wasPolicyImported;
         }

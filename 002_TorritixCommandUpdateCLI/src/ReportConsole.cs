@@ -249,6 +249,7 @@ namespace Torritix.CommandUpdate.CLI
             else
             {
                 Program.DisplayMessage("Error: Check for updates ended.  (System Scan failed)");
+                Program.ReturnCode = ReturnCodes.FatalError;
                 this.IsRunning = false;
             }
         }
@@ -508,9 +509,9 @@ namespace Torritix.CommandUpdate.CLI
 
                 // Create the folder if it does not already exist.
                 string folderPath = Path.GetDirectoryName(UserSettings.Default.ReportPath);
-                // GetDirectoryName returns an empty string for a bare file name, and
-                // CreateDirectory throws on that; the exception is caught below as a report error.
-                if (!Directory.Exists(folderPath))
+                // GetDirectoryName returns an empty string for a bare file name, which names the
+                // current folder, so no folder is created for it.
+                if (!String.IsNullOrEmpty(folderPath) && !Directory.Exists(folderPath))
                 {
                     Directory.CreateDirectory(folderPath);
                 }
@@ -530,12 +531,14 @@ namespace Torritix.CommandUpdate.CLI
                 ioe.Data.Add("IO Error", "CLI-RC6");
                 Program.Log.WriteToLog(ioe);
                 Program.DisplayMessage(ReportConsole.ERROR_CREATING_REPORT);
+                Program.ReturnCode = ReturnCodes.FatalError;
             }
             catch (Exception exc)
             {
                 exc.Data.Add("Error", "CLI-RC5");
                 Program.Log.WriteToLog(exc);
                 Program.DisplayMessage(ReportConsole.ERROR_CREATING_REPORT);
+                Program.ReturnCode = ReturnCodes.FatalError;
             }
 
             // Reached after success and after a caught error alike, so Run always returns once the

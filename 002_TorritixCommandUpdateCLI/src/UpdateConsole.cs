@@ -169,8 +169,7 @@ namespace Torritix.CommandUpdate.CLI
 
     void Scan_Complete(ScanResults result)
     {
-      // A scan that did not exit, or exited with a nonzero code, ends the run without setting
-      // FatalError, so the return code stays whatever it was before.
+      // A scan that did not exit, or exited with a nonzero code, ends the run with FatalError.
       if (result.Exited && result.ExitCode == 0)
       {
         Program.DisplayMessage("Determining available updates...");
@@ -179,6 +178,7 @@ namespace Torritix.CommandUpdate.CLI
       else
       {
         Program.DisplayMessage("Error: Check for updates ended.  (System Scan failed)");
+        Program.ReturnCode = ReturnCodes.FatalError;
         IsRunning = false;
       }
     }
@@ -243,7 +243,7 @@ namespace Torritix.CommandUpdate.CLI
         if (!Program.ApiCommand.IsSystemPowerAdapterConnected())
         {
           // BIOS and firmware are dropped first when running on battery. The BitLocker check below
-          // then runs on what is left, so it never lists an update that was already skipped here.
+          // then runs only if nothing was skipped here, so it never lists an update twice.
           skippedupdates = updates.Where(update => update.UpdateType == ComponentUpdateType.BIOS || update.UpdateType == ComponentUpdateType.Firmware).ToList();
           if (skippedupdates.Count > 0)
           {
@@ -257,10 +257,10 @@ namespace Torritix.CommandUpdate.CLI
           }
         }
 
-        if (Program.ApiCommand.IsBitLockerEnabledWithTPM())
+        // Runs only when the power check skipped nothing: that check already took every BIOS and
+        // firmware update, and its list must stay for the empty-result message below.
+        if (skippedupdates.Count == 0 && Program.ApiCommand.IsBitLockerEnabledWithTPM())
         {
-          // This reassigns skippedupdates. If the power check skipped items and this one finds
-          // none, the count is 0 and the empty-result message says "No updates are available."
           skippedupdates = updates.Where(update => update.UpdateType == ComponentUpdateType.BIOS || update.UpdateType == ComponentUpdateType.Firmware).ToList();
           if (skippedupdates.Count > 0)
           {
@@ -525,7 +525,8 @@ namespace Torritix.CommandUpdate.CLI
                ((DriverUpdate) update).State == DriverUpdateState.RebootRequired)
       {
         string reboot = "No";
-        if (((DriverUpdate) update).State == DriverUpdateState.SuccessRebootRequired)
+        if (((DriverUpdate) update).State == DriverUpdateState.SuccessRebootRequired ||
+            ((DriverUpdate) update).State == DriverUpdateState.RebootRequired)
         {
           Program.ReturnCode = ReturnCodes.RebootRequired;
           UserSettings.Default.RequiredRebootPending = _lastSystemReboot.ToString();
@@ -581,9 +582,9 @@ namespace Torritix.CommandUpdate.CLI
     {
       var message = string.Format("Updates: {0} of {1} successful", _numSuccessfull, _numUpdates);
 
-      // Only RebootRequired is mentioned. A later update can overwrite it with
-      // RebootAndScanRequired, since the last update to finish sets the code.
-      if (Program.ReturnCode == ReturnCodes.RebootRequired)
+      // The last update to finish sets the code, so RebootAndScanRequired can stand in for an
+      // earlier RebootRequired; both need a reboot.
+      if (Program.ReturnCode == ReturnCodes.RebootRequired || Program.ReturnCode == ReturnCodes.RebootAndScanRequired)
       {
         message += " (Reboot Required)";
       }

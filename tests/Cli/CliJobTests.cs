@@ -178,6 +178,12 @@ namespace Torritix.CommandUpdate.Tests.Cli
                 var saved = File.ReadAllText(Path.Combine(machine.App, "Settings.xml"));
                 Assert.Matches("Name=\"IsAdvancedDriverRestoreEnabled\"[^>]*>False<", saved);
                 Assert.Contains("File not found", machine.Run("/driverRestore", "http://127.0.0.1/none.cab").Output);
+
+                // Without its driver-pack catalog the system's library cannot be determined.
+                File.Delete(machine.FullPath("DriverLibraryCatalog.xml"));
+                var noCatalog = machine.Run("/driverRestore");
+                Assert.Equal((int)ReturnCodes.FatalError, noCatalog.ExitCode);
+                Assert.Contains("(Retrieve system driver library failed)", noCatalog.Output);
             }
         }
 
@@ -261,7 +267,10 @@ namespace Torritix.CommandUpdate.Tests.Cli
                 Assert.Contains("Policy file policy.xml imported successfully.", import.Output);
                 machine.Run("/report", "report.xml");
                 Assert.Equal(new[] { "BIOS16", "PWR41", "VID42" }, Releases(XDocument.Load(machine.FullPath("report.xml"))));
-                Assert.Contains("not found, action aborted.", machine.Run("/import", "/policy", "none.xml").Output);
+
+                var missing = machine.Run("/import", "/policy", "none.xml");
+                Assert.Equal((int)ReturnCodes.Error, missing.ExitCode);
+                Assert.Contains("not found, action aborted.", missing.Output);
             }
         }
 
