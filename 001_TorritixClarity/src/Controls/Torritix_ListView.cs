@@ -173,12 +173,13 @@ namespace Torritix.Clarity.Controls
                             ColumnHerder.Column.Width = this.ColumnMinWidth;
                         }
 
-                        // Both checks read ActualWidth, so when both apply the second assignment
-                        // wins. For example, with width 30, ColumnMinWidth 40 and header MinWidth
-                        // 60, the column ends at 60.
+                        // Both checks read ActualWidth, which the first assignment does not change
+                        // before layout, so the second sets the larger limit. For example, with
+                        // width 30, ColumnMinWidth 40 and header MinWidth 60, the column ends at 60;
+                        // with header MinWidth 20 it ends at 40.
                         if (ColumnHerder.Column.ActualWidth < ColumnHerder.MinWidth)
                         {
-                            ColumnHerder.Column.Width = ColumnHerder.MinWidth;
+                            ColumnHerder.Column.Width = Math.Max(ColumnHerder.MinWidth, this.ColumnMinWidth);
                         }
                     }
                 }

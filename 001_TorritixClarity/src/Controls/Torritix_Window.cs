@@ -26,8 +26,9 @@ namespace Torritix.Clarity.Controls
             /// </summary>
             private static Dictionary<string, Stack<Torritix_Window>> __windowStacks = new Dictionary<string, Stack<Torritix_Window>>();
             /// <summary>
-            /// This is the first stack ever created. ShowDialog with no id falls back to it, and it
-            /// keeps that reference even after its key is removed from __windowStacks.
+            /// This is the first stack created while no default exists. ShowDialog with no id falls
+            /// back to it, and it keeps that reference even after its key is removed from
+            /// __windowStacks, until its last window leaves it.
             /// </summary>
             private static Stack<Torritix_Window> __defaultWindowStack = null;
             private Stack<Torritix_Window> _windowStack;
@@ -119,6 +120,29 @@ namespace Torritix.Clarity.Controls
         }
 
         /// <summary>
+        /// Takes this window off its stack, wherever it is on it, so that no later dialog is given
+        /// a closed window as owner. A default stack left empty is no longer the default, so the
+        /// next new stack becomes it.
+        /// </summary>
+        private void LeaveWindowStack()
+        {
+            if(_windowStack != null && _windowStack.Contains(this))
+            {
+                Torritix_Window[] others = _windowStack.Where(w => w != this).Reverse().ToArray();
+                _windowStack.Clear();
+                foreach(Torritix_Window window in others)
+                {
+                    _windowStack.Push(window);
+                }
+
+                if(_windowStack.Count == 0 && __defaultWindowStack == _windowStack)
+                {
+                    __defaultWindowStack = null;
+                }
+            }
+        }
+
+        /// <summary>
         /// This hides Window.Show, so it only runs when called through a Torritix_Window reference.
         /// A call through a base Window reference skips stack setup.
         /// </summary>
@@ -131,8 +155,8 @@ namespace Torritix.Clarity.Controls
 
         /// <summary>
         /// Closing a modeless window drops its whole keyed stack, including the entries of any
-        /// other windows on that id. Modal windows leave the stack alone, because ShowDialog pops
-        /// them itself.
+        /// other windows on that id. Modal windows leave the stack alone here. Every window, however
+        /// it is closed, leaves its stack in OnClosed.
         /// </summary>
         public new void Close()
         {
@@ -141,6 +165,12 @@ namespace Torritix.Clarity.Controls
                 __windowStacks.Remove(WindowStackId);
             }
             base.Close();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            LeaveWindowStack();
         }
 
         public new bool? ShowDialog()
@@ -158,10 +188,10 @@ namespace Torritix.Clarity.Controls
 
             if(string.IsNullOrEmpty(windowStackId) && __defaultWindowStack != null)
             {
-                // Peek throws InvalidOperationException if the stack is empty.
+                // The default stack is never empty: the window that empties it clears it.
                 owner = __defaultWindowStack.Peek();
             }
-            else if(__windowStacks.ContainsKey(windowStackId))
+            else if(windowStackId != null && __windowStacks.ContainsKey(windowStackId) && __windowStacks[windowStackId].Count > 0)
             {
                 owner = __windowStacks[windowStackId].Peek();
             }
@@ -200,17 +230,20 @@ namespace Torritix.Clarity.Controls
                 _windowStack.Push(this);
             }            
 
-            // This blocks until the dialog closes. If it throws, the shade stays down and the
-            // pushed entry is not popped.
-            bool? ret = base.ShowDialog();
-
-            if(owner != null)
+            // This blocks until the dialog closes. If it throws, the shade is still lifted and the
+            // dialog still leaves the stack (a closed dialog has left it in OnClosed already).
+            try
             {
-                owner.ShadeUp();
-                _windowStack.Pop();
+                return base.ShowDialog();
             }
-
-            return ret;
+            finally
+            {
+                if(owner != null)
+                {
+                    owner.ShadeUp();
+                    LeaveWindowStack();
+                }
+            }
         }
 
         ///<summary>
