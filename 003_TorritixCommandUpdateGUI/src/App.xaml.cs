@@ -267,8 +267,16 @@ namespace Torritix.CommandUpdate.GUI
             try
             {
                 // A zero timeout tests ownership without blocking. The result must be known before
-                // the splash check below, so a second copy shows no splash.
-                _is1stInstance = _1stInstanceMutex.WaitOne(0, false);
+                // the splash check below, so a second copy shows no splash. A mutex left by an
+                // instance that ended without releasing it is acquired all the same.
+                try
+                {
+                    _is1stInstance = _1stInstanceMutex.WaitOne(0, false);
+                }
+                catch (AbandonedMutexException)
+                {
+                    _is1stInstance = true;
+                }
 
                 ParseCommandLine(e.Args);
 
@@ -547,16 +555,16 @@ namespace Torritix.CommandUpdate.GUI
 
                 if (MatchOption(arg, App.REGEX_OOBE))
                 {
-                    CmdLineOptions.Add(OPTION_OOBE, String.Empty);
+                    CmdLineOptions[OPTION_OOBE] = String.Empty;
                 }
 
                 if (MatchOption(arg, App.REGEX_AUTOMATION))
                 {
-                    CmdLineOptions.Add(OPTION_AUTOMATION, String.Empty);
+                    CmdLineOptions[OPTION_AUTOMATION] = String.Empty;
                 }
                 if (MatchOption(arg, App.REGEX_CHAINED_UPDATE))
                 {
-                    CmdLineOptions.Add(OPTION_CHAINED_UPDATE, String.Empty);
+                    CmdLineOptions[OPTION_CHAINED_UPDATE] = String.Empty;
                 }
             }
 
@@ -658,7 +666,7 @@ namespace Torritix.CommandUpdate.GUI
                     break;
             }
 
-            Torritix_MessageBox.Show(caption, text, MessageBoxButton.OK, MessageBoxImage.Warning);
+            Torritix_MessageBox.Show(caption, text, MessageBoxButton.OK, msgBoxType);
         }
 
         /// <summary>

@@ -68,10 +68,13 @@ namespace Torritix.CommandUpdate.GUI
 
             autoCloseTimer.Tick += (param, e) =>
             {
-                // Stopping first makes Close run only once.
+                // Stopping first makes Close run only once. The handler learns of the close as
+                // when the user closes the alert.
                 autoCloseTimer.Stop();
-                this.Close();
+                DoClose();
             };
+            // An alert the user closed first has told its handler already.
+            this.Closed += (param, e) => autoCloseTimer.Stop();
 
             autoCloseTimer.Start();
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Windows;
 using System.Windows.Data;
 using System.Globalization;
 
@@ -28,8 +29,9 @@ namespace Torritix.CommandUpdate.GUI.Converters
                 // try to parse in the current format: HH:MM
                 string time = (string)value;
                 // The exact short time pattern of the binding culture is tried first. The lenient
-                // parse below runs only when that fails and the text is not empty. Null input
-                // throws on Trim and returns MinValue.
+                // parse below runs only when that fails and the text is not empty. Text that
+                // neither parse reads (null input throws on Trim) returns UnsetValue, so the
+                // binding marks the entry invalid and leaves the source as it was.
                 if (!DateTime.TryParseExact(time.Trim(), culture.DateTimeFormat.ShortTimePattern, culture, DateTimeStyles.None, out result) && !String.IsNullOrEmpty(time))
                 {
                     int x = 0;
@@ -75,10 +77,10 @@ namespace Torritix.CommandUpdate.GUI.Converters
                             y = Int32.Parse(splitTime[1]);
                         }
                     }
-                    // PM adds 12 to the hour, so "3:20 PM" becomes 15:20.
+                    // PM adds 12 to the hour, so "3:20 PM" becomes 15:20; "12:20 PM" stays 12:20.
                     if(pm)
                     {
-                        result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, x + 12,y, 0, 0, DateTimeKind.Local);
+                        result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, x % 12 + 12,y, 0, 0, DateTimeKind.Local);
                     }
                     else
                     {
@@ -90,11 +92,11 @@ namespace Torritix.CommandUpdate.GUI.Converters
                 int min = result.Minute;
                 // Minutes are rounded to the nearest quarter hour: 0-7 to :00, 8-22 to :15, 23-37
                 // to :30, 38-52 to :45, and 53 or more to the next hour. So 10:52 gives 10:45 and
-                // 10:53 gives 11:00.
+                // 10:53 gives 11:00 (23:53 gives 0:00 of the next day).
                 if (min < 8)
                 {
                     // Every branch rebuilds the time on today's local date, whatever date was
-                    // parsed.
+                    // parsed; only the last can roll over to the next day.
                     result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, result.Hour, 0, 0, 0, DateTimeKind.Local);
                 }
                 else if (min < 23)
@@ -111,10 +113,13 @@ namespace Torritix.CommandUpdate.GUI.Converters
                 }
                 else
                 {
-                    result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, result.Hour + 1, 0, 0, 0, DateTimeKind.Local);
+                    result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, result.Hour, 0, 0, 0, DateTimeKind.Local).AddHours(1);
                 }        
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                return DependencyProperty.UnsetValue;
+            }
 
             return result;
         }
