@@ -45,7 +45,7 @@ namespace Torritix.CommandUpdate.Tests.Apply
         [Theory]
         [InlineData(DriverUpdateState.Succeeded, 0x00000001, "wifi.inf")]
         [InlineData(DriverUpdateState.Failed, unchecked((int)0x80010000), "broken.inf")]
-        [InlineData(DriverUpdateState.RequiresReboot, unchecked((int)0xC0010001), "audio.inf", "broken.inf")] // only 0x80 alone is a failure
+        [InlineData(DriverUpdateState.Failed, unchecked((int)0xC0010001), "audio.inf", "broken.inf")] // failed, with a restart required
         public void PackedResultGivesState(DriverUpdateState expected, int exitCode, params string[] infFiles)
         {
             using (ApplyScope scope = new ApplyScope())

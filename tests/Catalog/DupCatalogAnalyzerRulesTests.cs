@@ -129,6 +129,7 @@ namespace Torritix.CommandUpdate.Tests.Catalog
             List<ComponentInfo> updates = analyzer.GetDependencyInformation(analyzer.GetSystemUpdates());
 
             Assert.Equal(order, analyzer.DetermineUpdatesToInstall(updates).Select(u => u.ReleaseID));
+            Assert.Equal(order, analyzer.DetermineUpdatesToInstall(updates).Select(u => u.ReleaseID)); // asked again
         }
     }
 }

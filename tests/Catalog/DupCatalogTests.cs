@@ -77,12 +77,22 @@ namespace Torritix.CommandUpdate.Tests.Catalog
                 InternalSettings.Default.IsvCatalog = TestFiles.CopyData("IsvCatalog.xml", isvFolder);
                 DupCatalog.ClearCache();
 
-                var components = DupCatalog.LoadFirstAvailableUpdateCatalog().GetComponents();
+                DupCatalog catalog = DupCatalog.LoadFirstAvailableUpdateCatalog();
+                var components = catalog.GetComponents();
 
                 Assert.Equal(expected, components.Select(c => c.ReleaseID));
                 Assert.All(components, c => Assert.StartsWith(c.ReleaseID == "VID42" ? isvFolder : pdkFolder, c.FilePath));
                 Assert.All(components, c => Assert.True(File.Exists(c.FilePath), c.FilePath));
                 Assert.Equal(catalogType == (ClientCatalogType.PDK | ClientCatalogType.ISV), components.Any(c => c.IsvUpdate));
+
+                // Saving it for a download leaves the shared catalog as it was.
+                string baseLocation = catalog.Manifest.BaseLocation;
+                DownloadManager manager = catalog.Save(Path.Combine(TestFiles.NewFolder(), "DownloadsCatalog.xml"));
+                Assert.Equal(baseLocation, DupCatalog.LoadFirstAvailableUpdateCatalog().Manifest.BaseLocation);
+                for (int wait = 0; manager.IsDownloading && wait < 300; wait++)
+                {
+                    Thread.Sleep(100);
+                }
             }
             finally
             {

@@ -178,6 +178,9 @@ namespace Torritix.CommandUpdate.Tests.Cli
                 var saved = File.ReadAllText(Path.Combine(machine.App, "Settings.xml"));
                 Assert.Matches("Name=\"IsAdvancedDriverRestoreEnabled\"[^>]*>False<", saved);
                 Assert.Contains("File not found", machine.Run("/driverRestore", "http://127.0.0.1/none.cab").Output);
+                File.WriteAllText(machine.FullPath("readme.txt"), "no manifest");
+                Catalog.TestFiles.MakeCab(machine.Folder, "nomanifest.cab", "readme.txt");
+                Assert.Contains("No manifest files were found in the system cab", machine.Run("/driverRestore", "nomanifest.cab").Output);
             }
         }
 

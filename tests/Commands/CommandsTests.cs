@@ -102,6 +102,54 @@ namespace Torritix.CommandUpdate.Tests.Commands
         }
 
         /// <summary>
+        /// A second driver library download started from the complete callback of the first
+        /// reports its own end.
+        /// </summary>
+        [Fact]
+        public void DriverLibraryDownloadStartedOnCompletionReportsItsEnd()
+        {
+            using (var settings = new SettingsScope(PreferencesSettingsProviderModes.SettingFileStorage))
+            {
+                InternalSettings.Default.EnableCabSignatureCheck = false;
+                UserSettings.Default.DownloadPath = Path.Combine(settings.Directory, "Downloads");
+                string library = Path.Combine(settings.Directory, "Library.cab");
+                File.WriteAllText(library, "driver library");
+                var commands = new Torritix.CommandUpdate.Core.Commands();
+                var second = new ManualResetEvent(false);
+
+                commands.DownloadDriverLibrary(library,
+                    (status, path) => commands.DownloadDriverLibrary(library, (again, againPath) => second.Set(), null, e => { }),
+                    null, e => { });
+
+                Assert.True(second.WaitOne(Wait), "the second download did not report its end");
+            }
+        }
+
+        /// <summary>
+        /// The files of the legacy data folder are moved once: a later start keeps the current ones.
+        /// </summary>
+        [Fact]
+        public void FixupExistingLogMovesTheLegacyFilesOnce()
+        {
+            using (var settings = new SettingsScope(PreferencesSettingsProviderModes.SettingFileStorage))
+            {
+                var commands = new Torritix.CommandUpdate.Core.Commands();
+                InternalSettings.Default.AppDataDirectory = Directory.CreateDirectory(Path.Combine(settings.Directory, "Legacy")).FullName;
+                InternalSettings.Default.AppProgramDataDirectory = Directory.CreateDirectory(Path.Combine(settings.Directory, "Data")).FullName;
+                InternalSettings.Default.DefaultTempDataDirectory = Path.Combine(settings.Directory, "Temp");
+                string current = Path.Combine(InternalSettings.Default.AppProgramDataDirectory, "CommandUpdateLog.xml");
+                File.WriteAllText(Path.Combine(InternalSettings.Default.AppDataDirectory, "CommandUpdateLog.xml"), "legacy");
+
+                commands.FixupExistingLog();
+                Assert.Equal("legacy", File.ReadAllText(current));
+                File.WriteAllText(current, "current");
+                commands.FixupExistingLog();
+
+                Assert.Equal("current", File.ReadAllText(current));
+            }
+        }
+
+        /// <summary>
         /// Makes the sample repository and saves settings naming its catalog, then starts Commands.
         /// </summary>
         private static Torritix.CommandUpdate.Core.Commands SetUp(SettingsScope settings, int port = 8765)

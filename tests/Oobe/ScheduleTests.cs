@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -24,6 +26,7 @@ namespace Torritix.CommandUpdate.Tests.Oobe
             "<ScheduleByMonth><DaysOfMonth><Day>15</Day></DaysOfMonth><Months><January /><February /><March /><April /><May /><June /><July /><August /><September /><October /><November /><December /></Months></ScheduleByMonth>")]
         public void SetScheduleWritesTheTaskForItsFrequencyAndSavesTheSchedule(Frequency frequency, int[] days, int hour, int minute, string savedDays, string expectedSchedule)
         {
+            CultureInfo culture = CultureInfo.CurrentCulture;
             using (var installation = new Installation())
             using (new SettingsScope(PreferencesSettingsProviderModes.SettingFileStorage))
             using (new ProcessEnvironment(installation.Environment))
@@ -31,7 +34,15 @@ namespace Torritix.CommandUpdate.Tests.Oobe
                 UserSettings.Default.ScheduledExecution = ScheduledExecutionModes.On;
                 UserSettings.Default.Save();
 
-                new Core.Commands().SetSchedule(new ScheduleInfo(frequency, days, hour, minute));
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("fi-FI"); // time separator "."
+                    new Core.Commands().SetSchedule(new ScheduleInfo(frequency, days, hour, minute));
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
 
                 XDocument task = installation.QueryTask(InternalSettings.Default.ScheduleTaskName);
                 Assert.NotNull(task);
@@ -47,6 +58,21 @@ namespace Torritix.CommandUpdate.Tests.Oobe
                 Assert.Equal(savedDays, UserSettings.Default.ScheduledDays);
                 Assert.Equal(hour.ToString(), UserSettings.Default.ScheduledHour);
                 Assert.Equal(minute.ToString(), UserSettings.Default.ScheduledMinute);
+            }
+        }
+
+        /// <summary>
+        /// A command whose output overfills the pipe still ends, and its output is kept.
+        /// </summary>
+        [Fact]
+        public void CmdRunnerKeepsOutputLargerThanThePipe()
+        {
+            using (new SettingsScope(PreferencesSettingsProviderModes.SettingFileStorage))
+            {
+                var runner = new CmdRunner();
+
+                Assert.True(System.Threading.Tasks.Task.Run(() => runner.Run("python3", "-c \"print('x' * 100000)\"")).Wait(TimeSpan.FromSeconds(60)), "the command did not end");
+                Assert.Equal(100000, runner.StandardOut.TrimEnd().Length);
             }
         }
 

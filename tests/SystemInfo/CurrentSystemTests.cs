@@ -62,18 +62,35 @@ namespace Torritix.CommandUpdate.Tests.SystemInfo
         [InlineData("1", "true", true)]
         [InlineData("2", "true", true)]  // unknown protection counts as locked
         [InlineData("1", "false", false)] // a TPM that is not owned is not used
+        [InlineData(null, "true", false)] // a volume whose status can't be read is not protected
+        [InlineData("1", null, false)]    // nor is a TPM whose flag can't be read owned
         public void BitLockerWithTpmNeedsAProtectedVolumeAndAnOwnedTpm(string protectionStatus, string tpmOwned, bool expected)
         {
             using (new SettingsScope(PreferencesSettingsProviderModes.SettingFileStorage))
             using (new StandInMachine(machine =>
             {
-                StandInMachine.Instance(machine, @"root\cimv2\Security\MicrosoftVolumeEncryption", "Win32_EncryptableVolume").Element("ProtectionStatus").Value = protectionStatus;
-                StandInMachine.Instance(machine, @"root\cimv2\Security\MicrosoftTpm", "Win32_Tpm").Element("IsOwned_InitialValue").Value = tpmOwned;
+                SetOrRemove(StandInMachine.Instance(machine, @"root\cimv2\Security\MicrosoftVolumeEncryption", "Win32_EncryptableVolume").Element("ProtectionStatus"), protectionStatus);
+                SetOrRemove(StandInMachine.Instance(machine, @"root\cimv2\Security\MicrosoftTpm", "Win32_Tpm").Element("IsOwned_InitialValue"), tpmOwned);
             }))
             {
                 var system = new CurrentSystem();
 
                 Assert.Equal(expected, system.IsBitLockerEnabled() && system.IsTrustedPlatformModuleUtilized());
+            }
+        }
+
+        /// <summary>
+        /// Sets a property of the machine file, or removes it (its WMI method then fails) for null.
+        /// </summary>
+        private static void SetOrRemove(XElement property, string value)
+        {
+            if (value == null)
+            {
+                property.Remove();
+            }
+            else
+            {
+                property.Value = value;
             }
         }
 

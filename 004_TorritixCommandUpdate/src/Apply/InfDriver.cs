@@ -75,10 +75,10 @@ namespace Torritix.CommandUpdate.Apply
                 // bytes 02, 01, 00, 80.
                 individualExitCode[counter] = Convert.ToByte((exitCode >> (8 * counter)) & 0xFF);
             }
-            // Only the top byte decides failure, and only when it equals DriverPkgFailedToInstall.
-            // The installed and failed counts in the lower bytes are ignored, so a nonzero failed
-            // count alone does not fail the result.
-            if ((FailedOrRestart)individualExitCode[DPInstReturnCodes.DriverPkgFailedInstallOrRestart] == FailedOrRestart.DriverPkgFailedToInstall)
+            // Only the top byte decides failure: its DriverPkgFailedToInstall bit, alone or with the
+            // restart bit (0xC0). The installed and failed counts in the lower bytes are ignored,
+            // so a nonzero failed count alone does not fail the result.
+            if ((individualExitCode[DPInstReturnCodes.DriverPkgFailedInstallOrRestart] & (byte)FailedOrRestart.DriverPkgFailedToInstall) != 0)
             {
                 status = false;
             }

@@ -261,15 +261,15 @@ namespace Torritix.CommandUpdate.Compare
 
             this._logger.WriteToLog(entry);
 
-            // Only the architecture is checked here, not the OS version, so any OS entry with the
-            // right architecture and at least one driver counts.
+            // The OS version and architecture must both match, as in IsOperatingSystemSupported,
+            // so only an OS entry of this system with at least one driver counts.
             foreach (SystemComponent system in this._manifest.SystemComponent)
             {
                 if (IsModelMatch(system))
                 {
                     foreach (SystemOS osComponent in system.OperatingSystems)
                     {
-                        if (osComponent.OsArchitechture == this._osArch)
+                        if (osComponent.Version == this._osVersion && osComponent.OsArchitechture == this._osArch)
                         {
                             if (osComponent.ReleaseDrivers.Count > 0)
                             {
@@ -309,16 +309,15 @@ namespace Torritix.CommandUpdate.Compare
 
             this._logger.WriteToLog(entry);
 
-            // Drivers from every matching system and every OS entry with the current architecture
-            // are added; the OS version is not checked, so one release can be added more than
-            // once.
+            // Drivers from every matching system and its OS entries with the current OS version
+            // and architecture are added.
             foreach (SystemComponent system in this._manifest.SystemComponent)
             {
                 if (IsModelMatch(system))
                 {
                     foreach (SystemOS osComponent in system.OperatingSystems)
                     {
-                        if (osComponent.OsArchitechture == this._osArch)
+                        if (osComponent.Version == this._osVersion && osComponent.OsArchitechture == this._osArch)
                         {
                             // Drivers are resolved concurrently, so shared state is only touched
                             // under the lock on supportedDrivers, and each driverInfo is written

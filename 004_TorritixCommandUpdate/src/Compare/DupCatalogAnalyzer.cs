@@ -1731,9 +1731,9 @@ namespace Torritix.CommandUpdate.Compare
 
                     if (dependency.RequiresRebootToContinue == false)
                     {
-                        // _updatesForCurrentRun is never cleared, so entries found for an earlier
-                        // leaf are added again for later leaves. determinedUpdates can therefore
-                        // contain duplicates.
+                        // _updatesForCurrentRun is cleared for each leaf, so entries found for an
+                        // earlier leaf or call are not added again.
+                        this._updatesForCurrentRun.Clear();
                         this.GetDependencyUpdatesForCurrentRun(dependency, components);
 
                         var listUpdatesForCurrentRun = this._updatesForCurrentRun;

@@ -702,14 +702,15 @@ namespace Torritix.CommandUpdate.Core
             //it exists in the legacy location and move it to the default location.
             try
             {
-                // The files are copied, not moved, and existing files of the same name in the new
-                // directory are overwritten. The legacy directory keeps its files.
+                // The files are moved: each is copied over any file of the same name in the new
+                // directory, then deleted, so a later start finds nothing to move again.
                 if( Directory.Exists( InternalSettings.Default.AppDataDirectory ) )
                 {
                     List<string> files = new List<string>( Directory.GetFiles( InternalSettings.Default.AppDataDirectory, "*", SearchOption.TopDirectoryOnly ) );
                     files.ForEach( delegate( string file )
                                   {
                                       File.Copy( file, Path.Combine( InternalSettings.Default.AppProgramDataDirectory, Path.GetFileName( file ) ), true );
+                                      File.Delete( file );
                                   } );
                 }
             }

@@ -428,23 +428,26 @@ namespace Torritix.CommandUpdate.Core
             // download.
             _isDriverLibraryDownloadInProgress = false;
 
-            if (_dvrlibDownloadCompleteCallback != null)
+            // All callbacks are cleared before the callback runs, so a later event from this
+            // manager cannot reach this caller again, and the callbacks of a download that the
+            // callback starts are kept.
+            var callback = _dvrlibDownloadCompleteCallback;
+            _dvrlibDownloadErrorCallback = null;
+            _dvrlibDownloadProgressCallback = null;
+            _dvrlibDownloadCompleteCallback = null;
+
+            if (callback != null)
             {
                 log.WriteToLog("Invoke Callback", LogLevel.Debug);
                 // The temp destination path is passed whatever the status, so the callback must
                 // check result before using the file.
-                _dvrlibDownloadCompleteCallback(result, _dvrcabDownloadPath);
+                callback(result, _dvrcabDownloadPath);
                 log.WriteToLog("Callback Return", LogLevel.Debug);
             }
             else
             {
                 log.WriteToLog("Callback Skipped", LogLevel.Debug);
             }
-            // All callbacks are cleared after use, so a later event from this manager cannot reach
-            // this caller again.
-            _dvrlibDownloadErrorCallback = null;
-            _dvrlibDownloadProgressCallback = null;
-            _dvrlibDownloadCompleteCallback = null;
             log.WriteToLog("Exit function", LogLevel.Debug);
         }
 
@@ -534,11 +537,11 @@ namespace Torritix.CommandUpdate.Core
             log.WriteToLog(entry);
 
             log.WriteToLog("Starting extraction thread worker...", LogLevel.Debug);
+            // The flag is set before the worker starts, so a worker that ends at once clears it.
+            _isDriverLibraryExtractionInProgress = true;
             _dvrlibExtractionWorker = new Thread(new ThreadStart(DriverLibraryExtractionWorker));
             _dvrlibExtractionWorker.Name = "CabExtractionWorker";
             _dvrlibExtractionWorker.Start();
-
-            _isDriverLibraryExtractionInProgress = true;
 
             log.WriteToLog("Exit function", LogLevel.Debug);
         }

@@ -55,15 +55,15 @@ namespace Torritix.CommandUpdate.Core
                 logger.WriteToLog(logEnt);
 
                 logger.WriteToLog("Starting determine updates thread worker...", LogLevel.Debug);
+                // The flag is set before the thread starts. The worker clears it in its finally
+                // block, and a second call is ignored while the flag is set.
+                _isVerifyDriverLibraryInProgress = true;
+
                 // Verification runs off the caller's thread. Results come back only through the
                 // callbacks, on the worker thread.
                 _verifyDriverLibraryWorker = new Thread(new ThreadStart(VerifyDriverLibraryWorker));
                 _verifyDriverLibraryWorker.Name = "VerifyDriverCabWorker";
                 _verifyDriverLibraryWorker.Start();
-
-                // The flag is set after the thread starts. The worker clears it in its finally
-                // block, and a second call is ignored while the flag is set.
-                _isVerifyDriverLibraryInProgress = true;
             }
             logger.WriteToLog("Exit function", LogLevel.Debug);
         }
@@ -114,9 +114,8 @@ namespace Torritix.CommandUpdate.Core
 
                     #region Validate the driver library cab for available manifest file..
 
-                    // The catch at the end of this block handles this exception. It is only
-                    // logged, and verification goes on to the complete callback with the current
-                    // result instead of the error callback.
+                    // The catch at the end of this block logs this exception and passes it on to
+                    // the error callback.
                     if (manifestFiles != null && manifestFiles.Count() <= 0)
                     {
                         throw new FileNotFoundException("No manifest files were found in the system cab");
@@ -188,6 +187,7 @@ namespace Torritix.CommandUpdate.Core
                     logEnt.Data.Add("ManifestFile", manifestFilePath);
                     logEnt.Data.Add("Manifest", _dvrcabManifestContent == null ? "Null" : "Instance");
                     logger.WriteToLog(logEnt);
+                    throw;
                 }
 
                 // This throws only when the list exists and is empty. A null list passes through

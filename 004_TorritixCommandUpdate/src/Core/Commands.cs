@@ -230,9 +230,9 @@ namespace Torritix.CommandUpdate.Core
                 _scanRunner = new ScanRunner(scanArgs, this.ScanSystem_Result, this.ScanSystem_Progress, this.ScanSystem_Error);
 
                 theLogger.WriteToLog("Starting scan...", LogLevel.Debug);
-                _scanRunner.Start();
-
+                // The flag is set before the runner starts, so a scan that fails at once clears it.
                 _isScanSystemInProgress = true;
+                _scanRunner.Start();
             }
 
             theLogger.WriteToLog("Exit function", LogLevel.Debug);
@@ -390,6 +390,11 @@ namespace Torritix.CommandUpdate.Core
 
                 if (cancelCompleteCallback == null)
                 {
+                    // The runner is stopped, so its result cannot reach a scan started after this.
+                    if (_scanRunner != null)
+                    {
+                        _scanRunner.Cancel();
+                    }
                     _scanErrorCallback      = null;
                     _isScanSystemInProgress = false;
                     _scanRunner             = null;

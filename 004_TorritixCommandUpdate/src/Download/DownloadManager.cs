@@ -19,8 +19,7 @@ namespace Torritix.CommandUpdate.Download
         protected List<Token> _tokens = new List<Token>();
         private Logging.Logger _logger = new Logging.Logger();
         /// <summary>
-        /// Holds only failed tokens; Dictionary.Add throws if a token is already in it, so it must
-        /// be cleared before the same token can fail again.
+        /// Holds only failed tokens; a token that fails again replaces its earlier entry.
         /// </summary>
         protected Dictionary<Token, DownloadStatus> _erroredTokens = new Dictionary<Token, DownloadStatus>();
         /// <summary>
@@ -167,9 +166,8 @@ namespace Torritix.CommandUpdate.Download
 
                         status = new DownloadStatus(DownloadStatusValue.ERROR, token.Message, token.FailureCode);
                         DownloadHasErrors = true;
-                        // Throws if this token failed earlier and was not cleared; any such
-                        // exception lands in the catch below.
-                        _erroredTokens.Add(token, status);
+                        // A token that failed earlier and was not cleared gets the new status.
+                        _erroredTokens[token] = status;
 
                         //Print out the list of errors the user can retry
                         int count = 1;
@@ -207,9 +205,7 @@ namespace Torritix.CommandUpdate.Download
 
                     status = new DownloadStatus(DownloadStatusValue.ERROR, token.Message, token.FailureCode);
                     DownloadHasErrors = true;
-                    // If the exception came from the Add above, this second Add for the same token
-                    // throws again, this time outside the catch.
-                    _erroredTokens.Add(token, status);
+                    _erroredTokens[token] = status;
 
                     //Print out the list of errors the user can retry
                     int count = 1;
@@ -307,8 +303,8 @@ namespace Torritix.CommandUpdate.Download
                 token.Reset();
                 --CurrentDownloads;
             }
-            // Clearing the errors must happen before the restart, or a second failure of the same
-            // token would hit a duplicate Add.
+            // Clearing the errors must happen before the restart, so only the tokens that fail
+            // again are listed afterwards.
             IgnoreAllErrors();
             StartDownload();
         }

@@ -335,9 +335,10 @@ namespace Torritix.CommandUpdate.Download
                     {
                         try
                         {
-                            // FileInfo.MoveTo fails with IOException if the target exists. Only
-                            // IOException is caught here, so other exceptions reach InstallAsync
-                            // and the fatal error callback.
+                            // FileInfo.MoveTo fails with IOException if the target exists, so the
+                            // local file is deleted first. Only IOException is caught here, so
+                            // other exceptions reach InstallAsync and the fatal error callback.
+                            File.Delete(icLocalPath);
                             fileInfo.MoveTo(icLocalPath);
                             iReturn = true;
                         }

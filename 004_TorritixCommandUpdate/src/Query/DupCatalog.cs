@@ -432,8 +432,8 @@ namespace Torritix.CommandUpdate.Query
             // in low bandwidth and when catalog is huge(Network Loc or Cloud catalog).
             if (__torritixCatalog != null)
             {
-                // The shared Torritix cache is only read or written when exactly one catalog kind
-                // is configured.
+                // The shared Torritix cache is only read when exactly one catalog kind is
+                // configured; every load writes it, since Manifest reads the catalog from there.
                 if (Core.InternalSettings.Default.CatalogType == Core.ClientCatalogType.PDK || Core.InternalSettings.Default.CatalogType == Core.ClientCatalogType.ISV)
                 {
                     LogMessage = new LogEntry() { Level = LogLevel.Debug, Message = "Exit function" };
@@ -519,10 +519,7 @@ namespace Torritix.CommandUpdate.Query
                 }
             }
 
-            if (Core.InternalSettings.Default.CatalogType == Core.ClientCatalogType.PDK || Core.InternalSettings.Default.CatalogType == Core.ClientCatalogType.ISV)
-            {
-                __torritixCatalog = Catalog;
-            }
+            __torritixCatalog = Catalog;
 
             LogMessage = new LogEntry() { Level = LogLevel.Debug, Message = "Exit function" };
             LogMessage.Data.Add("Result", Catalog == null ? "Catalog Load Failed" : "Catalog Load Successful");
@@ -786,7 +783,8 @@ namespace Torritix.CommandUpdate.Query
             // Save copies whichever catalog is active into the custom slot and switches this
             // instance to it, so later Manifest reads see the saved copy with its new BaseLocation
             // and FilePath, not the shared cache entry by name.
-            this._customCatalog = Manifest;
+            var active = Manifest;
+            this._customCatalog = new DupCatalogManifest() { ReleaseID = active.ReleaseID, Timestamp = active.Timestamp, InventoryComponents = active.InventoryComponents, SoftwareComponents = active.SoftwareComponents, Prerequisites = active.Prerequisites, ISVBaselocation = active.ISVBaselocation };
             this._catalogType = CatalogType.CustomCatalog;
 
             // BaseLocation is set before SaveToFile so the written file records the folder the

@@ -7,6 +7,7 @@ using LogEntry = Torritix.CommandUpdate.Logging.LogEntry;
 using LogLevel = Torritix.CommandUpdate.Logging.LogLevel;
 
 using System.Text;
+using System.Threading.Tasks;
 
 namespace Torritix.CommandUpdate.Scheduling
 {
@@ -65,11 +66,13 @@ namespace Torritix.CommandUpdate.Scheduling
 
                     proc.Start();
 
+                    // Both pipes are read while the process runs, so a full pipe cannot stall it.
+                    Task<string> readError = proc.StandardError.ReadToEndAsync();
+                    string standardOut = proc.StandardOutput.ReadToEnd();
+                    string standardError = readError.Result;
+
                     // Blocks the calling thread until the process ends; there is no timeout.
                     proc.WaitForExit();
-
-                    string standardOut = proc.StandardOutput.ReadToEnd();
-                    string standardError = proc.StandardError.ReadToEnd();
 
                     // Output is appended only after the process has exited, so a throw before this
                     // point leaves both buffers empty.

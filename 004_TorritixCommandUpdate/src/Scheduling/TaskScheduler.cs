@@ -287,7 +287,7 @@ namespace Torritix.CommandUpdate.Scheduling
             var scheduledDate = new DateTime(nowDate.Year, nowDate.Month, nowDate.Day, schedule.Hour, schedule.Minute, 0);
 
             //// <StartBoundary>yyyy-MM-ddTHH:mm:00</StartBoundary>
-            var sbTimeFormat = scheduledDate.ToString("yyyy-MM-ddTHH:mm:00");
+            var sbTimeFormat = scheduledDate.ToString("yyyy-MM-ddTHH:mm:00", System.Globalization.CultureInfo.InvariantCulture);
 
             return sbTimeFormat;
         }

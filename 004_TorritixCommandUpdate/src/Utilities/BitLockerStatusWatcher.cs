@@ -17,6 +17,11 @@ namespace Torritix.CommandUpdate.Utilities
         private EventArrivedEventHandler _watherDelegate;
 
         /// <summary>
+        /// The registry watcher, running while the event has subscribers.
+        /// </summary>
+        private ManagementEventWatcher _registryWatcher;
+
+        /// <summary>
         /// BitLockerStatusWatcher constructor.
         /// </summary>
         public BitLockerStatusWatcher()
@@ -51,8 +56,17 @@ namespace Torritix.CommandUpdate.Utilities
                     ManagementEventWatcher watcher = new ManagementEventWatcher();
                     WqlEventQuery query = new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND KeyPath='SYSTEM\\\\CurrentControlSet\\\\Control\\\\BitlockerStatus'");
                     watcher.Query = query;
-                    watcher.EventArrived += value;
+                    // Every subscriber is called through the delegate, including later ones.
+                    watcher.EventArrived += (sender, e) =>
+                    {
+                        EventArrivedEventHandler handlers = _watherDelegate;
+                        if (handlers != null)
+                        {
+                            handlers(sender, e);
+                        }
+                    };
                     watcher.Start();
+                    _registryWatcher = watcher;
 
                     entry = new LogEntry()
                     {
@@ -66,6 +80,13 @@ namespace Torritix.CommandUpdate.Utilities
             remove
             {
                 _watherDelegate -= value;
+                // The last subscriber gone stops the watcher; the next one starts a new one.
+                if (_watherDelegate == null && _registryWatcher != null)
+                {
+                    _registryWatcher.Stop();
+                    _registryWatcher.Dispose();
+                    _registryWatcher = null;
+                }
             }
         }
 

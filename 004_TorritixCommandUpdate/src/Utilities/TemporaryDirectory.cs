@@ -96,8 +96,10 @@ namespace Torritix.CommandUpdate.Utilities
         private static string CreateInternal(string directoryPath)
         {
             DirectoryInfo dirInfo = new DirectoryInfo(directoryPath);
-            DirectorySecurity dirSecurity = dirInfo.GetAccessControl();
-            dirSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, AccessControlType.Allow));
+            // The directory does not exist yet, so its security starts empty: the current user
+            // gets full control and the rest is inherited from the temp folder.
+            DirectorySecurity dirSecurity = new DirectorySecurity();
+            dirSecurity.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, AccessControlType.Allow));
             dirSecurity.SetOwner(WindowsIdentity.GetCurrent().User);
             dirInfo.Create(dirSecurity);
 

@@ -797,10 +797,9 @@ namespace Torritix.CommandUpdate.Utilities
                             foreach (ManagementObject instance in instances)
                             {
                                 string driveLetter = (string)instance[BITLOCKER_PROPERTY_DRIVE_LETTER];
-                                // A null from InvokeMethod cannot be unboxed to BitLockerStatus
-                                // and throws NullReferenceException, which escapes the
-                                // ManagementException handler.
-                                BitLockerStatus status = (BitLockerStatus)InvokeMethod(instance, BITLOCKER_METHOD_GETPROTECTIONSTATUS);
+                                // A failed call returns null; that volume is then Unavailable, as
+                                // BitLockerInformation defaults, and the other volumes are kept.
+                                BitLockerStatus status = (BitLockerStatus)(InvokeMethod(instance, BITLOCKER_METHOD_GETPROTECTIONSTATUS) ?? BitLockerStatus.Unavailable);
                                 results.Add(new BitLockerInformation(driveLetter, status));
                             }
                         }
@@ -844,11 +843,10 @@ namespace Torritix.CommandUpdate.Utilities
                             // only 1 TPM per system so break after we find it
                             foreach (ManagementObject instance in instances)
                             {
-                                // Same null-unboxing risk: a failed call returns null and the bool
-                                // cast throws outside the catch.
-                                results |= ((bool)InvokeMethod(instance, TPM_METHOD_ISENABLED) == true ? TrustedPlatformModuleState.Enabled : TrustedPlatformModuleState.None);
-                                results |= ((bool)InvokeMethod(instance, TPM_METHOD_ISACTIVATED) == true ? TrustedPlatformModuleState.Activated : TrustedPlatformModuleState.None);
-                                results |= ((bool)InvokeMethod(instance, TPM_METHOD_ISOWNED) == true ? TrustedPlatformModuleState.Owned : TrustedPlatformModuleState.None);
+                                // A failed call returns null, which leaves its flag unset.
+                                results |= ((bool?)InvokeMethod(instance, TPM_METHOD_ISENABLED) == true ? TrustedPlatformModuleState.Enabled : TrustedPlatformModuleState.None);
+                                results |= ((bool?)InvokeMethod(instance, TPM_METHOD_ISACTIVATED) == true ? TrustedPlatformModuleState.Activated : TrustedPlatformModuleState.None);
+                                results |= ((bool?)InvokeMethod(instance, TPM_METHOD_ISOWNED) == true ? TrustedPlatformModuleState.Owned : TrustedPlatformModuleState.None);
                                 break;
                             }
                         }
