@@ -161,7 +161,7 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Setup
             xmlTask = xmlTask.Replace("$USER_ID$", (Environment.UserDomainName + @"\" + Environment.UserName));
             // The task starts two minutes from now in local time, with seconds forced to zero. At
             // 14:05:37 this gives 14:07:00 with today's date in yyyy-MM-ddTHH:mm:00 form.
-            startTime = DateTime.Now.AddMinutes(2).ToString("yyyy-MM-ddTHH:mm:00");
+            startTime = DateTime.Now.AddMinutes(2).ToString("yyyy-MM-ddTHH:mm:00", System.Globalization.CultureInfo.InvariantCulture);
             xmlTask = xmlTask.Replace("$START_DATE_TIME$",startTime);
 
             tmpTaskDir = new TemporaryDirectory();
@@ -181,9 +181,9 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Setup
             schedulePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), SCHEDULE_TASKS_EXE);
             cmdRunner.Run(schedulePath, arguments);
             taskOutput = string.Format("{0} {1}", cmdRunner.StandardOut, cmdRunner.StandardError);
-            // Success is judged only by the text "ERROR:" in stdout or stderr, not by the schtasks
-            // exit code. Any output without that text counts as a created task.
-            if (!taskOutput.Contains("ERROR:"))
+            // Success needs both: no text "ERROR:" in stdout or stderr, and exit code 0, since a
+            // localized schtasks prints its error in other words.
+            if (!taskOutput.Contains("ERROR:") && cmdRunner.ExitCode == 0)
             {
                 result = true;
             }

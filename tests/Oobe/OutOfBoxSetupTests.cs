@@ -26,6 +26,8 @@ namespace Torritix.CommandUpdate.Tests.Oobe
         {
             using (var installation = new Installation())
             {
+                // A culture whose time separator is "." must still give an XML date-time.
+                installation.Environment["LANG"] = "fi_FI.UTF-8";
                 Assert.Equal(0, installation.Run(Setup(installation), "/task"));
 
                 XDocument task = installation.QueryTask(InternalSettings.Default.AutoLaunchTaskName);
@@ -33,7 +35,7 @@ namespace Torritix.CommandUpdate.Tests.Oobe
                 XElement exec = task.Descendants(Task + "Exec").Single();
                 Assert.Equal("\"" + Path.Combine(installation.Directory, InternalSettings.Default.AppExeFile) + "\"", (string)exec.Element(Task + "Command"));
                 Assert.Equal("/oobe", (string)exec.Element(Task + "Arguments"));
-                Assert.NotNull(task.Descendants(Task + "TimeTrigger").Single().Element(Task + "StartBoundary"));
+                Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:00$", (string)task.Descendants(Task + "TimeTrigger").Single().Element(Task + "StartBoundary"));
             }
         }
 

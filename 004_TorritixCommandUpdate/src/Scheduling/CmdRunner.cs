@@ -73,6 +73,7 @@ namespace Torritix.CommandUpdate.Scheduling
 
                     // Blocks the calling thread until the process ends; there is no timeout.
                     proc.WaitForExit();
+                    ExitCode = proc.ExitCode;
 
                     // Output is appended only after the process has exited, so a throw before this
                     // point leaves both buffers empty.
@@ -94,8 +95,12 @@ namespace Torritix.CommandUpdate.Scheduling
         }
 
         /// <summary>
-        /// The output of the last Run. Callers look for error text here rather than in an exit
-        /// code.
+        /// The exit code of the last Run.
+        /// </summary>
+        public int ExitCode { get; private set; }
+
+        /// <summary>
+        /// The output of the last Run, where callers look for error text.
         /// </summary>
         public string StandardOut
         {
