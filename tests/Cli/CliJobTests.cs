@@ -181,6 +181,9 @@ namespace Torritix.CommandUpdate.Tests.Cli
                 File.WriteAllText(machine.FullPath("readme.txt"), "no manifest");
                 Catalog.TestFiles.MakeCab(machine.Folder, "nomanifest.cab", "readme.txt");
                 Assert.Contains("No manifest files were found in the system cab", machine.Run("/driverRestore", "nomanifest.cab").Output);
+                File.WriteAllText(machine.FullPath("DriverLibraryManifest.xml"), "not a manifest");
+                Catalog.TestFiles.MakeCab(machine.Folder, "badmanifest.cab", "DriverLibraryManifest.xml");
+                Assert.Contains("No manifest file in the system cab could be loaded", machine.Run("/driverRestore", "badmanifest.cab").Output);
 
                 // Without its driver-pack catalog the system's library cannot be determined.
                 File.Delete(machine.FullPath("DriverLibraryCatalog.xml"));

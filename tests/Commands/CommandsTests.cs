@@ -102,6 +102,34 @@ namespace Torritix.CommandUpdate.Tests.Commands
         }
 
         /// <summary>
+        /// A check started right after a cancel reports its own result, while the cancelled one
+        /// is still unwinding (here: in the finally block of its complete callback).
+        /// </summary>
+        [Fact]
+        public void DetermineUpdatesStartedAfterACancelReportsItsResult()
+        {
+            using (var settings = new SettingsScope(PreferencesSettingsProviderModes.SettingFileStorage))
+            using (new StandInMachine())
+            {
+                var commands = SetUp(settings);
+                Scan(commands);
+                var reporting = new ManualResetEvent(false);
+                var restarted = new ManualResetEvent(false);
+                commands.DetermineUpdates((u, s, r) => { try { reporting.Set(); Thread.Sleep(Timeout.Infinite); } finally { restarted.WaitOne(Wait); } }, e => { });
+                Assert.True(reporting.WaitOne(Wait), "the first check did not report");
+                commands.DetermineUpdates_Cancel();
+
+                var determined = new ManualResetEvent(false);
+                Exception error = null;
+                commands.DetermineUpdates((u, s, r) => determined.Set(), e => { error = e; determined.Set(); });
+                restarted.Set();
+
+                Assert.True(determined.WaitOne(Wait), "the second check did not report");
+                Assert.Null(error);
+            }
+        }
+
+        /// <summary>
         /// A second driver library download started from the complete callback of the first
         /// reports its own end.
         /// </summary>

@@ -340,17 +340,18 @@ namespace Torritix.CommandUpdate.Compare
                                             // case-insensitive occurrence of ReleaseID. For
                                             // example, "Win10\x64\Audio\ABC12\file.exe" with
                                             // ReleaseID "ABC12" gives "Win10\x64\Audio\ABC12". If
-                                            // ReleaseID is absent, IndexOf returns -1 and the cut
-                                            // keeps the first ReleaseID.Length - 1 characters.
+                                            // ReleaseID is absent, IndexOf returns -1; that path
+                                            // is not taken and the fallbacks below are tried.
+                                            int releaseIndex = packageInfo.SourcePath.IndexOf(
+                                                    driverInfo.ReleaseID,
+                                                    StringComparison.InvariantCultureIgnoreCase);
                                             string path = packageInfo.SourcePath.Substring(
                                                 0,
-                                                packageInfo.SourcePath.IndexOf(
-                                                    driverInfo.ReleaseID,
-                                                    StringComparison.InvariantCultureIgnoreCase) + driverInfo.ReleaseID.Length);
+                                                releaseIndex < 0 ? 0 : releaseIndex + driverInfo.ReleaseID.Length);
                                             driverInfo.DriverFilePath = Path.Combine(
                                                 rootContentDirectory,
                                                 path);
-                                            pathFound = Directory.Exists(driverInfo.DriverFilePath);
+                                            pathFound = releaseIndex >= 0 && Directory.Exists(driverInfo.DriverFilePath);
 
                                             // Each fallback runs only if the previous candidate
                                             // folder does not exist, from the most specific layout

@@ -442,8 +442,9 @@ namespace Torritix.CommandUpdate.Core
                 entry.Data.Add("Filter", (_filter == null) ? "Null" : "Instance");
                 logger.WriteToLog(entry);
 
-                // Report back error results
-                var er = _determineUpdatesErrorCallback;
+                // Report back error results; a worker that a cancel let go reports nothing, since
+                // the callbacks may be those of the run started after it.
+                var er = _determineUpdatesWorker == Thread.CurrentThread ? _determineUpdatesErrorCallback : null;
                 if (er != null)
                 {
                     logger.WriteToLog("Invoke Callback", LogLevel.Debug);
@@ -458,10 +459,14 @@ namespace Torritix.CommandUpdate.Core
             finally
             {
                 // Runs on success, on failure and on abort, so the in-progress flag and the stored
-                // callbacks never outlive one worker run.
-                _isDetermineUpdatesInProgress = false;
-                _determineUpdatesCompleteCallback = null;
-                _determineUpdatesErrorCallback = null;
+                // callbacks never outlive one worker run. A worker that a cancel let go leaves them
+                // to the run started after it.
+                if (_determineUpdatesWorker == Thread.CurrentThread)
+                {
+                    _isDetermineUpdatesInProgress = false;
+                    _determineUpdatesCompleteCallback = null;
+                    _determineUpdatesErrorCallback = null;
+                }
                 logger.WriteToLog("Exit function", LogLevel.Debug);
             }
         }
@@ -500,8 +505,10 @@ namespace Torritix.CommandUpdate.Core
                 finally
                 {
                     // The flag is reset even when Abort throws, so a later DetermineUpdates call
-                    // can start a new worker instead of logging that one is already running.
+                    // can start a new worker instead of logging that one is already running. The
+                    // worker is let go, so while it unwinds it leaves that new run alone.
                     _isDetermineUpdatesInProgress = false;
+                    _determineUpdatesWorker = null;
                 }
             }
 
@@ -606,10 +613,6 @@ namespace Torritix.CommandUpdate.Core
             }
             else
             {
-                // The in-progress flag is set first and is not reset in this method, so it stays
-                // true until the download handlers clear it.
-                _isDownloadInProgress = true;
-
                 // Prepare a list to be used to pull the filenames after the download is complete
                 _downloadedComponents = null;
                 // Counters start at zero because the file-done handler only increments them.
@@ -636,6 +639,11 @@ namespace Torritix.CommandUpdate.Core
                 logger.WriteToLog(entry);
 
                 _downloader = catalog.Save(path);
+
+                // The in-progress flag is set once Save has started the download, so a setup that
+                // throws leaves no download marked as running; it is not reset in this method, and
+                // stays true until the download handlers attached below clear it.
+                _isDownloadInProgress = true;
 
                 // Handlers are attached after Save returns the downloader, so any event the
                 // downloader raises before this point is not received.
@@ -688,11 +696,10 @@ namespace Torritix.CommandUpdate.Core
                 _downloader.DownloadTaskComplete += new DownloadTaskCompleteDelegate(this.DownloadUpdates_FileDone);
                 _downloader.DownloadProgress += new DownloadProgressDelegate(this.DownloadUpdates_DownloadProgress);
 
-                // Retry the failed downloads
-                _downloader.RetryErroredDownloads();
-
-                // Unlike DownloadUpdates, the flag is set only after the retry has started.
+                // Retry the failed downloads; the flag is set before the retry starts, so a retry
+                // that ends at once clears it.
                 _isDownloadInProgress = true;
+                _downloader.RetryErroredDownloads();
             }
 
             logger.WriteToLog("Exit function", LogLevel.Debug);

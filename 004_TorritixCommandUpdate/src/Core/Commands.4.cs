@@ -125,7 +125,8 @@ namespace Torritix.CommandUpdate.Core
                 logEntry.Data.Add("InventoryPath", _inventoryFile);
                 logEntry.Data.Add("Inventory", _scanInventory == null ? "Null" : "Instance");
                 log.WriteToLog(logEntry);
-                var callback = _determineSystemDriverLibraryErrorCallback;
+                // A worker that a cancel let go reports nothing; the callbacks may be a newer run's.
+                var callback = _determineSystemDriverLibraryWorker == Thread.CurrentThread ? _determineSystemDriverLibraryErrorCallback : null;
                 if (callback != null)
                 {
                     log.WriteToLog("Invoke Callback", LogLevel.Debug);
@@ -140,10 +141,14 @@ namespace Torritix.CommandUpdate.Core
             finally
             {
                 // This reset runs on success, on error and when the thread is aborted, so
-                // IsDetermineSystemDriverLibraryInProgress never stays set.
-                _isDetermineSystemDriverLibraryInProgress = false;
-                _determineSystemDriverLibraryCompleteCallback = null;
-                _determineSystemDriverLibraryErrorCallback = null;
+                // IsDetermineSystemDriverLibraryInProgress never stays set. A worker that a cancel
+                // let go leaves the flag and callbacks to the run started after it.
+                if (_determineSystemDriverLibraryWorker == Thread.CurrentThread)
+                {
+                    _isDetermineSystemDriverLibraryInProgress = false;
+                    _determineSystemDriverLibraryCompleteCallback = null;
+                    _determineSystemDriverLibraryErrorCallback = null;
+                }
                 log.WriteToLog("Exit function", LogLevel.Debug);
             }
         }
@@ -203,8 +208,10 @@ namespace Torritix.CommandUpdate.Core
                 }
                 finally
                 {
-                    // The flag is cleared even if Abort throws, so a new lookup can be started.
+                    // The flag is cleared even if Abort throws, so a new lookup can be started;
+                    // the worker is let go, so while it unwinds it leaves that new lookup alone.
                     _isDetermineSystemDriverLibraryInProgress = false;
+                    _determineSystemDriverLibraryWorker = null;
                 }
              }
             log.WriteToLog("Exit function", LogLevel.Debug);
@@ -263,9 +270,6 @@ namespace Torritix.CommandUpdate.Core
                 return;
             }
 
-            // The flag is set before any setup work, so a repeated call made during setup is also
-            // rejected.
-            _isDriverLibraryDownloadInProgress = true;
             _dvrlibDownloadCompleteCallback = completeCallback;
             _dvrlibDownloadProgressCallback = progressCallback;
             _dvrlibDownloadErrorCallback = errorCallback;
@@ -323,6 +327,9 @@ namespace Torritix.CommandUpdate.Core
             // Start the download
             log.WriteToLog("Starting download...", LogLevel.Debug);
             _dvrcabDownloadManager.SetupDownload(executableToken);
+            // The flag is set once the setup is done and before the download starts, so a setup
+            // that throws leaves no download marked as running, and one that ends at once clears it.
+            _isDriverLibraryDownloadInProgress = true;
             _dvrcabDownloadManager.StartDownload();
 
             log.WriteToLog("Exit function", LogLevel.Debug);
@@ -354,12 +361,11 @@ namespace Torritix.CommandUpdate.Core
             logEntry.Data.Add("Error", (errorCallback != null).ToString());
             log.WriteToLog(logEntry);
 
-            // Start the download retry
+            // Start the download retry; as for a first download, the flag is set before the
+            // retry starts, so a retry that ends at once clears it.
             log.WriteToLog("Starting download retry...", LogLevel.Debug);
-            _dvrcabDownloadManager.RetryErroredDownloads();
-
-            // Unlike a first download, the flag is set only after the retry has been requested.
             _isDriverLibraryDownloadInProgress = true;
+            _dvrcabDownloadManager.RetryErroredDownloads();
 
             log.WriteToLog("Exit function", LogLevel.Debug);
         }
@@ -632,20 +638,25 @@ namespace Torritix.CommandUpdate.Core
                 logEntry = new LogEntry { Level = LogLevel.Debug, Message = e.Message };
                 logEntry.Data.Add("Path", _dvrcabExtractionPath);
                 log.WriteToLog(logEntry);
-                var callback = _dvrlibExtractionErrorCallback;
-                if (callback != null)
+                // A worker that the cancel let go leaves the callbacks and the flag to the
+                // extraction started after it.
+                if (_dvrlibExtractionWorker == Thread.CurrentThread)
                 {
-                    log.WriteToLog("Invoke Callback", LogLevel.Debug);
-                    callback(e);
-                    log.WriteToLog("Callback Return", LogLevel.Debug);
+                    var callback = _dvrlibExtractionErrorCallback;
+                    if (callback != null)
+                    {
+                        log.WriteToLog("Invoke Callback", LogLevel.Debug);
+                        callback(e);
+                        log.WriteToLog("Callback Return", LogLevel.Debug);
+                    }
+                    else
+                    {
+                        log.WriteToLog("Callback Skipped", LogLevel.Debug);
+                    }
+                    _dvrlibExtractionCompleteCallback = null;
+                    _dvrlibExtractionErrorCallback = null;
+                    _isDriverLibraryExtractionInProgress = false;
                 }
-                else
-                {
-                    log.WriteToLog("Callback Skipped", LogLevel.Debug);
-                }
-                _dvrlibExtractionCompleteCallback = null;
-                _dvrlibExtractionErrorCallback = null;
-                _isDriverLibraryExtractionInProgress = false;
             }
         }
         //<summary>
@@ -688,8 +699,10 @@ namespace Torritix.CommandUpdate.Core
                 {
                     // Fallback search through the whole extraction tree. The first manifest that
                     // yields at least one driver wins. If none yields drivers, the last manifest
-                    // that loaded is kept with its empty list. If no file is found, the earlier
-                    // manifest and list remain unchanged.
+                    // that loaded is kept with its empty list. If none loads, the extraction fails,
+                    // rather than report the manifest and list of an earlier library.
+                    _dvrcabManifestContent = null;
+                    _driversList = null;
                     var files = Directory.GetFiles(_dvrcabExtractionPath, "*\\" + InternalSettings.Default.DriverLibraryManifestFileName, SearchOption.AllDirectories);
                     foreach (var file in files)
                     {
@@ -720,6 +733,10 @@ namespace Torritix.CommandUpdate.Core
                             log.WriteToLog(logEntry);
                         }
                     }
+                    if (_driversList == null)
+                    {
+                        throw new FileNotFoundException("No manifest file in the driver library could be loaded");
+                    }
                 }
             }
             catch (Exception e)
@@ -740,7 +757,8 @@ namespace Torritix.CommandUpdate.Core
             log.WriteToLog(entry);
 
             // The callbacks are cleared before Abort, for the same reason as in
-            // DetermineSystemDriverLibrary_Cancel. The flag is reset even if Abort throws.
+            // DetermineSystemDriverLibrary_Cancel. The flag is reset and the worker let go even if
+            // Abort throws.
             if (_isDriverLibraryExtractionInProgress == true && _dvrlibExtractionWorker != null)
             {
                 _dvrlibExtractionCompleteCallback = null;
@@ -757,6 +775,7 @@ namespace Torritix.CommandUpdate.Core
                 finally
                 {
                     _isDriverLibraryExtractionInProgress = false;
+                    _dvrlibExtractionWorker = null;
                 }
             }
             log.WriteToLog("Exit function", LogLevel.Debug);

@@ -123,7 +123,8 @@ namespace Torritix.CommandUpdate.Core
 
                     // The first manifest that loads and gets through the analyzer ends the loop. A
                     // manifest that fails to exist or to deserialize is logged, and the next one
-                    // is tried.
+                    // is tried; when none gets through, the error callback is told.
+                    bool manifestLoaded = false;
                     foreach (string filePath in manifestFiles)
                     {
                         try
@@ -166,6 +167,7 @@ namespace Torritix.CommandUpdate.Core
                             {
                                 isValid = VerifyDriverLibraryResult.NoDriverDataFound;
                             }                                            
+                            manifestLoaded = true;
                             break;
                         }
                         catch (Exception exp)
@@ -176,6 +178,10 @@ namespace Torritix.CommandUpdate.Core
                             logEnt.Data.Add("Manifest", _dvrcabManifestContent == null ? "Null" : "Instance");
                             logger.WriteToLog(logEnt);
                         }
+                    }
+                    if (!manifestLoaded)
+                    {
+                        throw new InvalidDataException("No manifest file in the system cab could be loaded");
                     }
 
                     #endregion
@@ -223,8 +229,9 @@ namespace Torritix.CommandUpdate.Core
                 logger.WriteToLog(logEnt);
 
                 // The callback is copied locally so a concurrent cancel clearing the field cannot
-                // break the invoke.
-                FatalError errCallback = _verifyDriverLibraryErrorCallback;
+                // break the invoke; a worker that a cancel let go reports nothing, since the
+                // callbacks may be those of the verification started after it.
+                FatalError errCallback = _verifyDriverLibraryWorker == Thread.CurrentThread ? _verifyDriverLibraryErrorCallback : null;
                 if (errCallback != null)
                 {
                     logger.WriteToLog("Invoke Callback", LogLevel.Debug);
@@ -238,12 +245,15 @@ namespace Torritix.CommandUpdate.Core
             }
             finally
             {
-                // Reset commands class modal flag and callback.
-                _isVerifyDriverLibraryInProgress = false;
-                // The callbacks are cleared in every outcome, so a later run never reports to a
-                // caller from an earlier run.
-                _verifyDriverLibraryCompleteCallback = null;
-                _verifyDriverLibraryErrorCallback = null;
+                // Reset commands class modal flag and callback. The callbacks are cleared in every
+                // outcome, so a later run never reports to a caller from an earlier run; a worker
+                // that a cancel let go leaves them to the run started after it.
+                if (_verifyDriverLibraryWorker == Thread.CurrentThread)
+                {
+                    _isVerifyDriverLibraryInProgress = false;
+                    _verifyDriverLibraryCompleteCallback = null;
+                    _verifyDriverLibraryErrorCallback = null;
+                }
                 logger.WriteToLog("Exit function", LogLevel.Debug);
             }
         }
@@ -267,8 +277,8 @@ namespace Torritix.CommandUpdate.Core
 
                 try
                 {
-                    // Abort raises ThreadAbortException inside the worker. Its finally block also
-                    // resets the in-progress flag and the callbacks.
+                    // Abort raises ThreadAbortException inside the worker. The worker is let go
+                    // below, so its finally block leaves the flag and callbacks alone.
                     _verifyDriverLibraryWorker.Abort();
                 }
                 catch (Exception exp)
@@ -278,6 +288,7 @@ namespace Torritix.CommandUpdate.Core
                 finally
                 {
                     _isVerifyDriverLibraryInProgress = false;
+                    _verifyDriverLibraryWorker = null;
                 }
             }
             logger.WriteToLog("Exit function", LogLevel.Debug);
@@ -616,10 +627,10 @@ namespace Torritix.CommandUpdate.Core
 
                 logger.WriteToLog("Starting Inventory Collectory Update...", LogLevel.Debug);
                 _liveUpdate = new InventoryComponentUpdate(UpdateInventoryCollector_Complete, UpdateInventoryCollector_Error);
-                _liveUpdate.TryInstallLatestVersion();
-                // The flag is set after TryInstallLatestVersion returns. Repeat calls are ignored
-                // until complete, error or cancel clears it.
+                // The flag is set before the worker starts, so one that ends at once clears it.
+                // Repeat calls are ignored until complete, error or cancel clears it.
                 _isLiveUpdateInProgress = true;
+                _liveUpdate.TryInstallLatestVersion();
             }
             logger.WriteToLog("Exit function", LogLevel.Debug);
         }
@@ -772,15 +783,15 @@ namespace Torritix.CommandUpdate.Core
                 logger.WriteToLog(logEnt);
 
                 logger.WriteToLog("Starting To retrieve Activity log thread worker...", LogLevel.Debug);
+                // The flag is set before the thread starts, so a worker that ends at once clears
+                // it. Further requests are ignored while it is true.
+                _isRetrieveHiddenUpdatesInProgress = true;
+
                 // Hidden updates are gathered on a separate named thread. The caller hears back
                 // only through the callbacks.
                 _retrieveHiddenUpdatesWorker = new Thread(new ThreadStart(HiddenUpdates));
                 _retrieveHiddenUpdatesWorker.Name = "RetrieveHiddenUpdatesData";
                 _retrieveHiddenUpdatesWorker.Start();
-
-                // The flag is set after the thread starts. Further requests are ignored while it
-                // is true.
-                _isRetrieveHiddenUpdatesInProgress = true;
             }
             logger.WriteToLog("Exit function", LogLevel.Debug);
         }

@@ -193,7 +193,7 @@ namespace Torritix.CommandUpdate.Core
             }
             if (componentsDepData.Count == 0)
             {
-                throw new ArgumentException("componentsWithDepData", "No components found to process");
+                throw new ArgumentException("No components found to process", "componentsWithDepData");
             }
 
             List<ComponentInfo> returnList = new List<ComponentInfo>();
@@ -653,15 +653,15 @@ namespace Torritix.CommandUpdate.Core
             logger.WriteToLog(log);
 
             logger.WriteToLog("Starting determine system driver library process...", LogLevel.Debug);
+            // The flag is set before Start, so a very fast worker that clears the flag when it
+            // finishes leaves it cleared.
+            _isDetermineSystemDriverLibraryInProgress = true;
             // The detection runs on its own named thread, so this method returns right away. The
             // completion and error callbacks are invoked from that worker rather than from the
             // caller's thread.
             _determineSystemDriverLibraryWorker = new Thread(new ThreadStart(DetermineSystemDriverLibraryWorker));
             _determineSystemDriverLibraryWorker.Name = "DetermineSystemDriverLibraryWorker";
             _determineSystemDriverLibraryWorker.Start();
-            // The flag is set after Start. A very fast worker that clears the flag when it
-            // finishes could be followed by this line setting it to true again.
-            _isDetermineSystemDriverLibraryInProgress = true;
 
             logger.WriteToLog("Exit function", LogLevel.Debug);
         }

@@ -98,11 +98,14 @@ namespace Torritix.CommandUpdate.Download
             }
             catch (OperationCanceledException e)
             {
+                // Cancelled downloads did not all finish, so the run does not end as a success.
                 _logger.WriteToLog(e);
+                _errorOccured = true;
             }
             catch (Exception e)
             {
                 _logger.WriteToLog(e);
+                _errorOccured = true;
             }
 
             //Once finished or exited early, notify current progress
@@ -258,7 +261,12 @@ namespace Torritix.CommandUpdate.Download
                     }
                     lock (_callbackSync)
                     {
-                        OnDownloadProgress(currentStatus);
+                        // Checked again under the lock: once the main thread has sent the final
+                        // events, no progress follows DownloadEnded.
+                        if (IsDownloading)
+                        {
+                            OnDownloadProgress(currentStatus);
+                        }
                     }
 
                     long currentDownloadBytes = CurrentDownloadBytes;

@@ -563,6 +563,9 @@ namespace Torritix.CommandUpdate.Download
                     // Replace removes every occurrence of the backup extension in the full path,
                     // including directory names, not only the trailing one.
                     FileInfo restoredFileInfo = new FileInfo(backupFileInfo.FullName.Replace(InternalSettings.Default.FileBackupExtension, string.Empty));
+                    // MoveTo fails if the target exists, so the file that did not verify is
+                    // deleted first.
+                    File.Delete(restoredFileInfo.FullName);
                     backupFileInfo.MoveTo(restoredFileInfo.FullName);
                     iReturn = true;
                 }

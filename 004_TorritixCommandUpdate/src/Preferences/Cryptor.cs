@@ -64,7 +64,7 @@ namespace Torritix.CommandUpdate.Preferences
             }
             set
             {
-                if (value == null) { throw new ArgumentNullException("Null string value.", "Value"); }
+                if (value == null) { throw new ArgumentNullException("Value", "Null string value."); }
                 _encKey = value;
                 _keyBytes = null;
             }
@@ -92,7 +92,7 @@ namespace Torritix.CommandUpdate.Preferences
         /// <returns>Returns the decrypted byte array.</returns>
         public byte[] DecryptBytes(byte[] bytes)
         {
-            if (bytes == null) { throw new ArgumentNullException("Null Byte Array.", "bytes"); }
+            if (bytes == null) { throw new ArgumentNullException("bytes", "Null Byte Array."); }
             if (bytes.Length == 0) { throw new ArgumentException("Zero Length Byte Array.", "bytes"); }
             return RawDecrypt(bytes);
         }
@@ -104,7 +104,7 @@ namespace Torritix.CommandUpdate.Preferences
         /// <returns>Returns the decrypted <see cref="System.String">text</see> string value.</returns>
         public string DecryptText(string text)
         {
-            if (text == null) { throw new ArgumentNullException("Null Text String.", "text"); }
+            if (text == null) { throw new ArgumentNullException("text", "Null Text String."); }
             if (text.Length == 0) { throw new ArgumentException("Text String Empty.", "text"); }
 
             byte[] encbytes;
@@ -130,7 +130,7 @@ namespace Torritix.CommandUpdate.Preferences
         /// <returns>Returns the encrypted byte array.</returns>
         public byte[] EncryptBytes(byte[] bytes)
         {
-            if (bytes == null) { throw new ArgumentNullException("Null Byte Array.", "bytes"); }
+            if (bytes == null) { throw new ArgumentNullException("bytes", "Null Byte Array."); }
             if (bytes.Length == 0) { throw new ArgumentException("Zero Length Byte Array.", "bytes"); }
             return RawEncrypt(bytes);
         }
@@ -142,7 +142,7 @@ namespace Torritix.CommandUpdate.Preferences
         /// <returns>Returns a hex or base64 endcoded encrypted <see cref="System.String">string</see> value.</returns>
         public string EncryptText(string text)
         {
-            if (text == null) { throw new ArgumentNullException("Null Text String.", "text"); }
+            if (text == null) { throw new ArgumentNullException("text", "Null Text String."); }
             if (text.Length == 0) { throw new ArgumentException("Text String Empty.", "text"); }
 
             byte[] bytes = Encoding.UTF8.GetBytes(text);
@@ -225,9 +225,15 @@ namespace Torritix.CommandUpdate.Preferences
             MemoryStream msIn = new MemoryStream(cipherBytes);
             CryptoStream csIn = new CryptoStream(msIn, trans, CryptoStreamMode.Read);
 
-            // Decrypt data from input stream
+            // Decrypt data from input stream; a read may return part of the data, so it is read
+            // to its end.
             byte[] bytesOut = new byte[cipherBytes.Length];
-            int lengthOut = csIn.Read(bytesOut, 0, bytesOut.Length);
+            int lengthOut = 0;
+            int lengthRead;
+            while ((lengthRead = csIn.Read(bytesOut, lengthOut, bytesOut.Length - lengthOut)) > 0)
+            {
+                lengthOut += lengthRead;
+            }
 
             // Cleanup
             msIn.Close();

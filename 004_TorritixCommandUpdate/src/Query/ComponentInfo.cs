@@ -47,12 +47,18 @@ namespace Torritix.CommandUpdate.Query
 
         string name = _component.Name.Display.Value;
         // Strips a trailing ", <version>" from the display name; the versions go into the pattern
-        // unescaped, so dots match any character.
-        name = Regex.Replace(name, String.Format(",\\s*{0}", _component.TorritixVersion), String.Empty);
+        // unescaped, so dots match any character. A version that is not set strips nothing.
+        if (!String.IsNullOrEmpty(_component.TorritixVersion))
+        {
+          name = Regex.Replace(name, String.Format(",\\s*{0}", _component.TorritixVersion), String.Empty);
+        }
         // The ignore-case pass also removes a "v" or "v." prefix, e.g. "Driver, v1.2" becomes
         // "Driver".
-        name = Regex.Replace(name, String.Format(",\\s*(v|v.){0}", _component.VendorVersion), String.Empty, RegexOptions.IgnoreCase);
-        name = Regex.Replace(name, String.Format(",\\s*{0}", _component.VendorVersion), String.Empty);
+        if (!String.IsNullOrEmpty(_component.VendorVersion))
+        {
+          name = Regex.Replace(name, String.Format(",\\s*(v|v.){0}", _component.VendorVersion), String.Empty, RegexOptions.IgnoreCase);
+          name = Regex.Replace(name, String.Format(",\\s*{0}", _component.VendorVersion), String.Empty);
+        }
         return name.Trim();
       }
     }

@@ -1162,9 +1162,9 @@ namespace Torritix.CommandUpdate.Query
                         inventoryCollectors = new List<string>() { Core.InternalSettings.Default.InvColOSCodeX86 };
                     }
 
-                    // Components are sorted newest first by VendorVersion as a string, so the
-                    // first match per OS code is the one kept; later equal-version entries only
-                    // replace it when VersionCompare returns zero.
+                    // Components are sorted by VendorVersion as a string, which is not version
+                    // order ("9.0" before "10.0"); a later match replaces the kept one when
+                    // VersionCompare returns zero (VersionLesser), so the newest version wins.
                     invComponents = invComponents.OrderByDescending(ic => ic.VendorVersion).ToList();
                     var latestVersion = string.Empty;
                     foreach (var invCollector in inventoryCollectors)

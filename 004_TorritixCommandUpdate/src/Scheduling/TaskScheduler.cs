@@ -147,7 +147,8 @@ namespace Torritix.CommandUpdate.Scheduling
         
         /// <summary>
         /// The order matters: clear first, so no stale task remains even when execution is
-        /// disabled. The settings are saved whether or not a task was created.
+        /// disabled. When schtasks refuses the new task its error text is thrown and the settings
+        /// are not saved.
         /// </summary>
         public void SetSchedule(IScheduleInfo schedule)
         {
@@ -161,10 +162,13 @@ namespace Torritix.CommandUpdate.Scheduling
                 this.ClearSchedule();
                 if (this.IsScheduledExecutionEnabled())
                 {
-                    this.CreateTask(schedule);
+                    var created = this.CreateTask(schedule);
+                    if (created.Contains("ERROR:"))
+                    {
+                        throw new ApplicationException(created.Trim());
+                    }
                 }
 
-                // Runs even if CreateTask returned error text, because that result is not checked.
                 this.UpdateSettings(schedule);
             }
             catch (Exception ex)

@@ -54,11 +54,13 @@ namespace Torritix.CommandUpdate.Utilities
                     theLogger.WriteToLog(entry);
 
                     ManagementEventWatcher watcher = new ManagementEventWatcher();
-                    WqlEventQuery query = new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND KeyPath='SYSTEM\\\\CurrentControlSet\\\\Control\\\\BitlockerStatus'");
+                    WqlEventQuery query = new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND KeyPath='SYSTEM\\\\CurrentControlSet\\\\Control\\\\BitlockerStatus' AND ValueName='BootStatus'");
                     watcher.Query = query;
-                    // Every subscriber is called through the delegate, including later ones.
+                    // Every subscriber is called through the delegate, including later ones, once
+                    // CurrentStatus holds the new state.
                     watcher.EventArrived += (sender, e) =>
                     {
+                        CurrentStatus = GetBitLockerStatus();
                         EventArrivedEventHandler handlers = _watherDelegate;
                         if (handlers != null)
                         {
@@ -111,6 +113,7 @@ namespace Torritix.CommandUpdate.Utilities
 
             Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(InternalSettings.Default.BitlockerStatusPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
             String bits = (regKey == null) ? null : (String)regKey.GetValue(InternalSettings.Default.BitlockerStatus);
+            if (regKey != null) { regKey.Close(); }
 
             CoreBitLockerState retStatus = CoreBitLockerState.STATUS_NOT_ENABLED;
             if (String.Compare(bits, InternalSettings.Default.BitlockerExpectedOnValue) == 0)

@@ -47,7 +47,18 @@ namespace Torritix.CommandUpdate.Utilities
         /// </summary>
         ~TemporaryDirectory()
         {
-            this.Dispose(false);
+            // A directory that can't be removed now (a file in it locked, or access denied) is
+            // left behind; an exception on the finalizer thread would end the process.
+            try
+            {
+                this.Dispose(false);
+            }
+            catch (IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
         }
         #endregion
 
