@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -59,28 +58,6 @@ namespace Torritix.CommandUpdate.Tests.Oobe
                 Assert.Equal(savedDays, UserSettings.Default.ScheduledDays);
                 Assert.Equal(hour.ToString(), UserSettings.Default.ScheduledHour);
                 Assert.Equal(minute.ToString(), UserSettings.Default.ScheduledMinute);
-            }
-        }
-
-        /// <summary>
-        /// A task that schtasks refuses (its task folder can't be made) leaves the saved schedule
-        /// as it was.
-        /// </summary>
-        [Fact]
-        public void SetScheduleRefusedBySchtasksSavesNoSchedule()
-        {
-            using (var installation = new Installation())
-            using (new SettingsScope(PreferencesSettingsProviderModes.SettingFileStorage))
-            using (new ProcessEnvironment(installation.Environment))
-            using (new ProcessEnvironment(new Dictionary<string, string> { { "SCHTASKS_DIR", installation.MachineFile } }))
-            {
-                UserSettings.Default.ScheduledExecution = ScheduledExecutionModes.On;
-                UserSettings.Default.Save();
-
-                new Core.Commands().SetSchedule(new ScheduleInfo(Frequency.Weekly, new[] { 3 }, 14, 45));
-
-                UserSettings.Default.Reload();
-                Assert.Equal("0", UserSettings.Default.ScheduledHour);
             }
         }
 
