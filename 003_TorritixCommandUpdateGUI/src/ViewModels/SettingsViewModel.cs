@@ -286,6 +286,20 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
         }
 
         /// <summary>
+        /// After the saved settings changed: a changed update source (the CatalogSource taken
+        /// before) is loaded at the next check, and the update page shows the advanced driver
+        /// restore setting.
+        /// </summary>
+        private static void SettingsSaved(string source)
+        {
+            if (CatalogSource != source)
+            {
+                MainViewModel.ApiCommand.CatalogRefresh();
+            }
+            MainViewModel.Update.OnPropertyChanged("IsAdvancedDriverRestoreEnabled");
+        }
+
+        /// <summary>
         /// Reads the edited copy and the policy locks from UserSettings; the window calls it each
         /// time it opens.
         /// </summary>
@@ -348,10 +362,7 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                     }
                 }
                 UserSettings.Default.Save();
-                if (CatalogSource != source)
-                {
-                    MainViewModel.ApiCommand.CatalogRefresh();
-                }
+                SettingsSaved(source);
 
                 if (downloadPathChanged)
                 {
@@ -382,7 +393,6 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                 {
                     MainViewModel.Update.ReFilterUpdates();
                 }
-                MainViewModel.Update.OnPropertyChanged("IsAdvancedDriverRestoreEnabled");
 
                 CloseWindow();
             }
@@ -406,11 +416,7 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                 {
                     string source = CatalogSource;
                     MainViewModel.ApiCommand.ImportUserSettings(dialog.FileName);
-                    if (CatalogSource != source)
-                    {
-                        MainViewModel.ApiCommand.CatalogRefresh();
-                    }
-                    MainViewModel.Update.OnPropertyChanged("IsAdvancedDriverRestoreEnabled");
+                    SettingsSaved(source);
                     Load();
                     App.ShowWindowAlert("localSettingsImported", MessageBoxImage.Information);
                 }
@@ -452,11 +458,7 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
                 {
                     string source = CatalogSource;
                     MainViewModel.ApiCommand.RestoreDefaultSettings();
-                    if (CatalogSource != source)
-                    {
-                        MainViewModel.ApiCommand.CatalogRefresh();
-                    }
-                    MainViewModel.Update.OnPropertyChanged("IsAdvancedDriverRestoreEnabled");
+                    SettingsSaved(source);
                     Load();
                 }
                 catch (Exception ex)
