@@ -89,10 +89,7 @@ namespace Torritix.CommandUpdate.Tests.Catalog
                 string baseLocation = catalog.Manifest.BaseLocation;
                 DownloadManager manager = catalog.Save(Path.Combine(TestFiles.NewFolder(), "DownloadsCatalog.xml"));
                 Assert.Equal(baseLocation, DupCatalog.LoadFirstAvailableUpdateCatalog().Manifest.BaseLocation);
-                for (int wait = 0; manager.IsDownloading && wait < 300; wait++)
-                {
-                    Thread.Sleep(100);
-                }
+                WaitForDownloads(manager);
             }
             finally
             {
@@ -122,10 +119,7 @@ namespace Torritix.CommandUpdate.Tests.Catalog
                 Directory.CreateDirectory(target);
 
                 DownloadManager manager = DupCatalog.CreateCustomCatalog(catalog.Manifest.SoftwareComponents).Save(Path.Combine(target, "DownloadsCatalog.xml"));
-                for (int wait = 0; manager.IsDownloading && wait < 300; wait++)
-                {
-                    Thread.Sleep(100);
-                }
+                WaitForDownloads(manager);
 
                 Assert.False(manager.IsDownloading);
                 Assert.Equal(new[] { "AUD01", "BIOS07" }, manager.GetDownloads().Select(t => ((Token<Component>)t).Object.ReleaseID));
@@ -134,6 +128,17 @@ namespace Torritix.CommandUpdate.Tests.Catalog
                 Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(target), "outside")));
                 DupCatalog saved = DupCatalog.LoadCustomCatalog(Path.Combine(target, "DownloadsCatalog.xml"));
                 Assert.Equal(target, saved.Manifest.BaseLocation);
+            }
+        }
+
+        /// <summary>
+        /// Waits up to 30 seconds for the manager's downloads to end.
+        /// </summary>
+        private static void WaitForDownloads(DownloadManager manager)
+        {
+            for (int wait = 0; manager.IsDownloading && wait < 300; wait++)
+            {
+                Thread.Sleep(100);
             }
         }
     }
