@@ -80,7 +80,7 @@ namespace Torritix.CommandUpdate.Core
             try
             {
                 // The result starts as valid. Each check below can only downgrade it.
-                VerifyDriverLibraryResult isValid = VerifyDriverLibraryResult.ValidForSystem;
+                VerifyDriverLibraryResult verifyResult = VerifyDriverLibraryResult.ValidForSystem;
 
                 // Check driver library file path..
                 if (String.IsNullOrEmpty(_dvrcabDownloadPath))
@@ -157,15 +157,15 @@ namespace Torritix.CommandUpdate.Core
                             // and a package that passes all three stays ValidForSystem.
                             if(!_dvrLibraryAnalyzer.IsSystemModelSupported())
                             {
-                                isValid = VerifyDriverLibraryResult.ModelMismatch;
+                                verifyResult = VerifyDriverLibraryResult.ModelMismatch;
                             }
                             else if(!_dvrLibraryAnalyzer.IsOperatingSystemSupported())
                             {
-                                isValid = VerifyDriverLibraryResult.OsMismatch;
+                                verifyResult = VerifyDriverLibraryResult.OsMismatch;
                             }
                             else if(!_dvrLibraryAnalyzer.IsSystemMatchingDriverDataFound())
                             {
-                                isValid = VerifyDriverLibraryResult.NoDriverDataFound;
+                                verifyResult = VerifyDriverLibraryResult.NoDriverDataFound;
                             }                                            
                             manifestLoaded = true;
                             break;
@@ -200,7 +200,7 @@ namespace Torritix.CommandUpdate.Core
                 // to the complete callback.
                 if (_driversList != null && _driversList.Count <= 0)
                 {
-                    isValid = VerifyDriverLibraryResult.NoDriverDataFound;
+                    verifyResult = VerifyDriverLibraryResult.NoDriverDataFound;
                     throw new Exception("No data available in the driver library manifest");
                 }
 
@@ -210,7 +210,7 @@ namespace Torritix.CommandUpdate.Core
                 if (callback != null)
                 {
                     logger.WriteToLog("Invoke Callback", LogLevel.Debug);
-                    callback.Invoke(isValid, _dvrcabDownloadPath);
+                    callback.Invoke(verifyResult, _dvrcabDownloadPath);
                     logger.WriteToLog("Callback Return", LogLevel.Debug);
                 }
                 else
@@ -739,7 +739,7 @@ namespace Torritix.CommandUpdate.Core
                     // callback.
                     DispatcherTimer timer = new DispatcherTimer();
                     timer.Interval = TimeSpan.FromMilliseconds(555);
-                    timer.Tick += new EventHandler((param0, param1) =>
+                    timer.Tick += new EventHandler((sender, e) =>
                     {
                         // The timer is disabled on its first tick, so the completion runs only
                         // once.
