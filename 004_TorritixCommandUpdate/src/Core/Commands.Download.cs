@@ -401,11 +401,11 @@ namespace Torritix.CommandUpdate.Core
             else
             {
                 log.Data.Add("PackageCount", packages.Count.ToString());
-                for (int package = 0; package < packages.Count; package++)
+                for (int i = 0; i < packages.Count; i++)
                 {
                     // Package numbering in the log starts at 1, so with three packages the keys
                     // are Package1State through Package3State.
-                    log.Data.Add(String.Format("Package{0}State", package + 1), packages[package].State.ToString());
+                    log.Data.Add(String.Format("Package{0}State", i + 1), packages[i].State.ToString());
                 }
             }
             logger.WriteToLog(log);
