@@ -86,7 +86,7 @@ namespace Torritix.CommandUpdate.Apply
 
                 ReportProgress(InfDriversInstallProgress.CreatingRestorePoint);
                 CurrentSystem system = new CurrentSystem();
-                bool restorePoint = InstallerRun.StartRestorePoint(system);
+                bool restorePointStarted = InstallerRun.StartRestorePoint(system);
 
                 ReportProgress(InfDriversInstallProgress.ApplyingDrivers);
                 foreach (InfDriver driver in drivers)
@@ -106,7 +106,7 @@ namespace Torritix.CommandUpdate.Apply
                     }
                 }
 
-                if (restorePoint)
+                if (restorePointStarted)
                 {
                     system.EndRestorePoint(UserSettings.Default.SystemRestorePointName);
                 }

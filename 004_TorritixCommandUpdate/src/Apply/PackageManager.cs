@@ -125,7 +125,7 @@ namespace Torritix.CommandUpdate.Apply
             Logger logger = new Logger();
             ReportProgress(UpdatesProgress.CreatingRestorePoint);
             CurrentSystem system = new CurrentSystem();
-            bool restorePoint = InstallerRun.StartRestorePoint(system);
+            bool restorePointStarted = InstallerRun.StartRestorePoint(system);
 
             ReportProgress(UpdatesProgress.ApplyingUpdates);
             // Packages that wait on a prerequisite which must reboot first are left
@@ -155,7 +155,7 @@ namespace Torritix.CommandUpdate.Apply
                 }
             }
 
-            if (restorePoint)
+            if (restorePointStarted)
             {
                 system.EndRestorePoint(UserSettings.Default.SystemRestorePointName);
             }
