@@ -478,7 +478,7 @@ namespace Torritix.CommandUpdate.Core
 
 		// What a scheduled (unattended) run of the GUI does, and how many minutes it waits before
 		// a restart an update needs (the GUI's RebootWaitOption values; 0 = no restart). Edited
-		// on the settings screen's schedule tab (issue 11).
+		// on the settings screen's schedule tab.
 		[global::System.Configuration.UserScopedSetting]
 		[global::System.Diagnostics.DebuggerNonUserCode]
 		[global::System.Configuration.DefaultSettingValue(@"ScanNotify")]
