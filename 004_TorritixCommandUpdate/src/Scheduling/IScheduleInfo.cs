@@ -9,7 +9,7 @@ namespace Torritix.CommandUpdate.Scheduling
     {
         int[] Days { get; }
         int Hour { get; }
-        System.Int32 Minute { get; }
+        int Minute { get; }
         Frequency Occurrence { get; }
     }
 }
