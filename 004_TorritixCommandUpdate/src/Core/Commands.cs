@@ -458,8 +458,8 @@ namespace Torritix.CommandUpdate.Core
         /// </summary>
         public void SetupPreferencesLocation()
         {
-            var inst = InternalSettings.Default.IsAppRunningFromInstallation;
-            var regPath = InternalSettings.Default.RegistryPreferences;
+            var isRunningFromInstallation = InternalSettings.Default.IsAppRunningFromInstallation;
+            var registryPath = InternalSettings.Default.RegistryPreferences;
 
             var theLogger = new Logger();
             var entry = new LogEntry()
@@ -467,12 +467,12 @@ namespace Torritix.CommandUpdate.Core
                 Level = LogLevel.Diagnostic,
                 Message = "Enter function",
             };
-            entry.Data.Add("IsAppRunningFromInstallation", inst.ToString());
-            entry.Data.Add("RegistryPreferences", regPath);
+            entry.Data.Add("IsAppRunningFromInstallation", isRunningFromInstallation.ToString());
+            entry.Data.Add("RegistryPreferences", registryPath);
             entry.Data.Add("SettingsFilePath", PreferencesSettingsProvider.SettingsFilePath);
             theLogger.WriteToLog(entry);
 
-            if (inst)
+            if (isRunningFromInstallation)
             {
                 // Torritix.CommandUpdate.Forms WinForms can run from install, or Programfiles.
                 // Forcing the xml cache/settings exists if installation was not done.
@@ -483,7 +483,7 @@ namespace Torritix.CommandUpdate.Core
                 }
                 else
                 {
-                    PreferencesSettingsProvider.SettingsRegistryPath = regPath;
+                    PreferencesSettingsProvider.SettingsRegistryPath = registryPath;
                     PreferencesSettingsProvider.Mode = PreferencesSettingsProviderModes.RegistryStorage;
                 }
             }
