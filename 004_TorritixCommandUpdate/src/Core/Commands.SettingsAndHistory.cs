@@ -542,10 +542,10 @@ namespace Torritix.CommandUpdate.Core
             }
                         
             // Get Document
-            XDocument xDOC;            
+            XDocument logDocument;            
             try
             {
-                xDOC = XDocument.Parse( fileContents );
+                logDocument = XDocument.Parse( fileContents );
             }
             catch
             {
@@ -576,14 +576,14 @@ namespace Torritix.CommandUpdate.Core
                 // Any exception in this block goes to the catch below, which returns only the
                 // entries built before the failure. A recovered log that still does not parse
                 // therefore yields an empty list.
-                xDOC = XDocument.Parse( fileContents );
+                logDocument = XDocument.Parse( fileContents );
                 
                 // Iterate Elements
-                IEnumerable<XElement> elements = xDOC.Element( "LogEntries" ).Elements( "LogEntry" ).Where( h => searchFilter( h ) );
-                foreach( XElement e in elements )
+                IEnumerable<XElement> elements = logDocument.Element( "LogEntries" ).Elements( "LogEntry" ).Where( element => searchFilter( element ) );
+                foreach( XElement logElement in elements )
                 {
                     // Level
-                    string levelString = (string)e.Element( "level" );
+                    string levelString = (string)logElement.Element( "level" );
                     if( levelString == null )
                     {
                         levelString = string.Empty;
@@ -609,13 +609,13 @@ namespace Torritix.CommandUpdate.Core
                     DateTime timestamp;
                     // A missing or unparseable timestamp leaves DateTime.MinValue in the entry;
                     // the return value is ignored on purpose.
-                    DateTime.TryParse( (string)e.Element( "timestamp" ), out timestamp );
+                    DateTime.TryParse( (string)logElement.Element( "timestamp" ), out timestamp );
 
                     // Data
                     Dictionary<string, string> data = new Dictionary<string, string>();
-                    if( e.Element( "data" ) != null && e.Element( "data" ).HasElements )
+                    if( logElement.Element( "data" ) != null && logElement.Element( "data" ).HasElements )
                     {
-                        foreach( XElement dataElement in e.Element( "data" ).Elements() )
+                        foreach( XElement dataElement in logElement.Element( "data" ).Elements() )
                         {
                             // Two child elements with the same name make Dictionary.Add throw. The
                             // catch then ends the whole read and returns the entries parsed before
@@ -629,8 +629,8 @@ namespace Torritix.CommandUpdate.Core
                     {
                         Level = level,
                         Timestamp = timestamp,
-                        Source = (string)e.Element( "source" ),
-                        Message = (string)e.Element( "message" ),
+                        Source = (string)logElement.Element( "source" ),
+                        Message = (string)logElement.Element( "message" ),
                         Data = data
                     };
                     recordList.Add( entry );
@@ -851,7 +851,7 @@ namespace Torritix.CommandUpdate.Core
         /// <summary>
         /// Generates a dictionary containing the information associated with a download success of a driver library package.
         /// </summary>
-        /// <param name="component">The component being downloaded.</param>
+        /// <param name="package">The driver library package being downloaded.</param>
         /// <returns>A dictionary of string data.</returns>
         public Dictionary<string, string> GetLogDataForDownloadSuccess( DriverPackage package )
         {
@@ -863,7 +863,7 @@ namespace Torritix.CommandUpdate.Core
         /// <summary>
         /// Generates a dictionary containing the information associated with a download success of a driver library package.
         /// </summary>
-        /// <param name="component">The component being downloaded.</param>
+        /// <param name="package">The driver library package being downloaded.</param>
         /// <returns>A dictionary of string data.</returns>
         public Dictionary<string,string> GetLogDataForDownloadSuccess(DriverPackage package, string path = "")
         { 
@@ -873,7 +873,7 @@ namespace Torritix.CommandUpdate.Core
         /// <summary>
         /// Generates a dictionary containing the information associated with a download failure.
         /// </summary>
-        /// <param name="component">The component being downloaded.</param>
+        /// <param name="package">The driver library package being downloaded.</param>
         /// <param name="error">Status of download failure.</param>
         /// <returns>A dictionary of string data.</returns>
         public Dictionary<string, string> GetLogDataForDownloadFail( DriverPackage package, DownloadStatus error )
@@ -893,7 +893,7 @@ namespace Torritix.CommandUpdate.Core
         /// <summary>
         /// Creates the dictionary for a download operation.
         /// </summary>
-        /// <param name="component">The component being downloaded.</param>
+        /// <param name="package">The driver library package being downloaded.</param>
         /// <param name="failed">Flag to identify if the download succeed (false) or failed (true).</param>
         /// <param name="error">If failed is true, the error is included in the data.</param>
         /// <returns>A dictionary of string data.</returns>
