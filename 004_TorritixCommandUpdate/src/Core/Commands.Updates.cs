@@ -420,11 +420,11 @@ namespace Torritix.CommandUpdate.Core
                 report = analyzer.Report;
 
                 // Report back determine updates results
-                var cb = _determineUpdatesCompleteCallback;
-                if (cb != null)
+                var completeCallback = _determineUpdatesCompleteCallback;
+                if (completeCallback != null)
                 {
                     logger.WriteToLog("Invoke Callback", LogLevel.Debug);
-                    cb(applicableUpdates, isSystemSupported, report);
+                    completeCallback(applicableUpdates, isSystemSupported, report);
                     logger.WriteToLog("Callback Return", LogLevel.Debug);
                 }
                 else
@@ -444,11 +444,11 @@ namespace Torritix.CommandUpdate.Core
 
                 // Report back error results; a worker that a cancel let go reports nothing, since
                 // the callbacks may be those of the run started after it.
-                var er = _determineUpdatesWorker == Thread.CurrentThread ? _determineUpdatesErrorCallback : null;
-                if (er != null)
+                var errorCallback = _determineUpdatesWorker == Thread.CurrentThread ? _determineUpdatesErrorCallback : null;
+                if (errorCallback != null)
                 {
                     logger.WriteToLog("Invoke Callback", LogLevel.Debug);
-                    er(ex);
+                    errorCallback(ex);
                     logger.WriteToLog("Callback Return", LogLevel.Debug);
                 }
                 else
@@ -720,11 +720,11 @@ namespace Torritix.CommandUpdate.Core
 
             // The callback is copied into a local so a field change on another thread cannot null
             // it between check and call.
-            var cb = _downloadProgressCallback;
-            if (cb != null)
+            var callback = _downloadProgressCallback;
+            if (callback != null)
             {
                 logger.WriteToLog("Invoke Callback", LogLevel.Debug);
-                cb(results);
+                callback(results);
                 logger.WriteToLog("Callback Return", LogLevel.Debug);
             }
             else
