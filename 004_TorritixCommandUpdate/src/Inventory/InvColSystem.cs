@@ -16,7 +16,7 @@ namespace Torritix.CommandUpdate.Inventory
             set
             {
                 // A null assignment is stored as an empty string.
-                value = (value == null) ? _systemID = string.Empty : _systemID = value;
+                _systemID = (value == null) ? string.Empty : value;
             }
         }
     }
