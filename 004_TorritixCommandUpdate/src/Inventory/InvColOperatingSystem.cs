@@ -12,7 +12,7 @@ namespace Torritix.CommandUpdate.Inventory
         /// <summary>
         /// The list starts empty. The setter can replace it with null.
         /// </summary>
-        private List<InvColDisplay> _dmDisplay = new List<InvColDisplay>();
+        private List<InvColDisplay> _dmDisplays = new List<InvColDisplay>();
         private string _code = string.Empty;
         private string _vendor = string.Empty;
         private string _arch = string.Empty;
@@ -26,11 +26,11 @@ namespace Torritix.CommandUpdate.Inventory
         {
             get
             {
-                return _dmDisplay;
+                return _dmDisplays;
             }
             set
             {
-                _dmDisplay = value;
+                _dmDisplays = value;
             }
         }
 
