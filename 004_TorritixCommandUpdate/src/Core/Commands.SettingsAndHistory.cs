@@ -682,8 +682,8 @@ namespace Torritix.CommandUpdate.Core
             // only entries strictly later than it match. For example, with 7 days at noon on the
             // 10th, an entry from noon on the 3rd is excluded and one a second later is included.
             // A negative setting puts the cutoff in the future, so nothing matches.
-            DateTime searchAgoDays = DateTime.Now - new TimeSpan( UserSettings.Default.LogViewLastDays, 0, 0, 0 );
-            if( logEntryTimestamp > searchAgoDays )
+            DateTime cutoff = DateTime.Now - new TimeSpan( UserSettings.Default.LogViewLastDays, 0, 0, 0 );
+            if( logEntryTimestamp > cutoff )
             {
                 match = true;
             }
