@@ -73,9 +73,9 @@ namespace Torritix.CommandUpdate.Download
             // A new source is made for each run, so cancelling one run does not stop a later
             // retry.
             _ctsDownload = new CancellationTokenSource();
-            ParallelOptions po = new ParallelOptions();
-            po.CancellationToken = _ctsDownload.Token;
-            po.MaxDegreeOfParallelism = Defaults.DEFAULT_MAX_CONNECTIONS;
+            ParallelOptions parallelOptions = new ParallelOptions();
+            parallelOptions.CancellationToken = _ctsDownload.Token;
+            parallelOptions.MaxDegreeOfParallelism = Defaults.DEFAULT_MAX_CONNECTIONS;
 
             try
             {
@@ -88,13 +88,13 @@ namespace Torritix.CommandUpdate.Download
 
                 entry = new Logging.LogEntry() { Level = Logging.LogLevel.Debug, Message = "Queued Downloads" };
                 entry.Data.Add("Count", queuedDownloads.Count().ToString());
-                entry.Data.Add("MaxThreads", po.MaxDegreeOfParallelism.ToString());
+                entry.Data.Add("MaxThreads", parallelOptions.MaxDegreeOfParallelism.ToString());
                 _logger.WriteToLog(entry);
 
                 // Each token that is Queued goes to its own DownloadTask, with no more than
                 // MaxDegreeOfParallelism running at the same time; setting a cancellation stops
                 // new items from starting.
-                Parallel.ForEach(queuedDownloads, po, DownloadTokenThread);
+                Parallel.ForEach(queuedDownloads, parallelOptions, DownloadTokenThread);
             }
             catch (OperationCanceledException e)
             {
@@ -191,11 +191,11 @@ namespace Torritix.CommandUpdate.Download
                 {
                     _logger.WriteToLog(e);
                     // A token that is still Queued here never got a result, so it is marked as an
-                    // error and given code 5 unless a code is already set.
+                    // error and given UnknownError unless a code is already set.
                     if (token.Result == Result.Queued)
                         token.Result = Result.Error;
-                    if (token.FailureCode == 0)
-                        token.FailureCode = 5;
+                    if (token.FailureCode == FailureCode.NoError)
+                        token.FailureCode = FailureCode.UnknownError;
                     if (string.IsNullOrEmpty(token.Message))
                         token.Message = e.Message;
                     
@@ -243,7 +243,7 @@ namespace Torritix.CommandUpdate.Download
             // A polling interval in milliseconds that adapts to activity: it grows by 1.5x while
             // no bytes move (512, 768, 1152, and so on up to 15360) and halves back toward 512
             // when bytes arrive.
-            int sizeOfFileChunkSet = 512;
+            int pollIntervalMs = 512;
 
             long lastDownloadBytes = 0;
             DownloadProgress currentStatus;
@@ -251,7 +251,7 @@ namespace Torritix.CommandUpdate.Download
             {
                 // The state is checked again after sleeping because the main thread may have ended
                 // the run during the sleep.
-                Thread.Sleep(sizeOfFileChunkSet);
+                Thread.Sleep(pollIntervalMs);
                 if (IsDownloading)
                 {
                     currentStatus = null;
@@ -272,11 +272,11 @@ namespace Torritix.CommandUpdate.Download
                     long currentDownloadBytes = CurrentDownloadBytes;
                     if (currentDownloadBytes == lastDownloadBytes)
                     {
-                        sizeOfFileChunkSet = Math.Min(15360, sizeOfFileChunkSet * 3 / 2); //Upper-bound
+                        pollIntervalMs = Math.Min(15360, pollIntervalMs * 3 / 2); //Upper-bound
                     }
                     else
                     {
-                        sizeOfFileChunkSet = Math.Max(512, sizeOfFileChunkSet / 2); //Lower-bound
+                        pollIntervalMs = Math.Max(512, pollIntervalMs / 2); //Lower-bound
                         lastDownloadBytes = currentDownloadBytes;
                     }
                 }
