@@ -132,9 +132,9 @@ namespace Torritix.CommandUpdate.Download
             get 
             { 
                 // Returns a copy, so changing the array does not change the policy's order.
-                Protocol[] val = new Protocol[_listProtocols.Count]; 
-                _listProtocols.CopyTo(val); 
-                return val; 
+                Protocol[] protocols = new Protocol[_listProtocols.Count]; 
+                _listProtocols.CopyTo(protocols); 
+                return protocols; 
             }
             set
             {
@@ -143,10 +143,9 @@ namespace Torritix.CommandUpdate.Download
                 if (value != null)
                 {
                     _listProtocols.Clear();
-                    Protocol[] newProtocols = value;
-                    if (newProtocols.Length > 0)
+                    if (value.Length > 0)
                     {
-                        foreach (Protocol p in newProtocols)
+                        foreach (Protocol p in value)
                             _listProtocols.Add(p);
                     }
                 }

@@ -33,7 +33,7 @@ namespace Torritix.CommandUpdate.Download
             SourcePath = string.Empty;
             BytesSize = 0;
             TokenId = GetUniqueId();
-            FailureCode = 0;
+            FailureCode = Download.FailureCode.NoError;
             MD5Hash = string.Empty;
             // A token captures the shared singleton instance, not a copy. Later changes to
             // ProtocolPolicy.Setting's order are seen by tokens already created.
@@ -167,7 +167,7 @@ namespace Torritix.CommandUpdate.Download
             // FailureCode and Result return to their initial values. BytesDownloaded is not reset
             // here.
             Result = Result.Queued;
-            FailureCode = 0;
+            FailureCode = Download.FailureCode.NoError;
         }
         #endregion
     }
