@@ -122,8 +122,8 @@ namespace Torritix.CommandUpdate.Download
         private void InstallAsync()
         {
             int timeOut = UserSettings.Default.ComponentTimeout;
-            InternalUpdateResults updtResults = new InternalUpdateResults();
-            updtResults.InternalUpdateType = InternalUpdateTypes.InventoryCollector;
+            InternalUpdateResults updateResults = new InternalUpdateResults();
+            updateResults.InternalUpdateType = InternalUpdateTypes.InventoryCollector;
             // Reset on every run so a cancel is allowed again until InstallNewVersion starts
             // touching files.
             _dontAbort = false;
@@ -132,13 +132,13 @@ namespace Torritix.CommandUpdate.Download
             {
                 // Replaces the result created above; if this call is aborted, the abort handler
                 // reports the earlier result, which has only the update type set.
-                updtResults = IsICUpdateAvailable();
+                updateResults = IsICUpdateAvailable();
 
-                if (updtResults.IsUpdateAvailable == true)
+                if (updateResults.IsUpdateAvailable == true)
                 {
                     // Runs only when the check asked for an install. Both the equal-version case
                     // and a missing local file count as available.
-                    updtResults.IsUpdateCompleted = InstallNewVersion(timeOut);
+                    updateResults.IsUpdateCompleted = InstallNewVersion(timeOut);
                 }
 
                 if (_completedCallback != null)
@@ -147,7 +147,7 @@ namespace Torritix.CommandUpdate.Download
                     {
                         // A throwing callback is only logged, so the worker thread still ends
                         // normally.
-                        _completedCallback(updtResults);
+                        _completedCallback(updateResults);
                     }
                     catch (Exception ece)
                     {
@@ -166,7 +166,7 @@ namespace Torritix.CommandUpdate.Download
                 {
                     try
                     {
-                        _completedCallback(updtResults);
+                        _completedCallback(updateResults);
                     }
                     catch (Exception ece)
                     {
@@ -198,55 +198,55 @@ namespace Torritix.CommandUpdate.Download
         /// <returns></returns>
         public InternalUpdateResults IsICUpdateAvailable()
         {
-            InternalUpdateResults retAvailable = new InternalUpdateResults();
-            retAvailable.InternalUpdateType = InternalUpdateTypes.InventoryCollector;
+            InternalUpdateResults results = new InternalUpdateResults();
+            results.InternalUpdateType = InternalUpdateTypes.InventoryCollector;
             
             string localInventoryCollectorVersion = string.Empty;
-            InventoryComponent ic = null;
+            InventoryComponent latestComponent = null;
 
             try
             {
                 // A missing local collector throws FileNotFoundException; the version then stays
                 // empty and is still compared with the catalog version below.
                 localInventoryCollectorVersion = _invCol.GetCurrentInstalledVersion();
-                retAvailable.LocalVersion = localInventoryCollectorVersion;
+                results.LocalVersion = localInventoryCollectorVersion;
             }
             catch (FileNotFoundException)
             {
                 _logger.WriteToLog("Local Inventory Collector Not Found!", LogLevel.Diagnostic);    // If we're running an update there must be one locally.  If for some reason not we fall through.
                 // This can be overridden below: no catalog component, or an exception during the
                 // catalog lookup, sets it back to false.
-                retAvailable.IsUpdateAvailable = true;                                              // We should update the local one.
+                results.IsUpdateAvailable = true;                                                   // We should update the local one.
             }
 
             try
             {
-                ic = GetLatestCatalogInventoryComponent();
-                if (ic == null)
+                latestComponent = GetLatestCatalogInventoryComponent();
+                if (latestComponent == null)
                 {
                     _logger.WriteToLog("Not able to obtain Inventory Collector version information in catalog(s), skip IC update.", LogLevel.Debug);
                     // No catalog component means no update, even when the local collector is
                     // missing.
-                    retAvailable.IsUpdateAvailable = false;     // If we cannot get the latest catalog then we will not update and log the event.  
-                    return retAvailable;
+                    results.IsUpdateAvailable = false;          // If we cannot get the latest catalog then we will not update and log the event.  
+                    return results;
                 }
 
-                retAvailable.UpdateVersion = ic.VendorVersion;
-                VersionCompareResult compareResult = Versioning.VersionCompare(localInventoryCollectorVersion, ic.VendorVersion);
+                results.UpdateVersion = latestComponent.VendorVersion;
+                VersionCompareResult compareResult = Versioning.VersionCompare(localInventoryCollectorVersion, latestComponent.VendorVersion);
 
                 LogEntry entry = new LogEntry();
                 entry.Message = "Inventory Collector Versions";
                 entry.Data.Add("LocalVersion", localInventoryCollectorVersion);
-                entry.Data.Add("CatalogVersion", ic.VendorVersion);
+                entry.Data.Add("CatalogVersion", latestComponent.VendorVersion);
 
-                if (!string.IsNullOrEmpty(ic.ReleaseID))
+                if (!string.IsNullOrEmpty(latestComponent.ReleaseID))
                 {
-                    entry.Data.Add("CatalogReleaseID", ic.ReleaseID);
+                    entry.Data.Add("CatalogReleaseID", latestComponent.ReleaseID);
                 }
 
-                if (!string.IsNullOrEmpty(ic.ReleaseDate))
+                if (!string.IsNullOrEmpty(latestComponent.ReleaseDate))
                 {
-                    entry.Data.Add("CatalogReleaseDate", ic.ReleaseDate);
+                    entry.Data.Add("CatalogReleaseDate", latestComponent.ReleaseDate);
                 }
 
                 entry.Data.Add("Compare", compareResult.ToString());
@@ -258,7 +258,7 @@ namespace Torritix.CommandUpdate.Download
                 {
                     // A newer catalog version is installed; an equal version is still reinstalled,
                     // so a local copy with the same version is replaced by the catalog file.
-                    retAvailable.IsUpdateAvailable = true;              // We want to replace the file in this case.
+                    results.IsUpdateAvailable = true;                   // We want to replace the file in this case.
                 }
                 else if (compareResult == VersionCompareResult.VersionGreater)          // Downgrade possible only with internal settings override
                 {
@@ -273,7 +273,7 @@ namespace Torritix.CommandUpdate.Download
 
                     // VersionGreater is the downgrade case; it installs only when the internal
                     // setting allows it.
-                    retAvailable.IsUpdateAvailable = InternalSettings.Default.AllowInvColDowngrade;
+                    results.IsUpdateAvailable = InternalSettings.Default.AllowInvColDowngrade;
                 }
             }
             catch (Exception ece)
@@ -281,10 +281,10 @@ namespace Torritix.CommandUpdate.Download
                 // Any failure in the catalog lookup or comparison disables the update for this
                 // run.
                 _logger.WriteToLog(ece.ToString(), LogLevel.Debug);
-                retAvailable.IsUpdateAvailable = false;
+                results.IsUpdateAvailable = false;
             }
 
-            return retAvailable;
+            return results;
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace Torritix.CommandUpdate.Download
         {
             // Returns true only when the new file is in place and, on the backup path, verifies
             // after the move.
-            bool iReturn = false;
+            bool isInstalled = false;
 
             // On failure this leaves _icDestinationPath empty, which is the only failure signal
             // checked next.
@@ -304,7 +304,7 @@ namespace Torritix.CommandUpdate.Download
             if (string.IsNullOrEmpty(_icDestinationPath))
             {
                 _logger.WriteToLog("Unable to download new Inventory Component version.", LogLevel.Debug);
-                return iReturn;
+                return isInstalled;
             }
 
             // From here on TryCancel will not abort the thread.
@@ -323,7 +323,7 @@ namespace Torritix.CommandUpdate.Download
                 string icLocalPath = _invCol.GetUnverifiedLocation();
                 if (string.IsNullOrEmpty(icLocalPath))
                 {
-                    return iReturn;
+                    return isInstalled;
                 }
                 
                 // If the local collector does not verify, it is overwritten without a backup.
@@ -340,7 +340,7 @@ namespace Torritix.CommandUpdate.Download
                             // other exceptions reach InstallAsync and the fatal error callback.
                             File.Delete(icLocalPath);
                             fileInfo.MoveTo(icLocalPath);
-                            iReturn = true;
+                            isInstalled = true;
                         }
                         catch (IOException ioe)
                         {
@@ -373,7 +373,7 @@ namespace Torritix.CommandUpdate.Download
                             if (RestoreLocalFile(icLocalPath + InternalSettings.Default.FileBackupExtension))
                             {
                                 // The restore worked, but the update still counts as failed.
-                                iReturn = false;
+                                isInstalled = false;
                             }
                             else
                             {
@@ -383,7 +383,7 @@ namespace Torritix.CommandUpdate.Download
                         }
                         else
                         {
-                            iReturn = true;
+                            isInstalled = true;
                         }
                     }
                     else
@@ -402,7 +402,7 @@ namespace Torritix.CommandUpdate.Download
 
             LogEntry toLog = new LogEntry();
 
-            if (iReturn == true)
+            if (isInstalled == true)
             {
                 toLog.Message = "An attempt to update inventory collector succeeded.";
             }
@@ -414,7 +414,7 @@ namespace Torritix.CommandUpdate.Download
             toLog.Level = LogLevel.Debug;
             _logger.WriteToLog(toLog);
 
-            return iReturn;
+            return isInstalled;
         }
 
         /// <summary>
@@ -430,16 +430,16 @@ namespace Torritix.CommandUpdate.Download
             InventoryComponent newInvComp = GetLatestCatalogInventoryComponent();
 
             string downloadFile = newInvComp.FilePath;
-            string pathEnd = Path.GetFileName(downloadFile);
+            string fileName = Path.GetFileName(downloadFile);
 
-            if (string.IsNullOrEmpty(pathEnd))
+            if (string.IsNullOrEmpty(fileName))
             {
                 // Used when the catalog path ends without a file name, so the temp path still
                 // names a file.
-                pathEnd = InternalSettings.Default.InvColTempName;
+                fileName = InternalSettings.Default.InvColTempName;
             }
 
-            _icDestinationPath = Path.Combine(UserSettings.Default.TempDownloadDirectory, pathEnd);
+            _icDestinationPath = Path.Combine(UserSettings.Default.TempDownloadDirectory, fileName);
             
             // Setup Proxy
             Proxy.Setup();
@@ -451,26 +451,26 @@ namespace Torritix.CommandUpdate.Download
             Defaults.DownloadReadTimeout = UserSettings.Default.DownloadReadTimeout;
             Defaults.DownloadRetryCount = UserSettings.Default.DownloadRetries;
 
-            Token source = new Token();
-            source.SourcePath = downloadFile;
-            source.DestinationPath = _icDestinationPath;
+            Token token = new Token();
+            token.SourcePath = downloadFile;
+            token.DestinationPath = _icDestinationPath;
             // The download task checks the signature as well; InstallNewVersion checks it again
             // before using the file.
-            source.Security = new Secure(true);
+            token.Security = new Secure(true);
             
-            source.ProtocolPolicy = ProtocolPolicy.Setting;
+            token.ProtocolPolicy = ProtocolPolicy.Setting;
 
             LogEntry entry = new LogEntry();
             entry.Level = LogLevel.Debug;
             entry.Message = "Download Started";
-            entry.Data.Add("Source", source.SourcePath);
-            entry.Data.Add("Destination", source.DestinationPath);
+            entry.Data.Add("Source", token.SourcePath);
+            entry.Data.Add("Destination", token.DestinationPath);
             _logger.WriteToLog(entry);
 
             DownloadTask downloader = new DownloadTask();
-            source = downloader.Download(source);
+            token = downloader.Download(token);
 
-            if (source.Result == Result.Success)
+            if (token.Result == Result.Success)
             {
                 entry = new LogEntry();
                 entry.Level = LogLevel.Debug;
@@ -482,7 +482,7 @@ namespace Torritix.CommandUpdate.Download
                 entry = new LogEntry();
                 entry.Level = LogLevel.Debug;
                 entry.Message = "Download of repository failed";
-                entry.Data.Add("ErrorMessage", source.Message);
+                entry.Data.Add("ErrorMessage", token.Message);
                 _logger.WriteToLog(entry);
                 // An empty path tells InstallNewVersion that the download failed.
                 _icDestinationPath = string.Empty;
@@ -550,7 +550,7 @@ namespace Torritix.CommandUpdate.Download
         /// <returns></returns>
         private bool RestoreLocalFile(string path)
         {
-            bool iReturn = false;
+            bool isRestored = false;
             Secure verify = new Secure(true);
 
             // Only a backup that passes signature verification is moved back; otherwise this
@@ -567,17 +567,17 @@ namespace Torritix.CommandUpdate.Download
                     // deleted first.
                     File.Delete(restoredFileInfo.FullName);
                     backupFileInfo.MoveTo(restoredFileInfo.FullName);
-                    iReturn = true;
+                    isRestored = true;
                 }
                 catch (Exception ee)
                 {
                     // push exception data to log
                     _logger.WriteToLog(ee.ToString(), LogLevel.Debug);
-                    iReturn = false;
+                    isRestored = false;
                 }
             }
 
-            return iReturn;
+            return isRestored;
         }
 
         /// <summary>
@@ -587,7 +587,7 @@ namespace Torritix.CommandUpdate.Download
         /// <returns></returns>
         private bool BackupLocalFile(string path)
         {
-            bool iReturn = false;
+            bool isBackedUp = false;
             Secure verify = new Secure(true);
             // An unsigned or invalid local file is not backed up, and this returns false.
             if (verify.Verify(path))
@@ -597,16 +597,16 @@ namespace Torritix.CommandUpdate.Download
                     FileInfo localFileInfo = new FileInfo(path);
                     FileInfo backupFileInfo = new FileInfo(localFileInfo.FullName + InternalSettings.Default.FileBackupExtension);
                     localFileInfo.MoveTo(backupFileInfo.FullName);
-                    iReturn = true;
+                    isBackedUp = true;
                 }
                 catch (Exception ee)
                 {
                     _logger.WriteToLog(ee.ToString(), LogLevel.Debug);
-                    iReturn = false;
+                    isBackedUp = false;
                 }
             }
 
-            return iReturn;
+            return isBackedUp;
         }
 
         /// <summary>
@@ -670,7 +670,7 @@ namespace Torritix.CommandUpdate.Download
                     {
                         // Loading the vendor catalog may change the global protocol policy, so it
                         // is saved here and put back afterwards.
-                        ProtocolPolicy orig = ProtocolPolicy.Setting.Clone();
+                        ProtocolPolicy originalPolicy = ProtocolPolicy.Setting.Clone();
                         catalog = DupCatalog.LoadTorritixCatalog();
                         // A null return from LoadTorritixCatalog throws here before the policy is
                         // restored.
@@ -681,7 +681,7 @@ namespace Torritix.CommandUpdate.Download
                         {
                             invComp = catalog.LatestInventoryComponent();
                         }
-                        ProtocolPolicy.Setting = orig;
+                        ProtocolPolicy.Setting = originalPolicy;
                     }
                 }
             }
