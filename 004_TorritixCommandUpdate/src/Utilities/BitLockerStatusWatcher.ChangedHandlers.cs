@@ -27,28 +27,28 @@ namespace Torritix.CommandUpdate.Utilities
         /// <param name="onStatusChanged">Delegate for event </param>
         public BitLockerStatusWatcher(OnChangedEventHandler onStatusChanged)
         {
-            Logger _logger = new Logger();
+            Logger logger = new Logger();
             LogEntry entry = new LogEntry()
             {
                 Level = LogLevel.Debug,
                 Message = "Enter function"
             };
-            _logger.WriteToLog(entry);
+            logger.WriteToLog(entry);
 
             _onBitLockerStatusChangedHandlers += onStatusChanged;
 
             //sometimes ProtectionStatus remains the same on locking, so StatusChange does not always map to a lock event.
 
-            string wminamespace = "root\\cimv2\\Security\\MicrosoftVolumeEncryption";
+            string wmiNamespace = "root\\cimv2\\Security\\MicrosoftVolumeEncryption";
             // WITHIN 2 makes WMI poll every 2 seconds, so changes are noticed with up to about two
             // seconds of delay.
-            string wmiquery = "SELECT * FROM __InstanceModificationEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_EncryptableVolume'";
+            string wmiQuery = "SELECT * FROM __InstanceModificationEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_EncryptableVolume'";
 
             try
             {
-                var wminamespacebitlocker = new ManagementScope(wminamespace);
-                WqlEventQuery q = new WqlEventQuery(wmiquery);
-                _bitLockerStatusWatcher = new ManagementEventWatcher(wminamespacebitlocker, q);
+                var scope = new ManagementScope(wmiNamespace);
+                WqlEventQuery query = new WqlEventQuery(wmiQuery);
+                _bitLockerStatusWatcher = new ManagementEventWatcher(scope, query);
                 _bitLockerStatusWatcher.EventArrived += new EventArrivedEventHandler(BitLockerStatusChangeEventArrived);
                 // Start subscribes asynchronously; events arrive on a WMI thread, not the
                 // constructing thread.
@@ -58,9 +58,9 @@ namespace Torritix.CommandUpdate.Utilities
             {
                 // Failure is logged with scope and query and then swallowed, so the object is left
                 // with no watcher and never raises events.
-                ex.Data.Add("Scope", wminamespace);
-                ex.Data.Add("Query", wmiquery);
-                _logger.WriteToLog(ex);
+                ex.Data.Add("Scope", wmiNamespace);
+                ex.Data.Add("Query", wmiQuery);
+                logger.WriteToLog(ex);
             }
         }
 

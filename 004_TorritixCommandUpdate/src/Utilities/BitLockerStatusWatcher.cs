@@ -7,14 +7,14 @@ using Torritix.CommandUpdate.Logging;
 namespace Torritix.CommandUpdate.Utilities
 {
     /// <summary>
-    /// Sets up and Enables a DeviceWatcher with a delegate that will respond when Device-State changes
+    /// Sets up and Enables a registry watcher with a delegate that will respond when the BitLocker status changes
     /// </summary>
     public partial class BitLockerStatusWatcher
     {
         /// <summary>
-        /// Delegate that is called when DeviceWatcher sees a device state change
+        /// Delegate that is called when the registry watcher sees a BitLocker status change
         /// </summary>
-        private EventArrivedEventHandler _watherDelegate;
+        private EventArrivedEventHandler _watcherDelegate;
 
         /// <summary>
         /// The registry watcher, running while the event has subscribers.
@@ -26,7 +26,7 @@ namespace Torritix.CommandUpdate.Utilities
         /// </summary>
         public BitLockerStatusWatcher()
         {
-            _watherDelegate = null;
+            _watcherDelegate = null;
             this.CurrentStatus = GetBitLockerStatus();
         }
 
@@ -34,7 +34,7 @@ namespace Torritix.CommandUpdate.Utilities
         {
             add
             {
-                if (_watherDelegate == null)
+                if (_watcherDelegate == null)
                 {
                     CurrentStatus = GetBitLockerStatus();
                     Logger theLogger = new Logger();
@@ -61,7 +61,7 @@ namespace Torritix.CommandUpdate.Utilities
                     watcher.EventArrived += (sender, e) =>
                     {
                         CurrentStatus = GetBitLockerStatus();
-                        EventArrivedEventHandler handlers = _watherDelegate;
+                        EventArrivedEventHandler handlers = _watcherDelegate;
                         if (handlers != null)
                         {
                             handlers(sender, e);
@@ -77,13 +77,13 @@ namespace Torritix.CommandUpdate.Utilities
                     };
                     theLogger.WriteToLog(entry);
                 }
-                _watherDelegate += value;
+                _watcherDelegate += value;
             }
             remove
             {
-                _watherDelegate -= value;
+                _watcherDelegate -= value;
                 // The last subscriber gone stops the watcher; the next one starts a new one.
-                if (_watherDelegate == null && _registryWatcher != null)
+                if (_watcherDelegate == null && _registryWatcher != null)
                 {
                     _registryWatcher.Stop();
                     _registryWatcher.Dispose();
@@ -112,16 +112,16 @@ namespace Torritix.CommandUpdate.Utilities
             theLogger.WriteToLog(entry);
 
             Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(InternalSettings.Default.BitlockerStatusPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
-            String bits = (regKey == null) ? null : (String)regKey.GetValue(InternalSettings.Default.BitlockerStatus);
+            String statusValue = (regKey == null) ? null : (String)regKey.GetValue(InternalSettings.Default.BitlockerStatus);
             if (regKey != null) { regKey.Close(); }
 
             CoreBitLockerState retStatus = CoreBitLockerState.STATUS_NOT_ENABLED;
-            if (String.Compare(bits, InternalSettings.Default.BitlockerExpectedOnValue) == 0)
+            if (String.Compare(statusValue, InternalSettings.Default.BitlockerExpectedOnValue) == 0)
             {
                 retStatus = CoreBitLockerState.STATUS_ENABLED_ENCRYPTION_COMPLETE;
             }
 
-            if (String.Compare(bits, InternalSettings.Default.BitlockerExpectedConvertingValue) == 0)
+            if (String.Compare(statusValue, InternalSettings.Default.BitlockerExpectedConvertingValue) == 0)
             {
                 retStatus = CoreBitLockerState.STATUS_ENABLED_ENCRYPTION_INPROGRESS;
             }
