@@ -40,9 +40,9 @@ namespace Torritix.CommandUpdate.Utilities
 					return false;
 				}
 				_logger.WriteToLog("Retrieving Certificate Data...", LogLevel.Debug);
-				SigningHelper sh = new SigningHelper();
+				SigningHelper signingHelper = new SigningHelper();
 				// Null and empty lists are told apart only in the log. Both make the file fail.
-				List<SigningHelper.SigningInfo> signatures = sh.GetSigningInfo(filePath);
+				List<SigningHelper.SigningInfo> signatures = signingHelper.GetSigningInfo(filePath);
 
 				if (signatures == null)
 				{
@@ -104,43 +104,43 @@ namespace Torritix.CommandUpdate.Utilities
 		}
 
 		/// <summary>
-		/// Despite the names, this splits the certificate subject, not its issuer, and compares it
-		/// with the expected CN values.
+		/// Splits the certificate subject (not its issuer) and compares it with the expected CN
+		/// values.
 		/// </summary>
 		private static bool IsCertTorritixSigned(string filePath, SigningHelper.SigningInfo certData)
 		{
 			bool isCertTorritixSigned = false;
-			List<KeyValuePair<string, string>> expectedIssuerDnInfo;
-			List<KeyValuePair<string, string>> fileIssuerDnInfo;
+			List<KeyValuePair<string, string>> expectedSubjectDnInfo;
+			List<KeyValuePair<string, string>> fileSubjectDnInfo;
 			try
 			{
 				// Three spellings are accepted. Each is compared case-insensitively with the first
 				// CN in the subject.
-				expectedIssuerDnInfo = new List<KeyValuePair<string, string>>() { new KeyValuePair<string,string>("CN", "Torritix"), 
+				expectedSubjectDnInfo = new List<KeyValuePair<string, string>>() { new KeyValuePair<string,string>("CN", "Torritix"), 
 																		new KeyValuePair<string,string>("CN", "Torritix Inc"), 
 																		new KeyValuePair<string,string>("CN", "Torritix Inc.") };
-				fileIssuerDnInfo = new List<KeyValuePair<string, string>>();
+				fileSubjectDnInfo = new List<KeyValuePair<string, string>>();
 				
 				if (certData.Certificate.SubjectName != null && !string.IsNullOrWhiteSpace(certData.Certificate.SubjectName.Name))				
 				{
 					// This is a plain comma split, so a quoted value holding a comma breaks into
 					// pieces. A piece with no '=' makes item[1] throw, and the catch then returns
 					// false.
-					var issuerInfo = certData.Certificate.SubjectName.Name.Split(',');
-					fileIssuerDnInfo = issuerInfo.Select(info => info.Split('=')).Select(item => new KeyValuePair<string, string>(item[0].Trim(), item[1].Trim())).ToList();
+					var subjectParts = certData.Certificate.SubjectName.Name.Split(',');
+					fileSubjectDnInfo = subjectParts.Select(info => info.Split('=')).Select(item => new KeyValuePair<string, string>(item[0].Trim(), item[1].Trim())).ToList();
 					
 
-					if (fileIssuerDnInfo.Count <= 0)
+					if (fileSubjectDnInfo.Count <= 0)
 					{
 						return false;
 					}
-					foreach (KeyValuePair<string, string> expectedKeyValuePair in expectedIssuerDnInfo)
+					foreach (KeyValuePair<string, string> expectedKeyValuePair in expectedSubjectDnInfo)
 					{
 						// FirstOrDefault takes only the first matching key. A default KeyValuePair
 						// has a null Value, which the null check below covers.
-						string fileDnValue = fileIssuerDnInfo.FirstOrDefault((KeyValuePair<string, string> fileIssuerFieldKey) =>
+						string fileDnValue = fileSubjectDnInfo.FirstOrDefault((KeyValuePair<string, string> fileSubjectField) =>
 										 {
-											 return fileIssuerFieldKey.Key.ToUpperInvariant() == expectedKeyValuePair.Key.ToUpperInvariant();
+											 return fileSubjectField.Key.ToUpperInvariant() == expectedKeyValuePair.Key.ToUpperInvariant();
 										 }).Value;
 						if (fileDnValue != null && fileDnValue.ToLowerInvariant().Equals(expectedKeyValuePair.Value.ToLowerInvariant()))
 						{
@@ -188,14 +188,14 @@ namespace Torritix.CommandUpdate.Utilities
 				}
 
 				// Counts from 1 and is used only for logging.
-				int sig = 1;
-				foreach (DCCryptoLibWrapper.CryptSignature cSig in cryptSignatures)
+				int signatureNumber = 1;
+				foreach (DCCryptoLibWrapper.CryptSignature cryptSignature in cryptSignatures)
 				{
-					_logger.WriteToLog(string.Format("Signature {0} has {1} certificate(s)", sig++, cSig.CertificateList.Count), LogLevel.Debug);
+					_logger.WriteToLog(string.Format("Signature {0} has {1} certificate(s)", signatureNumber++, cryptSignature.CertificateList.Count), LogLevel.Debug);
 					// Certificate 0 must match a local store entry. Each later certificate is
 					// checked only while the one before it matched, and the first miss stops this
 					// signature.
-					for (int c=0; c<cSig.CertificateList.Count; c++)
+					for (int c=0; c<cryptSignature.CertificateList.Count; c++)
 					{
 						// Verify that either the first root certificate matches the system root certificate or that there is no more validation possible due to DCLL issue.
 						if(c > 0 && !thumbPrintMatch)
@@ -208,16 +208,16 @@ namespace Torritix.CommandUpdate.Utilities
 						// last certificate checked matched.
 						thumbPrintMatch = false;
 						//Convert DLL return values into string so can compare to X509certificate
-						string fileSerialNumber = string.Concat(cSig.CertificateList[c].SerialNumber.Select(y => string.Format("{0:X2}", y)));
-						string s1h = string.Concat(cSig.CertificateList[c].ThumbPrintSha1.Select(y => string.Format("{0:X2}", y)));
-						_logger.WriteToLog(string.Format("Validating Cert with Serial Number: {0}, Thumbprint:{1}", fileSerialNumber, s1h), LogLevel.Diagnostic);
+						string fileSerialNumber = string.Concat(cryptSignature.CertificateList[c].SerialNumber.Select(y => string.Format("{0:X2}", y)));
+						string fileThumbprint = string.Concat(cryptSignature.CertificateList[c].ThumbPrintSha1.Select(y => string.Format("{0:X2}", y)));
+						_logger.WriteToLog(string.Format("Validating Cert with Serial Number: {0}, Thumbprint:{1}", fileSerialNumber, fileThumbprint), LogLevel.Diagnostic);
 						foreach (X509Certificate2 cert in localRootCertCollection)
 						{
 							_logger.WriteToLog(string.Format("Validating with Root Cert with Serial Number: {0}, Thumbprint:{1}", cert.SerialNumber.ToString(), cert.Thumbprint.ToString()), LogLevel.Debug);
 							// Both serial number and SHA-1 thumbprint must match the same local
 							// certificate. A matching serial alone is not enough.
 							if (cert.SerialNumber.ToString().ToUpperInvariant() == fileSerialNumber.ToUpperInvariant()
-								&& cert.Thumbprint.ToString().ToUpperInvariant() == s1h.ToUpperInvariant())
+								&& cert.Thumbprint.ToString().ToUpperInvariant() == fileThumbprint.ToUpperInvariant())
 							{
 								thumbPrintMatch = true;
 								
