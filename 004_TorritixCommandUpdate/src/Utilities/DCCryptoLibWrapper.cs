@@ -121,14 +121,14 @@ namespace Torritix.CommandUpdate.Utilities
         /// The free call must go to the same library that allocated the memory, so it makes the
         /// same bitness check as the get call.
         /// </summary>
-        private static void DCCrypto_Certs_FreeRootCerts(ref IntPtr ppSignatures, int pSignaturesCount)
+        private static void DCCrypto_Certs_FreeRootCerts(ref IntPtr ppSignatures, int signaturesCount)
 		{
             if (Environment.Is64BitProcess)
             {
-                DCCrypto_Certs_FreeRootCerts64(ref ppSignatures, pSignaturesCount);
+                DCCrypto_Certs_FreeRootCerts64(ref ppSignatures, signaturesCount);
                 return;
             }
-            DCCrypto_Certs_FreeRootCerts32(ref ppSignatures, pSignaturesCount);
+            DCCrypto_Certs_FreeRootCerts32(ref ppSignatures, signaturesCount);
         }
 
         private static CryptCertificate GetCryptCertificate(DCCRYPTO_CERTIFICATE cryptoCertificate)
@@ -145,15 +145,14 @@ namespace Torritix.CommandUpdate.Utilities
 		private static List<CryptCertificate> GetCryptCertificateList(IntPtr pCertificates, int certificateCount)
 		{
             // Reads certificateCount consecutive structs starting at pCertificates.
-            DCCRYPTO_CERTIFICATE[] array = MarshallingConverters.IntPtrToStructArray<DCCRYPTO_CERTIFICATE>(pCertificates, certificateCount);
-			List<CryptCertificate> list = new List<CryptCertificate>();
-			DCCRYPTO_CERTIFICATE[] array2 = array;
-			foreach (DCCRYPTO_CERTIFICATE cryptoCertificate in array2)
+            DCCRYPTO_CERTIFICATE[] cryptoCertificates = MarshallingConverters.IntPtrToStructArray<DCCRYPTO_CERTIFICATE>(pCertificates, certificateCount);
+			List<CryptCertificate> certificates = new List<CryptCertificate>();
+			foreach (DCCRYPTO_CERTIFICATE cryptoCertificate in cryptoCertificates)
 			{
-				CryptCertificate item = GetCryptCertificate(cryptoCertificate);
-				list.Add(item);
+				CryptCertificate certificate = GetCryptCertificate(cryptoCertificate);
+				certificates.Add(certificate);
 			}
-			return list;
+			return certificates;
 		}
 
 		public static List<CryptSignature> GetRootCertificateSignatures(string filepath)
@@ -166,29 +165,28 @@ namespace Torritix.CommandUpdate.Utilities
 			{
 				throw new FileNotFoundException();
 			}
-			List<CryptSignature> list = new List<CryptSignature>();
+			List<CryptSignature> signatures = new List<CryptSignature>();
 			IntPtr ppSignatures = IntPtr.Zero;
 			// Starts at -1, so a call that leaves the count unset does not pass the positive-count
 			// check.
 			int pSignaturesCount = -1;
-			uint num = DCCrypto_Certs_GetRootCerts(filepath, ref ppSignatures, ref pSignaturesCount);
+			uint resultCode = DCCrypto_Certs_GetRootCerts(filepath, ref ppSignatures, ref pSignaturesCount);
 			// Nonzero return codes, a zero count and a null pointer all give an empty list, not an
 			// exception.
-			if (num == 0 && pSignaturesCount > 0 && ppSignatures != IntPtr.Zero)
+			if (resultCode == 0 && pSignaturesCount > 0 && ppSignatures != IntPtr.Zero)
 			{
-				DCCRYPTO_SIGNATURE[] array = MarshallingConverters.IntPtrToStructArray<DCCRYPTO_SIGNATURE>(ppSignatures, pSignaturesCount);
-				DCCRYPTO_SIGNATURE[] array2 = array;
-				foreach (DCCRYPTO_SIGNATURE dCCRYPTO_SIGNATURE in array2)
+				DCCRYPTO_SIGNATURE[] cryptoSignatures = MarshallingConverters.IntPtrToStructArray<DCCRYPTO_SIGNATURE>(ppSignatures, pSignaturesCount);
+				foreach (DCCRYPTO_SIGNATURE cryptoSignature in cryptoSignatures)
 				{
-					CryptSignature item = default(CryptSignature);
-					item.CertificateList = GetCryptCertificateList(dCCRYPTO_SIGNATURE.pCertificates, dCCRYPTO_SIGNATURE.cCertificates);
-					list.Add(item);
+					CryptSignature signature = default(CryptSignature);
+					signature.CertificateList = GetCryptCertificateList(cryptoSignature.pCertificates, cryptoSignature.cCertificates);
+					signatures.Add(signature);
 				}
 				// The native memory is freed only after every certificate has been copied into
 				// managed arrays. An exception while copying skips this call.
 				DCCrypto_Certs_FreeRootCerts(ref ppSignatures, pSignaturesCount);
 			}
-			return list;
+			return signatures;
 		}
 	}
 }
