@@ -110,8 +110,8 @@ namespace Torritix.CommandUpdate.Utilities
 			if (_isAdministrator == UNKNOWN)
 			{
 				WindowsIdentity identity = WindowsIdentity.GetCurrent();
-				WindowsPrincipal pricipal = new WindowsPrincipal(identity);
-				isLocalAdmin = pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+				WindowsPrincipal principal = new WindowsPrincipal(identity);
+				isLocalAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
 				_isAdministrator = (isLocalAdmin) ? YES : NO;
 
 				Logger log = new Logger();
@@ -207,7 +207,7 @@ namespace Torritix.CommandUpdate.Utilities
 			// Gives e.g. "<title> 64-bit Service Pack 1 6.1.7601.65536". The service pack is
 			// appended only when present.
 			string operatingSystemName = GetOperatingSystemTitle().Trim();
-			OperatingSystem OS = Environment.OSVersion;
+			OperatingSystem osVersion = Environment.OSVersion;
 			if (Environment.Is64BitOperatingSystem)
 			{
 				operatingSystemName += " 64-bit";
@@ -217,9 +217,9 @@ namespace Torritix.CommandUpdate.Utilities
 				operatingSystemName += " 32-bit";
 			}
 
-		    if (!string.IsNullOrEmpty(OS.ServicePack))
+		    if (!string.IsNullOrEmpty(osVersion.ServicePack))
 		    {
-		        operatingSystemName += " " + OS.ServicePack;
+		        operatingSystemName += " " + osVersion.ServicePack;
 		    }
             operatingSystemName += " " + Environment.OSVersion.Version.ToString();
 			return operatingSystemName;
@@ -321,9 +321,9 @@ namespace Torritix.CommandUpdate.Utilities
 				// manufacturer matched.
 				if (!torritixSystem)
 				{
-					List<string> cs = wmi.GetOEMStrings();
+					List<string> oemStrings = wmi.GetOEMStrings();
 
-					torritixSystem = cs.Exists((name) =>
+					torritixSystem = oemStrings.Exists((name) =>
 					{
 						return Regex.IsMatch(name, InternalSettings.Default.RegexIsTorritix, RegexOptions.IgnoreCase);
 					});
@@ -406,7 +406,7 @@ namespace Torritix.CommandUpdate.Utilities
 			if (string.IsNullOrEmpty(_serviceTag))
 			{
                 WMI wmi = new WMI();
-                List<string> wmiTags = wmi.GetComputerSystemServiceTag();
+                List<string> wmiTags = wmi.GetBiosSerialNumber();
                 foreach (string t in wmiTags)
                 {
                     if (!string.IsNullOrEmpty(t))
@@ -533,9 +533,9 @@ namespace Torritix.CommandUpdate.Utilities
 		public DateTime LastRebootTime()
 		{
 			WMI wmi = new WMI();
-			DateTime times = wmi.LastRebootTime();
+			DateTime rebootTime = wmi.LastRebootTime();
 
-			return times;
+			return rebootTime;
 		}
 
 		/// <summary>
@@ -544,20 +544,20 @@ namespace Torritix.CommandUpdate.Utilities
 		/// <returns></returns>
 		public bool Reboot()
 		{
-			bool val = false;
+			bool rebooted = false;
 			// The WMI reboot call runs on an STA thread. Non-STA callers are moved to a new STA
 			// thread through ThreadRunner.
 			if (System.Threading.Thread.CurrentThread.GetApartmentState() == System.Threading.ApartmentState.STA)
 			{
-				val = RebootSTAExecute();
+				rebooted = RebootSTAExecute();
 			}
 			else
 			{
 				ThreadRunner<bool> runner = new ThreadRunner<bool>(RebootSTAExecute, System.Threading.ApartmentState.STA, System.Threading.ThreadPriority.Normal);
-				val = runner.Start(false);
+				rebooted = runner.Start(false);
 			}
 
-			return val;
+			return rebooted;
 		}
 
 		/// <summary>

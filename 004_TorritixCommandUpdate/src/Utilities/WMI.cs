@@ -126,10 +126,10 @@ namespace Torritix.CommandUpdate.Utilities
                         {
                             // A missing array yields null here, and the Length check then throws;
                             // the inner catch absorbs that and logs it at Debug level.
-                            string[] oemStings = (string[])instance["OEMStringArray"];
-                            if (oemStings.Length > 0)
+                            string[] oemStrings = (string[])instance["OEMStringArray"];
+                            if (oemStrings.Length > 0)
                             {
-                                results.AddRange(oemStings);
+                                results.AddRange(oemStrings);
                             }
                         }
                         catch (Exception ex)
@@ -232,10 +232,10 @@ namespace Torritix.CommandUpdate.Utilities
         }
 
         /// <summary>
-        /// Reads the serial number from Win32_BIOS, not from Win32_ComputerSystem, even though the
-        /// method name says otherwise.
+        /// The service tag is the serial number of Win32_BIOS, not a Win32_ComputerSystem
+        /// property.
         /// </summary>
-        public List<String> GetComputerSystemServiceTag()
+        public List<String> GetBiosSerialNumber()
         {
             Logger log = new Logger();
 
@@ -453,7 +453,7 @@ namespace Torritix.CommandUpdate.Utilities
             };
             log.WriteToLog(entry);
 
-            PowerLineStatus results = PowerLineStatus.Online;
+            PowerLineStatus powerLineStatus = PowerLineStatus.Online;
 
             string scope = @"root\CIMV2";
             string query = "SELECT BatteryStatus FROM Win32_Battery";
@@ -464,7 +464,7 @@ namespace Torritix.CommandUpdate.Utilities
                     foreach (ManagementObject instance in searcher.Get())
                     {
                         UInt16 batteryStatus = (UInt16)instance["BatteryStatus"];
-                        results = (batteryStatus == 2 || (batteryStatus >= 6 && batteryStatus <= 9)) ? PowerLineStatus.Online : PowerLineStatus.Offline;
+                        powerLineStatus = (batteryStatus == 2 || (batteryStatus >= 6 && batteryStatus <= 9)) ? PowerLineStatus.Online : PowerLineStatus.Offline;
                         break;
                     }
                 }
@@ -477,7 +477,7 @@ namespace Torritix.CommandUpdate.Utilities
                 };
                 entry.Data.Add("Scope", scope);
                 entry.Data.Add("Query", query);
-                entry.Data.Add("Result", results.ToString());
+                entry.Data.Add("Result", powerLineStatus.ToString());
                 log.WriteToLog(entry);
             }
             catch (ManagementException ex)
@@ -485,10 +485,10 @@ namespace Torritix.CommandUpdate.Utilities
                 ex.Data.Add("Scope", scope);
                 ex.Data.Add("Query", query);
                 log.WriteToLog(ex);
-                results = PowerLineStatus.Unknown;
+                powerLineStatus = PowerLineStatus.Unknown;
             }
 
-            return results;
+            return powerLineStatus;
         }
 
         /// <summary>
@@ -636,7 +636,7 @@ namespace Torritix.CommandUpdate.Utilities
             log.WriteToLog(entry);
 
             string scope = @"root\DEFAULT";
-            string klass = "SystemRestore";
+            string className = "SystemRestore";
             string method = "CreateRestorePoint";
             try
             {
@@ -650,7 +650,7 @@ namespace Torritix.CommandUpdate.Utilities
                 {
                     managementClass.Scope.Path = new ManagementPath(scope);
                     managementClass.Scope.Options.EnablePrivileges = true;
-                    managementClass.Path.RelativePath = klass;
+                    managementClass.Path.RelativePath = className;
                     using (ManagementBaseObject inParams = managementClass.GetMethodParameters(method))
                     {
                         inParams["Description"] = name;
@@ -670,7 +670,7 @@ namespace Torritix.CommandUpdate.Utilities
                     Message = "WMI Method Results"
                 };
                 entry.Data.Add("Scope", scope);
-                entry.Data.Add("Class", klass);
+                entry.Data.Add("Class", className);
                 entry.Data.Add("Method", method);
                 entry.Data.Add("ReturnValue", result.ToString());
                 log.WriteToLog(entry);
@@ -683,7 +683,7 @@ namespace Torritix.CommandUpdate.Utilities
             catch (ManagementException me)
             {
                 me.Data.Add("Scope", scope);
-                me.Data.Add("Class", klass);
+                me.Data.Add("Class", className);
                 me.Data.Add("Method", method);
                 log.WriteToLog(me);
                 return success;
@@ -691,7 +691,7 @@ namespace Torritix.CommandUpdate.Utilities
             catch (System.Runtime.InteropServices.COMException ce)
             {
                 ce.Data.Add("Scope", scope);
-                ce.Data.Add("Class", klass);
+                ce.Data.Add("Class", className);
                 ce.Data.Add("Method", method);
                 log.WriteToLog(ce);
                 return success;
@@ -735,7 +735,7 @@ namespace Torritix.CommandUpdate.Utilities
             entry.Data.Add("Method", methodName);
             log.WriteToLog(entry);
 
-            Object results = null;
+            Object output = null;
 
             try
             {
@@ -748,7 +748,7 @@ namespace Torritix.CommandUpdate.Utilities
                     uint retVal = (UInt32)classInstance.InvokeMethod(methodName, methodArgs);
                     if (retVal == 0)
                     {
-                        results = methodArgs[0];
+                        output = methodArgs[0];
                     }
 
                     // Logging
@@ -759,7 +759,7 @@ namespace Torritix.CommandUpdate.Utilities
                     };
                     entry.Data.Add("Class", classInstance.ClassPath.ToString());
                     entry.Data.Add("Method", methodName);
-                    entry.Data.Add("ReturnValue", results == null ? "null" : results.ToString());
+                    entry.Data.Add("ReturnValue", output == null ? "null" : output.ToString());
                     log.WriteToLog(entry);
                 }
             }
@@ -770,7 +770,7 @@ namespace Torritix.CommandUpdate.Utilities
                 log.WriteToLog(ex);
             }
 
-            return results;
+            return output;
         }
 
         public List<BitLockerInformation> GetBitLockerDriveInformation()
@@ -831,7 +831,7 @@ namespace Torritix.CommandUpdate.Utilities
             };
             log.WriteToLog(entry);
 
-            TrustedPlatformModuleState results = TrustedPlatformModuleState.None;
+            TrustedPlatformModuleState state = TrustedPlatformModuleState.None;
             try
             {
                 using (ManagementClass mc = new ManagementClass(TPM_CLASS_PATH))
@@ -844,9 +844,9 @@ namespace Torritix.CommandUpdate.Utilities
                             foreach (ManagementObject instance in instances)
                             {
                                 // A failed call returns null, which leaves its flag unset.
-                                results |= ((bool?)InvokeMethod(instance, TPM_METHOD_ISENABLED) == true ? TrustedPlatformModuleState.Enabled : TrustedPlatformModuleState.None);
-                                results |= ((bool?)InvokeMethod(instance, TPM_METHOD_ISACTIVATED) == true ? TrustedPlatformModuleState.Activated : TrustedPlatformModuleState.None);
-                                results |= ((bool?)InvokeMethod(instance, TPM_METHOD_ISOWNED) == true ? TrustedPlatformModuleState.Owned : TrustedPlatformModuleState.None);
+                                state |= ((bool?)InvokeMethod(instance, TPM_METHOD_ISENABLED) == true ? TrustedPlatformModuleState.Enabled : TrustedPlatformModuleState.None);
+                                state |= ((bool?)InvokeMethod(instance, TPM_METHOD_ISACTIVATED) == true ? TrustedPlatformModuleState.Activated : TrustedPlatformModuleState.None);
+                                state |= ((bool?)InvokeMethod(instance, TPM_METHOD_ISOWNED) == true ? TrustedPlatformModuleState.Owned : TrustedPlatformModuleState.None);
                                 break;
                             }
                         }
@@ -859,7 +859,7 @@ namespace Torritix.CommandUpdate.Utilities
                 log.WriteToLog(mex);
             }
 
-            return results;
+            return state;
         }
 
         /// <summary>
@@ -1030,7 +1030,7 @@ namespace Torritix.CommandUpdate.Utilities
             };
             log.WriteToLog(entry);
 
-            int results = 0;
+            int chassisType = 0;
 
             string scope = @"root\CIMV2";
             string query = "SELECT * FROM Win32_SystemEnclosure";
@@ -1042,7 +1042,7 @@ namespace Torritix.CommandUpdate.Utilities
                     foreach (ManagementObject instance in searcher.Get())
                     {
                         UInt16[] chassisTypes = (UInt16[])instance["ChassisTypes"];
-                        results = chassisTypes[0];
+                        chassisType = chassisTypes[0];
                         break;
                     }
                 }
@@ -1055,7 +1055,7 @@ namespace Torritix.CommandUpdate.Utilities
                 };
                 entry.Data.Add("Scope", scope);
                 entry.Data.Add("Query", query);
-                entry.Data.Add("Result", results.ToString());
+                entry.Data.Add("Result", chassisType.ToString());
                 log.WriteToLog(entry);
             }
             catch (ManagementException ex)
@@ -1074,7 +1074,7 @@ namespace Torritix.CommandUpdate.Utilities
             };
             log.WriteToLog(entry);
 
-            return results;
+            return chassisType;
         }
     }
 }
