@@ -35,17 +35,16 @@ namespace Torritix.CommandUpdate.Utilities
         /// <summary>
         /// A constructor for the <see cref="ThreadRunner{T}"/> class.
         /// </summary>
-        /// <param name="func">The function delegate to run on the thread.</param>
+        /// <param name="method">The function delegate to run on the thread.</param>
         /// <param name="apartmentState">The COM apartment state associated with the thread.</param>
         /// <param name="priority">The thread scheduling priority.</param>
-        public ThreadRunner(FunctionDelegate func, ApartmentState apartmentState = ApartmentState.Unknown, ThreadPriority priority = ThreadPriority.Normal)
+        public ThreadRunner(FunctionDelegate method, ApartmentState apartmentState = ApartmentState.Unknown, ThreadPriority priority = ThreadPriority.Normal)
         {
-            if (func == null)
+            if (method == null)
             {
-                // The parameter name given here is "method" although the argument is named func.
                 throw new ArgumentNullException("method", "ThreadRunner method cannot be null");
             }
-            _function = func;
+            _function = method;
             _thread = new Thread(this.Run);
             // SetApartmentState must run before the thread starts; Unknown leaves the default
             // apartment.
@@ -112,7 +111,7 @@ namespace Torritix.CommandUpdate.Utilities
 
         private void Run()
         {
-            Logger mylogger = new Logger();
+            Logger logger = new Logger();
             LogEntry entry = null;
             try
             {
@@ -121,7 +120,7 @@ namespace Torritix.CommandUpdate.Utilities
                     Level = LogLevel.Debug,
                     Message = "Running thread function..."
                 };
-                mylogger.WriteToLog(entry);
+                logger.WriteToLog(entry);
                 //Do task first 
                 _result = _function.Invoke();
 
@@ -130,13 +129,13 @@ namespace Torritix.CommandUpdate.Utilities
                     Level = LogLevel.Debug,
                     Message = "Thread function completed"
                 };
-                mylogger.WriteToLog(entry);
+                logger.WriteToLog(entry);
             }
             catch (Exception e)
             {
                 // Exceptions are logged and swallowed so the callback still fires and the fallback
                 // result stands.
-                mylogger.WriteToLog(e);
+                logger.WriteToLog(e);
             }
             finally
             {
@@ -148,7 +147,7 @@ namespace Torritix.CommandUpdate.Utilities
                         Level = LogLevel.Debug,
                         Message = "Invoking callback..."
                     };
-                    mylogger.WriteToLog(entry);
+                    logger.WriteToLog(entry);
                     _callback.Invoke(_result);
 
                     entry = new LogEntry()
@@ -156,7 +155,7 @@ namespace Torritix.CommandUpdate.Utilities
                         Level = LogLevel.Debug,
                         Message = "Callback completed"
                     };
-                    mylogger.WriteToLog(entry);
+                    logger.WriteToLog(entry);
                 }
             }
         }
