@@ -19,16 +19,16 @@ namespace Torritix.CommandUpdate.Utilities
         private const string TASK_CREATE_COMMAND = "/create /tn {0} /xml \"{1}\"";
         private const string TASK_DELETE_COMMAND = "/delete /tn {0} /f";
         private const string TASK_TEMP_FOLDER_PREFIX = "TaskConfig";
-        private const string TASK_FILE_EXTENSTION = ".xml";
+        private const string TASK_FILE_EXTENSION = ".xml";
         private const string TASK_EXE = "schtasks.exe";
         private const string TASK_ERROR_LOOKUP = "ERROR:";
-        private const string FOLDER_PATH_SEPERATOR = "\"";
-        private const string PATH_SEPERATOR = "\\";
+        private const string QUOTE = "\"";
+        private const string DOMAIN_USER_SEPARATOR = "\\";
         /// <summary>
         /// The task name is wrapped in double quotes so a configured name containing spaces stays
         /// one schtasks argument.
         /// </summary>
-        private string _taskName = string.Format(FOLDER_PATH_SEPERATOR+"{0}"+FOLDER_PATH_SEPERATOR,InternalSettings.Default.ChainedUpdateTaskName);
+        private string _taskName = string.Format(QUOTE+"{0}"+QUOTE,InternalSettings.Default.ChainedUpdateTaskName);
         private Logger _logger = new Logger();
 
         /// <summary>
@@ -52,12 +52,12 @@ namespace Torritix.CommandUpdate.Utilities
                 string xml = InternalSettings.Default.ChainedUpdateTaskXml;
                 // The executable path is quoted because the installation path may contain spaces,
                 // which the task command would otherwise split.
-                string cmd = FOLDER_PATH_SEPERATOR + Path.Combine(InternalSettings.Default.AppInstallationPath, InternalSettings.Default.AppExeFile) + FOLDER_PATH_SEPERATOR;
+                string cmd = QUOTE + Path.Combine(InternalSettings.Default.AppInstallationPath, InternalSettings.Default.AppExeFile) + QUOTE;
 
                 //Replace the command and arg elements in XML
                 xml = xml.Replace(TASK_CMD_ELEMENT, cmd);
                 xml = xml.Replace(TASK_ARG_ELEMENT, InternalSettings.Default.ChainedUpdateTaskCmdArg);
-                xml = xml.Replace(TASK_USERID_ELEMENT, Environment.UserDomainName + PATH_SEPERATOR + Environment.UserName);
+                xml = xml.Replace(TASK_USERID_ELEMENT, Environment.UserDomainName + DOMAIN_USER_SEPARATOR + Environment.UserName);
 
                 // Callers tell success from failure by whether the returned text is the task XML
                 // or schtasks console output.
@@ -81,7 +81,7 @@ namespace Torritix.CommandUpdate.Utilities
                 throw new ArgumentNullException("xml", @"Cannot be null or empty");
             }
             TemporaryDirectory tempFolder = new TemporaryDirectory();
-            string filePath = Path.Combine(tempFolder.Path, TASK_TEMP_FOLDER_PREFIX + Path.GetRandomFileName() + TASK_FILE_EXTENSTION);
+            string filePath = Path.Combine(tempFolder.Path, TASK_TEMP_FOLDER_PREFIX + Path.GetRandomFileName() + TASK_FILE_EXTENSION);
             // schtasks expects the task XML in UTF-16, so writing with another encoding can make
             // the import fail.
             File.WriteAllText(filePath, xml, Encoding.Unicode); //Unicode for UTF-16 encoding

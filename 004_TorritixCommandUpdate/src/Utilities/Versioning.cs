@@ -34,9 +34,9 @@ namespace Torritix.CommandUpdate.Utilities
 
         private static int VersionStringCompareTo(string strBaseVersion, string strComparisonVersion)
         {
-            var seperator = new[] { '.', '-' };
-            var strLeft = strBaseVersion.Split(seperator);
-            var strRight = strComparisonVersion.Split(seperator);
+            var separators = new[] { '.', '-' };
+            var strLeft = strBaseVersion.Split(separators);
+            var strRight = strComparisonVersion.Split(separators);
             // A missing segment counts as "0", so "1.2" equals "1.2.0".
             var maxLength = Math.Max(strLeft.Length, strRight.Length);
             var iResult = 0;
