@@ -39,12 +39,12 @@ namespace Torritix.CommandUpdate.Utilities
         /// <summary>
         /// Initializes a new instance of the <see cref="WinTrustFileInfo"/> class.
         /// </summary>
-        /// <param name="_filePath">The file path.</param>
-        public WinTrustFileInfo(String _filePath)
+        /// <param name="filePath">The file path.</param>
+        public WinTrustFileInfo(String filePath)
         {
             // The path is copied into unmanaged memory and freed only by the finalizer. The
             // instance must stay reachable for as long as native code holds this pointer.
-            pszFilePath = Marshal.StringToCoTaskMemAuto(_filePath);
+            pszFilePath = Marshal.StringToCoTaskMemAuto(filePath);
         }
 
         /// <summary>
@@ -90,11 +90,11 @@ namespace Torritix.CommandUpdate.Utilities
         /// <summary>
         /// Initializes a new instance of the <see cref="WinTrustData"/> class.
         /// </summary>
-        /// <param name="_fileInfo">The file to verify.</param>
-        public WinTrustData(WinTrustFileInfo _fileInfo)
+        /// <param name="fileInfo">The file to verify.</param>
+        public WinTrustData(WinTrustFileInfo fileInfo)
         {
             FileInfoPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(WinTrustFileInfo)));
-            Marshal.StructureToPtr(_fileInfo, FileInfoPtr, false);
+            Marshal.StructureToPtr(fileInfo, FileInfoPtr, false);
         }
 
         /// <summary>
