@@ -79,12 +79,11 @@ namespace Torritix.CommandUpdate.Compare
         public DependencyTreeNode AddChild(Query.ComponentInfo childComponent, string identifier, List<DependencyTreeNode> childComponentDependencies,
             List<DependencyTreeNode> rootcomponent)
         {
-            DependencyTreeNode ChildDependencyTreeNode = null;
             List<DependencyTreeNode> parentList = new List<DependencyTreeNode>();
             parentList.Add(this);
-            ChildDependencyTreeNode = new DependencyTreeNode(childComponent, identifier, parentList, rootcomponent, childComponentDependencies);
-            ChildDependencyComponents.Add(ChildDependencyTreeNode);
-            return ChildDependencyTreeNode;
+            DependencyTreeNode childNode = new DependencyTreeNode(childComponent, identifier, parentList, rootcomponent, childComponentDependencies);
+            ChildDependencyComponents.Add(childNode);
+            return childNode;
         }
     }
 
