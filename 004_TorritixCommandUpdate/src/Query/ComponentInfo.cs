@@ -231,7 +231,7 @@ namespace Torritix.CommandUpdate.Query
       get
       {
         // A null Display is replaced by an empty CDataString before the cast to string.
-        return (String)(_component.Category.Display ?? (CDataString)String.Empty);
+        return (String)(_component.Category.Display ?? String.Empty);
       }
     }
 

@@ -164,7 +164,7 @@ namespace Torritix.CommandUpdate.Query
         if (!String.IsNullOrEmpty(catalogFile))
         {
           // Without a fetched file the manifest stays null and null is returned.
-          manifest = (DriverLibraryCatalogManifest)XmlSerialized.LoadFromFile<DriverLibraryCatalogManifest>(catalogFile);
+          manifest = XmlSerialized.LoadFromFile<DriverLibraryCatalogManifest>(catalogFile);
           manifest.FilePath = catalogFile;
         }
       }
@@ -229,7 +229,7 @@ namespace Torritix.CommandUpdate.Query
             // Deserialize the manifest into the object
             if (!String.IsNullOrEmpty(catalogFile))
             {
-              manifest = (DriverLibraryCatalogManifest)XmlSerialized.LoadFromFile<DriverLibraryCatalogManifest>(catalogFile);
+              manifest = XmlSerialized.LoadFromFile<DriverLibraryCatalogManifest>(catalogFile);
             }
           }
         }
