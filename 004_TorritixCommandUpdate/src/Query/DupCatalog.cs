@@ -225,11 +225,11 @@ namespace Torritix.CommandUpdate.Query
             }
 
             DupCatalogManifest returnval = null;
-            DupCatalogManifest catalog1 = null;
-            DupCatalogManifest catalog2 = null;
+            DupCatalogManifest pdkCatalog = null;
+            DupCatalogManifest isvCatalog = null;
             string[] locationArray;
-            bool catalog1Condition = false;
-            bool catalog2Condition = false;
+            bool hasPdkComponents = false;
+            bool hasIsvComponents = false;
 
             if(Core.InternalSettings.Default.CatalogType.HasFlag(Core.ClientCatalogType.PDK))
             {
@@ -238,9 +238,9 @@ namespace Torritix.CommandUpdate.Query
                 ApplicationLogger.WriteToLog(LogMessage);
 
                 locationArray = Core.UserSettings.Default.CatalogsPaths;
-                catalog1 = this.LoadCatalog(locationArray,Core.ClientCatalogType.PDK);
-                catalog1Condition = (catalog1 != null && catalog1.SoftwareComponents != null && catalog1.SoftwareComponents.Count > 0);
-                if (!catalog1Condition)
+                pdkCatalog = this.LoadCatalog(locationArray,Core.ClientCatalogType.PDK);
+                hasPdkComponents = (pdkCatalog != null && pdkCatalog.SoftwareComponents != null && pdkCatalog.SoftwareComponents.Count > 0);
+                if (!hasPdkComponents)
                 {
                     LogMessage = new LogEntry() { Level = LogLevel.Debug, Message = "Software components not found in client catalog" };
                     ApplicationLogger.WriteToLog(LogMessage);
@@ -254,9 +254,9 @@ namespace Torritix.CommandUpdate.Query
                 ApplicationLogger.WriteToLog(LogMessage);
 
                 locationArray = Core.InternalSettings.Default.ISVCatalogsPaths;
-                catalog2 = this.LoadCatalog(locationArray,Core.ClientCatalogType.ISV);
-                catalog2Condition = (catalog2 != null && catalog2.SoftwareComponents != null && catalog2.SoftwareComponents.Count > 0);
-                if (!catalog2Condition)
+                isvCatalog = this.LoadCatalog(locationArray,Core.ClientCatalogType.ISV);
+                hasIsvComponents = (isvCatalog != null && isvCatalog.SoftwareComponents != null && isvCatalog.SoftwareComponents.Count > 0);
+                if (!hasIsvComponents)
                 {
                     LogMessage = new LogEntry() { Level = LogLevel.Debug, Message = "Software components not found in ISV catalog" };
                     ApplicationLogger.WriteToLog(LogMessage);
@@ -267,31 +267,31 @@ namespace Torritix.CommandUpdate.Query
             // components; otherwise the cached result becomes null.
             if (Core.InternalSettings.Default.CatalogType.HasFlag(Core.ClientCatalogType.PDK) && Core.InternalSettings.Default.CatalogType.HasFlag(Core.ClientCatalogType.ISV))
             {
-                if (catalog1Condition)
+                if (hasPdkComponents)
                 {
-                    if (catalog2Condition)
+                    if (hasIsvComponents)
                     {
                         // ISV components are flagged before merging so PopulateComponentFilePaths
                         // can resolve them against the ISV base location instead of the main one.
-                        catalog1.ISVBaselocation = catalog2.BaseLocation;
-                        catalog2.SoftwareComponents.ForEach(component => component.IsvUpdate = true);
-                        catalog1.SoftwareComponents.AddRange(catalog2.SoftwareComponents);
-                        returnval = catalog1;
+                        pdkCatalog.ISVBaselocation = isvCatalog.BaseLocation;
+                        isvCatalog.SoftwareComponents.ForEach(component => component.IsvUpdate = true);
+                        pdkCatalog.SoftwareComponents.AddRange(isvCatalog.SoftwareComponents);
+                        returnval = pdkCatalog;
                     }
                 }
             }
             else if (Core.InternalSettings.Default.CatalogType == Core.ClientCatalogType.PDK)
             {
-                if (catalog1Condition)
+                if (hasPdkComponents)
                 {
-                    returnval = catalog1;
+                    returnval = pdkCatalog;
                 }
             }
             else
             {
-                if (catalog2Condition)
+                if (hasIsvComponents)
                 {
-                    returnval = catalog2;
+                    returnval = isvCatalog;
                 }
             }
             // The result, including null on failure, replaces the shared cache for every instance.
@@ -330,8 +330,7 @@ namespace Torritix.CommandUpdate.Query
 
             foreach (var catalogLocation in catalogLocations)
             {
-                string location = string.Empty;
-                location = catalogLocation;
+                string location = catalogLocation;
                 // The Torritix symbol entry loads from the built-in repositories; if that fails
                 // the next entry is tried.
                 if (location.ToUpper() == Core.InternalSettings.Default.TorritixSymbol)
@@ -455,7 +454,7 @@ namespace Torritix.CommandUpdate.Query
             var tempDirectoryRepository = new Utilities.TemporaryDirectory();
             var tempDirectoryCatalog = new Utilities.TemporaryDirectory();
 
-            var locationArray = new string[] { ",", ";" };
+            var delimiters = new string[] { ",", ";" };
             var locations = new string[] { };
             // Server operating systems always use the server repository list, whatever catalog
             // kind was asked for.
@@ -463,15 +462,15 @@ namespace Torritix.CommandUpdate.Query
             {
                 // Repository settings may list several locations separated by commas or
                 // semicolons; empty entries are dropped.
-                locations = Core.InternalSettings.Default.TorritixServerRepository.Split(locationArray, StringSplitOptions.RemoveEmptyEntries);
+                locations = Core.InternalSettings.Default.TorritixServerRepository.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
             }
             else if(catalogType == Core.ClientCatalogType.ISV)
             {
-                locations = Core.InternalSettings.Default.TorritixClientIsvRepository.Split(locationArray, StringSplitOptions.RemoveEmptyEntries);
+                locations = Core.InternalSettings.Default.TorritixClientIsvRepository.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
             }
             else
             {
-                locations = Core.InternalSettings.Default.TorritixClientRepository.Split(locationArray, StringSplitOptions.RemoveEmptyEntries);
+                locations = Core.InternalSettings.Default.TorritixClientRepository.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
             }
             foreach (var location in locations)
             {
@@ -736,17 +735,15 @@ namespace Torritix.CommandUpdate.Query
             LogEntry logMessage = null;
             try
             {
-                var UpdateStart = DateTime.Now;
-
                 // Size lookups run in parallel, one per processor at most; failures are logged,
                 // not thrown.
-                var maxDegreeOfParallelism = new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount };
+                var parallelOptions = new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount };
                 logMessage = new LogEntry() { Level = LogLevel.Debug, Message = "Start Execution" };
-                logMessage.Data.Add("MaxThreads", maxDegreeOfParallelism.MaxDegreeOfParallelism.ToString());
+                logMessage.Data.Add("MaxThreads", parallelOptions.MaxDegreeOfParallelism.ToString());
                 logger.WriteToLog(logMessage);
 
                 int count = 0;
-                Parallel.ForEach(validComponents, maxDegreeOfParallelism, component =>
+                Parallel.ForEach(validComponents, parallelOptions, component =>
                 {
                     var downloadTask = new DownloadTask();
                     long exactsize = downloadTask.TryGetSize(component.FilePath, ProtocolPolicy.Setting);
@@ -759,8 +756,6 @@ namespace Torritix.CommandUpdate.Query
                         System.Threading.Interlocked.Increment(ref count);
                     }
                 });
-
-                var UpdateEnd = DateTime.Now;
 
             }
             catch (Exception ex)
@@ -873,13 +868,13 @@ namespace Torritix.CommandUpdate.Query
                 ApplicationLogger.WriteToLog(LogMessage);
             }
 
-            var dm = new Download.DownloadManager();
-            dm.SetupDownloads(downloads);
+            var downloadManager = new Download.DownloadManager();
+            downloadManager.SetupDownloads(downloads);
             // Downloads are started and the manager returned so the caller can track progress;
             // Save does not wait for completion.
-            dm.StartDownload();
+            downloadManager.StartDownload();
             ApplicationLogger.WriteToLog("Exit function", LogLevel.Debug);
-            return dm;
+            return downloadManager;
         }
 
         private static bool IsWithinBaseLocation(string baseLocation, string destination)
