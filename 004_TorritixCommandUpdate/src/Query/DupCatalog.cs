@@ -1159,7 +1159,7 @@ namespace Torritix.CommandUpdate.Query
 
                     // Components are sorted by VendorVersion as a string, which is not version
                     // order ("9.0" before "10.0"); a later match replaces the kept one when
-                    // VersionCompare returns zero (VersionLesser), so the newest version wins.
+                    // VersionCompare returns VersionLesser, so the newest version wins.
                     invComponents = invComponents.OrderByDescending(ic => ic.VendorVersion).ToList();
                     var latestVersion = string.Empty;
                     foreach (var invCollector in inventoryCollectors)
@@ -1173,7 +1173,7 @@ namespace Torritix.CommandUpdate.Query
                                     latestVersion = component.VendorVersion;
                                     inventoryComponent = component;
                                 }
-                                else if ((int)Utilities.Versioning.VersionCompare(latestVersion, component.VendorVersion) == 0)
+                                else if (Utilities.Versioning.VersionCompare(latestVersion, component.VendorVersion) == Utilities.VersionCompareResult.VersionLesser)
                                 {
                                     latestVersion = component.VendorVersion;
                                     inventoryComponent = component;
