@@ -73,28 +73,28 @@ namespace Torritix.CommandUpdate.Filter
             {
                 // The default predicates read user settings again for every component, because
                 // GetFilterIncludes and GetFilterExcludes are called inside each predicate.
-                Predicate<ComponentInfo> _tempCompInfo = DefaultFilterComponentType;
-                Predicate<ComponentInfo> _tempDeviceCategory = DefaultFilterDeviceCategory;
-                Predicate<ComponentInfo> _tempCriticalityFilter = DefaultFilterComponentUrgency;
+                Predicate<ComponentInfo> _componentTypeFilter = DefaultFilterComponentType;
+                Predicate<ComponentInfo> _deviceCategoryFilter = DefaultFilterDeviceCategory;
+                Predicate<ComponentInfo> _criticalityFilter = DefaultFilterComponentUrgency;
 
                 if ((this.FilterComponentType != null))
-                    _tempCompInfo = this.FilterComponentType;
+                    _componentTypeFilter = this.FilterComponentType;
 
-                List<ComponentInfo> _listComponnets = FilterWithPredicate(_components, _tempCompInfo);
+                List<ComponentInfo> _filteredComponents = FilterWithPredicate(_components, _componentTypeFilter);
 
                 if (this.FilterDeviceCategory != null)
-                    _tempDeviceCategory = this.FilterDeviceCategory;
-                _listComponnets = FilterWithPredicate(_listComponnets, _tempDeviceCategory);
+                    _deviceCategoryFilter = this.FilterDeviceCategory;
+                _filteredComponents = FilterWithPredicate(_filteredComponents, _deviceCategoryFilter);
 
                 if (this.FilterCriticalityFilter != null)
-                    _tempCriticalityFilter = this.FilterCriticalityFilter;
-                _listComponnets = FilterWithPredicate(_listComponnets, _tempCriticalityFilter);
+                    _criticalityFilter = this.FilterCriticalityFilter;
+                _filteredComponents = FilterWithPredicate(_filteredComponents, _criticalityFilter);
 
                 // The custom filter has no default and is skipped when unset.
                 if (this.FilterCustom != null)
-                    _listComponnets = FilterWithPredicate(_listComponnets, this.FilterCustom);
+                    _filteredComponents = FilterWithPredicate(_filteredComponents, this.FilterCustom);
 
-                return _listComponnets;
+                return _filteredComponents;
             }
             catch (Exception ex)
             {
@@ -163,8 +163,8 @@ namespace Torritix.CommandUpdate.Filter
             // no setting at all therefore passes.
             if (_filterIncludes.Contains("other"))
             {
-                bool _bTest = _filterExcludes.Contains(subject.DisplayUpdateType.ToLower());
-                if (_bTest == false)
+                bool _isExcluded = _filterExcludes.Contains(subject.DisplayUpdateType.ToLower());
+                if (_isExcluded == false)
                 {
                     _isIncluded = true;
                 }
@@ -194,16 +194,16 @@ namespace Torritix.CommandUpdate.Filter
             // suffix.
             if (_filterIncludes.Contains("other"))
             {
-                bool _bExclude = false;
+                bool _isExcluded = false;
                 foreach (string _filtercontent in _filterExcludes)
                 {
                         if (subject.Category.ToLower().Contains(_filtercontent))
                         {
-                            _bExclude = true;
+                            _isExcluded = true;
                             break;
                         }
                 }
-                if (_bExclude == false)
+                if (_isExcluded == false)
                 {
                     _isIncluded = true;
                 }
