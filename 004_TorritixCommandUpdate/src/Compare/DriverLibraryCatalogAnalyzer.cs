@@ -269,7 +269,7 @@ namespace Torritix.CommandUpdate.Compare
         {
             Logger logger = new Logger();
             LogEntry entry = null;
-            List<DriverPackage> matchingHardwares = new List<DriverPackage>();
+            List<DriverPackage> matchingPackages = new List<DriverPackage>();
             object sync = new object();
             entry = new LogEntry()
             {
@@ -297,7 +297,7 @@ namespace Torritix.CommandUpdate.Compare
                                 {
                                     lock (sync)
                                     {
-                                        matchingHardwares.Add(driverPkg);
+                                        matchingPackages.Add(driverPkg);
                                         break;
                                     }
                                 }
@@ -308,11 +308,11 @@ namespace Torritix.CommandUpdate.Compare
             });
 
             // An empty result leaves _supportedSys unchanged rather than setting it to false.
-            if (matchingHardwares.Count > 0)
+            if (matchingPackages.Count > 0)
             {
                 _supportedSys = true;
             }
-            return matchingHardwares;
+            return matchingPackages;
         }
 
         /// <summary>
@@ -380,20 +380,20 @@ namespace Torritix.CommandUpdate.Compare
         /// <returns></returns>
         private bool SystemIDsAreSame(string platformBiosID, string systemID)
         {
-            bool ischanged = false;
+            bool isSame = false;
 
             // The ID goes into the pattern unescaped, so regex metacharacters in it act as pattern
             // syntax rather than literal text.
-            Regex modId = new Regex(this.GetSystemIDRegEx(systemID), RegexOptions.CultureInvariant);
+            Regex systemIdRegex = new Regex(this.GetSystemIDRegEx(systemID), RegexOptions.CultureInvariant);
 
-            if (modId.IsMatch(platformBiosID))
+            if (systemIdRegex.IsMatch(platformBiosID))
             {
-                ischanged = true;
+                isSame = true;
             }
 
-            modId = null;
+            systemIdRegex = null;
 
-            return ischanged;
+            return isSame;
         }
 
         /// <summary>
