@@ -176,13 +176,13 @@ namespace Torritix.CommandUpdate.Compare
                 // LOB "Latitude" matches a WMI name of "Latitude E5450".
                 string modelNoSpace = Regex.Replace(sysModelName, @"\s", string.Empty);
                 string lobNoSpace = Regex.Replace(sysLob, @"\s", string.Empty);
-                foreach (string sysModel in this._systemModelNameList)
+                foreach (string systemModelName in this._systemModelNameList)
                 {
-                    string strSysModel = Regex.Replace(sysModel, @"\s", string.Empty);
+                    string systemModelNoSpace = Regex.Replace(systemModelName, @"\s", string.Empty);
                     // The concatenation is tried in both orders (LOB+model and model+LOB) and
                     // compared ignoring case.
-                    if ((string.Compare(strSysModel, string.Join(string.Empty, lobNoSpace, modelNoSpace), StringComparison.OrdinalIgnoreCase) == 0) ||
-                        (string.Compare(strSysModel, string.Join(string.Empty, modelNoSpace, lobNoSpace), StringComparison.OrdinalIgnoreCase) == 0))
+                    if ((string.Compare(systemModelNoSpace, string.Join(string.Empty, lobNoSpace, modelNoSpace), StringComparison.OrdinalIgnoreCase) == 0) ||
+                        (string.Compare(systemModelNoSpace, string.Join(string.Empty, modelNoSpace, lobNoSpace), StringComparison.OrdinalIgnoreCase) == 0))
                     {
                         modelFound = true;
                         break;
