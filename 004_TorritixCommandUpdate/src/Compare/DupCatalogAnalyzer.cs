@@ -896,9 +896,9 @@ namespace Torritix.CommandUpdate.Compare
                                             // recorded beside the existing items only if it is not
                                             // already present and no recorded item has the same
                                             // type and an equal version.
-                                            var tempLc = newList.Where(lisItem => lisItem.ComponentType.Value == component.ComponentType.Value &&
-                                                           Versioning.VersionCompare(lisItem.VendorVersion, component.VendorVersion) == VersionCompareResult.VersionEqual).ToList();
-                                            if (!newList.Contains(component) && tempLc != null && tempLc.Count == 0)
+                                            var sameTypeEqualVersion = newList.Where(recordedItem => recordedItem.ComponentType.Value == component.ComponentType.Value &&
+                                                           Versioning.VersionCompare(recordedItem.VendorVersion, component.VendorVersion) == VersionCompareResult.VersionEqual).ToList();
+                                            if (!newList.Contains(component) && sameTypeEqualVersion != null && sameTypeEqualVersion.Count == 0)
                                             {
                                                 newList.Add(component);
                                                 mapDevComponents.Remove(device.ComponentID);
@@ -1141,10 +1141,10 @@ namespace Torritix.CommandUpdate.Compare
                             // Looks for the prerequisite's own prerequisite, using the same device
                             // ID and local version, and returns the deepest one found. If a
                             // catalog contains a cycle, this recursion does not end.
-                            SoftwareComponent tempComp = SearchDependencies(result, componentID, localVersion, invColDevice);
-                            if (tempComp != null)
+                            SoftwareComponent deeperPrerequisite = SearchDependencies(result, componentID, localVersion, invColDevice);
+                            if (deeperPrerequisite != null)
                             {
-                                result = tempComp;
+                                result = deeperPrerequisite;
                             }
                         }
                     }
@@ -1438,10 +1438,10 @@ namespace Torritix.CommandUpdate.Compare
                         }
 
                         //Update plan dependency
-                        var updatedTemp = parentComponentNodesMatchingCurrentComponent.SelectMany<DependencyTreeNode, DependencyTreeNode>
+                        var matchingRootNodes = parentComponentNodesMatchingCurrentComponent.SelectMany<DependencyTreeNode, DependencyTreeNode>
                                             (component => component.RootComponentNode);
 
-                        if (updatedTemp != null && updatedTemp.Count() > 0)
+                        if (matchingRootNodes != null && matchingRootNodes.Count() > 0)
                         {
                             if(currentComponent.Dependency.RootComponentNode == null)
                             {
@@ -1451,16 +1451,16 @@ namespace Torritix.CommandUpdate.Compare
                             // Root and parent nodes are merged by release ID, and the first node
                             // seen for each release ID is kept.
                             currentComponentRootNodes.AddRange(currentComponent.Dependency.RootComponentNode
-                                                                       .Concat(updatedTemp).GroupBy(component => component.Component.ReleaseID)
+                                                                       .Concat(matchingRootNodes).GroupBy(component => component.Component.ReleaseID)
                                                                        .Select(compPerReleaseID => compPerReleaseID.FirstOrDefault())
                                                                        .ToList());
                         }
 
                         //Update undo dependency
-                        var updatedTempParentComponent = parentComponentNodesMatchingCurrentComponent.SelectMany<DependencyTreeNode, DependencyTreeNode>
+                        var matchingParentNodes = parentComponentNodesMatchingCurrentComponent.SelectMany<DependencyTreeNode, DependencyTreeNode>
                                                          (component => component.ParentDependencyComponent).Distinct();
 
-                        if (updatedTempParentComponent != null && updatedTempParentComponent.Count() > 0)
+                        if (matchingParentNodes != null && matchingParentNodes.Count() > 0)
                         {
                              if(currentComponent.Dependency.ParentDependencyComponent == null)
                              {
@@ -1468,7 +1468,7 @@ namespace Torritix.CommandUpdate.Compare
                              }
 
                             currentParentComponentNodes.AddRange(currentComponent.Dependency.ParentDependencyComponent
-                                                                     .Concat(updatedTempParentComponent)
+                                                                     .Concat(matchingParentNodes)
                                                                      .GroupBy(component => component.Component.ReleaseID)
                                                                      .Select(compPerReleaseID => compPerReleaseID.FirstOrDefault())
                                                                      .ToList());
@@ -1741,10 +1741,10 @@ namespace Torritix.CommandUpdate.Compare
                         {
                             foreach (var update in listUpdatesForCurrentRun)
                             {
-                                var valuetoAdd = dependencyUpdates.Where(listComponent => listComponent.ReleaseID == update.ReleaseID).FirstOrDefault();
-                                if (valuetoAdd != null)
+                                var dependencyUpdate = dependencyUpdates.Where(listComponent => listComponent.ReleaseID == update.ReleaseID).FirstOrDefault();
+                                if (dependencyUpdate != null)
                                 {
-                                    determinedUpdates.Add(valuetoAdd);
+                                    determinedUpdates.Add(dependencyUpdate);
                                 }
                             }
                         }
