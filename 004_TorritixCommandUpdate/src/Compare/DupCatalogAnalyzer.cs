@@ -436,9 +436,8 @@ namespace Torritix.CommandUpdate.Compare
                                     if (!listUpdates.Contains(catalogComponent))
                                         listUpdates.Add(catalogComponent);
                                 }
-                                string report = string.Empty;
                                 var matchMsg = componentDeviceUpdateResult.IsComponentIdMatch ? "ID" : "PCI";
-                                report = string.Format("Package {0} ({1} version {2}) {3} match for {4} ({5} version {6})", catalogComponent.ReleaseID,
+                                string report = string.Format("Package {0} ({1} version {2}) {3} match for {4} ({5} version {6})", catalogComponent.ReleaseID,
                                                            componentDeviceUpdateResult.CatalogName, componentDeviceUpdateResult.CatalogVersion, matchMsg,
                                                            componentDeviceUpdateResult.CatalogComponentDeviceId, componentDeviceUpdateResult.ICDevName, componentDeviceUpdateResult.ICVersion);
                                 this.AddReportMessage("{0}", report);
@@ -723,10 +722,9 @@ namespace Torritix.CommandUpdate.Compare
         /// <returns>Normal version or packageversion of InvCol device application</returns>
         private static string GetICAppVersion(InvColApplication icDeviceApplication)
         {
-            string appVersion = string.Empty;
             // The package version is used unless it is empty or "0". For example, Version "10.1"
             // with PackageVersion "0" yields "10.1", and PackageVersion "A05" yields "A05".
-            appVersion = (!string.IsNullOrWhiteSpace(icDeviceApplication.PackageVersion) &&
+            string appVersion = (!string.IsNullOrWhiteSpace(icDeviceApplication.PackageVersion) &&
                                  icDeviceApplication.PackageVersion != "0") ? icDeviceApplication.PackageVersion :
                                                                                 icDeviceApplication.Version;
             return appVersion;
@@ -1736,10 +1734,9 @@ namespace Torritix.CommandUpdate.Compare
                         this._updatesForCurrentRun.Clear();
                         this.GetDependencyUpdatesForCurrentRun(dependency, components);
 
-                        var listUpdatesForCurrentRun = this._updatesForCurrentRun;
-                        if (listUpdatesForCurrentRun != null && listUpdatesForCurrentRun.Count > 0)
+                        if (this._updatesForCurrentRun != null && this._updatesForCurrentRun.Count > 0)
                         {
-                            foreach (var update in listUpdatesForCurrentRun)
+                            foreach (var update in this._updatesForCurrentRun)
                             {
                                 var dependencyUpdate = dependencyUpdates.Where(listComponent => listComponent.ReleaseID == update.ReleaseID).FirstOrDefault();
                                 if (dependencyUpdate != null)
