@@ -88,7 +88,7 @@ namespace Torritix.CommandUpdate.Query
     public string FilePath = String.Empty;
 
     /// <summary>
-    /// Orders by ReleaseID with ordinal-culture String.Compare; a null ReleaseID sorts first.
+    /// Orders by ReleaseID with the culture-sensitive String.Compare; a null ReleaseID sorts first.
     /// </summary>
     int IComparable.CompareTo(Object obj)
     {
