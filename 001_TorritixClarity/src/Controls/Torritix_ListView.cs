@@ -81,19 +81,19 @@ namespace Torritix.Clarity.Controls
             }
         }
 
-        public static string GetSortPropertyName(GridViewColumn obj)
+        public static string GetSortPropertyName(GridViewColumn column)
         {
-            if (obj == null)
+            if (column == null)
             {
                 return null;
             }
 
-            return (string)(obj.GetValue(SortPropertyNameProperty));
+            return (string)(column.GetValue(SortPropertyNameProperty));
         }
 
-        public static void SetSortPropertyName(GridViewColumn obj, string value)
+        public static void SetSortPropertyName(GridViewColumn column, string value)
         {
-            obj.SetValue(SortPropertyNameProperty, value);
+            column.SetValue(SortPropertyNameProperty, value);
         }
 
         private void GridViewColumnHeaderClickedHandler(object sender, RoutedEventArgs e)
@@ -164,22 +164,22 @@ namespace Torritix.Clarity.Controls
             {
                 try
                 {
-                    GridViewColumnHeader ColumnHerder = senderControl.TemplatedParent as GridViewColumnHeader;
+                    GridViewColumnHeader columnHeader = senderControl.TemplatedParent as GridViewColumnHeader;
 
-                    if (ColumnHerder != null)
+                    if (columnHeader != null)
                     {
-                        if (ColumnHerder.Column.ActualWidth < this.ColumnMinWidth)
+                        if (columnHeader.Column.ActualWidth < this.ColumnMinWidth)
                         {
-                            ColumnHerder.Column.Width = this.ColumnMinWidth;
+                            columnHeader.Column.Width = this.ColumnMinWidth;
                         }
 
                         // Both checks read ActualWidth, which the first assignment does not change
                         // before layout, so the second sets the larger limit. For example, with
                         // width 30, ColumnMinWidth 40 and header MinWidth 60, the column ends at 60;
                         // with header MinWidth 20 it ends at 40.
-                        if (ColumnHerder.Column.ActualWidth < ColumnHerder.MinWidth)
+                        if (columnHeader.Column.ActualWidth < columnHeader.MinWidth)
                         {
-                            ColumnHerder.Column.Width = Math.Max(ColumnHerder.MinWidth, this.ColumnMinWidth);
+                            columnHeader.Column.Width = Math.Max(columnHeader.MinWidth, this.ColumnMinWidth);
                         }
                     }
                 }
@@ -199,9 +199,9 @@ namespace Torritix.Clarity.Controls
             {
                 // Clearing first keeps exactly one sort key.
                 dataView.SortDescriptions.Clear();
-                SortDescription sd = new SortDescription(sortBy, direction);
+                SortDescription sortDescription = new SortDescription(sortBy, direction);
 
-                dataView.SortDescriptions.Add(sd);
+                dataView.SortDescriptions.Add(sortDescription);
 
                 dataView.Refresh();
             }

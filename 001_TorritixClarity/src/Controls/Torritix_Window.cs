@@ -218,10 +218,10 @@ namespace Torritix.Clarity.Controls
                     WindowInteropHelper helper = new WindowInteropHelper(this);
                     // The owner handle is zero until the owner's source is initialised, and in
                     // that case no native owner is set.
-                    IntPtr wnd = new WindowInteropHelper(owner).Handle;
-                    if(wnd != IntPtr.Zero)
+                    IntPtr ownerHandle = new WindowInteropHelper(owner).Handle;
+                    if(ownerHandle != IntPtr.Zero)
                     {
-                        helper.Owner = wnd;
+                        helper.Owner = ownerHandle;
                     }
                 }
                 catch(Exception){}
@@ -344,9 +344,9 @@ namespace Torritix.Clarity.Controls
         ///<summary>
         /// We listen to the property change so that we can determine the window border size
         ///</summary>
-        private static void Torritix_Window_ResizeModeProperty_Changed(DependencyObject obj, DependencyPropertyChangedEventArgs ea)
+        private static void Torritix_Window_ResizeModeProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            Torritix_Window window = obj as Torritix_Window;
+            Torritix_Window window = d as Torritix_Window;
             if(window != null)
             {
                 window.RefreshWindowBorderThickness();
