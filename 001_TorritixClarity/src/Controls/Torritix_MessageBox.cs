@@ -215,17 +215,17 @@ namespace Torritix.Clarity.Controls
 
         private void SetupButtons()
         {
-            string text = string.Empty;
+            string resourceText = string.Empty;
 
             //OK
             if(string.IsNullOrEmpty(OkText))
             {
                 // This throws NullReferenceException when there is no Application, for example
                 // when the box is hosted outside a WPF application.
-                text = Application.Current.TryFindResource("localOK") as string;
-                if(!string.IsNullOrEmpty(text))
+                resourceText = Application.Current.TryFindResource("localOK") as string;
+                if(!string.IsNullOrEmpty(resourceText))
                 {
-                    OkButtonText = text;
+                    OkButtonText = resourceText;
                 }
                 else
                 {
@@ -241,10 +241,10 @@ namespace Torritix.Clarity.Controls
             //CANCEL
             if(string.IsNullOrEmpty(CancelText))
             {
-                text = Application.Current.TryFindResource("localCancel") as string;
-                if(!string.IsNullOrEmpty(text))
+                resourceText = Application.Current.TryFindResource("localCancel") as string;
+                if(!string.IsNullOrEmpty(resourceText))
                 {
-                    CancelButtonText = text;
+                    CancelButtonText = resourceText;
                 }
                 else
                 {
@@ -260,10 +260,10 @@ namespace Torritix.Clarity.Controls
             //YES
             if(string.IsNullOrEmpty(YesText))
             {
-                text = Application.Current.TryFindResource("localYes") as string;
-                if(!string.IsNullOrEmpty(text))
+                resourceText = Application.Current.TryFindResource("localYes") as string;
+                if(!string.IsNullOrEmpty(resourceText))
                 {
-                    YesButtonText = text;
+                    YesButtonText = resourceText;
                 }
                 else
                 {
@@ -279,10 +279,10 @@ namespace Torritix.Clarity.Controls
             //NO
             if(string.IsNullOrEmpty(NoText))
             {
-                text = Application.Current.TryFindResource("localNo") as string;
-                if(!string.IsNullOrEmpty(text))
+                resourceText = Application.Current.TryFindResource("localNo") as string;
+                if(!string.IsNullOrEmpty(resourceText))
                 {
-                    NoButtonText = text;
+                    NoButtonText = resourceText;
                 }
                 else
                 {

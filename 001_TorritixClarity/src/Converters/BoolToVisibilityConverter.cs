@@ -22,15 +22,15 @@ namespace Torritix.Clarity.Converters
         {
             // Null converts to false and yields ValueFalseResult; input that cannot convert
             // throws.
-            bool val = System.Convert.ToBoolean(value);
-            return val ? ValueTrueResult : ValueFalseResult;
+            bool boolValue = System.Convert.ToBoolean(value);
+            return boolValue ? ValueTrueResult : ValueFalseResult;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // A boxed enum equals only the same Visibility value, so null or another type gives
             // false.
-            return (((object)ValueTrueResult).Equals(value) ? true : false);
+            return (ValueTrueResult.Equals(value) ? true : false);
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
