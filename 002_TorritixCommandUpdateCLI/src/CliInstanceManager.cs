@@ -50,10 +50,8 @@ namespace Torritix.CommandUpdate.CLI
             // ownership to the zero-timeout wait that follows.
             _mutex = new Mutex(false, InternalSettings.Default.AppMutexName);
             // The wait returns at once: true only if this process now holds the mutex.
-            bool owned = false;
             //unblocking wait
-            owned=_mutex.WaitOne(0, false);
-            return owned;
+            return _mutex.WaitOne(0, false);
         }
 
     }

@@ -154,8 +154,8 @@ namespace Torritix.CommandUpdate.CLI
             Thread workerThread = null;
 
             try {
-                var csu = new CurrentSystem();
-                var isAdmin = csu.IsUserAdministrator();
+                var currentSystem = new CurrentSystem();
+                var isAdmin = currentSystem.IsUserAdministrator();
                 if (!isAdmin) {
                     DisplayMessage("This application requires Administrator privileges.");
                     Exit(ReturnCodes.Error);
@@ -192,8 +192,8 @@ namespace Torritix.CommandUpdate.CLI
 
             // The instance is claimed only after argument parsing. Invalid or help-only
             // invocations therefore never compete for the instance.
-            var instanceMutex = new CliInstanceManager();
-            isFirstInstance = instanceMutex.IsFirstInstance();
+            var instanceManager = new CliInstanceManager();
+            isFirstInstance = instanceManager.IsFirstInstance();
 
             // Important to ensure that multiple agents are not started in quick succession which
             // would cause problems with catalog downloads etc.
@@ -352,7 +352,7 @@ namespace Torritix.CommandUpdate.CLI
             // Always true here, because the non-first-instance path returned earlier. The instance
             // is released before a possible reboot.
             if (isFirstInstance)
-                instanceMutex.ReleaseInstance();
+                instanceManager.ReleaseInstance();
 
             // The && chain sets the order: RebootSystem is called only when the worker reported
             // RebootRequired and AutoReboot is on. The log line is written only when RebootSystem
@@ -518,9 +518,9 @@ namespace Torritix.CommandUpdate.CLI
 
             foreach (var key in switchOptions.Keys)
             {
-                foreach (var switch2 in switchOptions.Keys)
+                foreach (var otherKey in switchOptions.Keys)
                 {
-                    if (_dictNonCompatibleSwitches.ContainsKey(key) && _dictNonCompatibleSwitches[key].Any(switchOption => switchOption == switch2))
+                    if (_dictNonCompatibleSwitches.ContainsKey(key) && _dictNonCompatibleSwitches[key].Any(switchOption => switchOption == otherKey))
                         return false;
                 }
             }
@@ -559,14 +559,11 @@ namespace Torritix.CommandUpdate.CLI
         }
 
         private static string GetVersion() {
-            var version = string.Empty;
-
             string versionTemplate = (!IsOEM)
                 ? "Torritix Command | Update v{0}"
                 : "Client Command | Update v{0}";
 
-            version = string.Format( versionTemplate, InternalSettings.Default.AppDisplayProductVersion );
-            return version;
+            return string.Format( versionTemplate, InternalSettings.Default.AppDisplayProductVersion );
         }
 
         private static string Usage() {
@@ -1051,12 +1048,12 @@ namespace Torritix.CommandUpdate.CLI
             // value is enough, so the loop stops at the first.
             foreach ( var option in _options.Keys )
             {
-                string temp = _options[option];
+                string optionValue = _options[option];
 
-                if (!string.IsNullOrEmpty(temp))
+                if (!string.IsNullOrEmpty(optionValue))
                 {
                     //Can't have options with value starting with "-" or "/"
-                    bool valueStartsWithInvalidCharacter = temp.StartsWith("-") || temp.StartsWith("/");
+                    bool valueStartsWithInvalidCharacter = optionValue.StartsWith("-") || optionValue.StartsWith("/");
                     if (valueStartsWithInvalidCharacter)
                     {
                         ShowHelp();
@@ -1147,15 +1144,13 @@ namespace Torritix.CommandUpdate.CLI
         ///</summary>
         public static string EvaluateReportPath(string filePath)
         {
-            string fullpath;
             try
             {
                 if (string.IsNullOrWhiteSpace(filePath))
                 {
                     return null;
                 }
-                fullpath = Path.GetFullPath(filePath);
-                filePath = fullpath.Trim();
+                filePath = Path.GetFullPath(filePath).Trim();
             }
             catch (Exception e)
             {
@@ -1327,20 +1322,20 @@ namespace Torritix.CommandUpdate.CLI
                 }
             }
 
-            SettingsPropertyValueCollection property_col = Settings.Default.PropertyValues;
+            SettingsPropertyValueCollection propertyValues = Settings.Default.PropertyValues;
 
             foreach (string name in importSettings.Keys)
             {
-                SettingsPropertyValue temp = property_col[name];
-                if (temp != null)
+                SettingsPropertyValue propertyValue = propertyValues[name];
+                if (propertyValue != null)
                 {
                     // Any setting whose name contains "password", in any case, goes through
                     // TryDecrypt. All others take the raw imported value.
                     if (name.ToLower().Contains("password"))
-                        temp.SerializedValue = TryDecrypt(importSettings.ValueAs<String>(name));
+                        propertyValue.SerializedValue = TryDecrypt(importSettings.ValueAs<String>(name));
                     else
-                        temp.SerializedValue = importSettings[name];
-                    temp.IsDirty = false;
+                        propertyValue.SerializedValue = importSettings[name];
+                    propertyValue.IsDirty = false;
                 }
             }
         }
