@@ -116,7 +116,7 @@ namespace Torritix.CommandUpdate.CLI
             }
         }
         /// <summary>
-        /// Handles the Failed event of the LatestCatalogs control.
+        /// Handles the Failed event of the LiveUpdate step.
         /// </summary>
         /// <param name="ex">The <see cref="System.Exception"/> instance containing the event data.</param>
         private void LiveUpdate_Failed(Exception ex)
@@ -378,13 +378,13 @@ namespace Torritix.CommandUpdate.CLI
         /// <summary>
         /// Handles the Completed event of the DownloadCab control.
         /// </summary>
-        /// <param name="results">The <see cref="DownloadStatus"/> instance containing the event data.</param>
+        /// <param name="status">The <see cref="DownloadStatus"/> instance containing the event data.</param>
         /// <param name="path">The path of the downloaded driver library.</param>
-        private void DownloadCab_Complete(DownloadStatus results, string path)
+        private void DownloadCab_Complete(DownloadStatus status, string path)
         {
             // Any status other than Completed, including partial or cancelled downloads, is
             // treated as a failure.
-            if (results.Status != DownloadStatusValue.SUCCESS)
+            if (status.Status != DownloadStatusValue.SUCCESS)
             {
                 DownloadCab_Failed(new ApplicationException("Driver library download failed"));
                 return;

@@ -71,7 +71,7 @@ namespace Torritix.CommandUpdate.CLI
         #region Constructors
 
         /// <summary>
-        /// Initializes a new instance of the ReportCommands class.
+        /// Initializes a new instance of the ReportConsole class.
         /// </summary>
         public ReportConsole()
         {
@@ -308,24 +308,24 @@ namespace Torritix.CommandUpdate.CLI
                 return;
             }
 
-            var list = new List<ComponentInfo>();
+            var updates = new List<ComponentInfo>();
             if (null != available)
             {
                 // The ISV catalog keeps every available component. Other catalogs keep only the
                 // applicable ones and then drop hidden release IDs.
                 if (InternalSettings.Default.CatalogType != ClientCatalogType.ISVCatalog)
                 {
-                    list = available.Where(component => component.SystemApplicability == SystemApplicabilityType.Config).ToList<ComponentInfo>();
+                    updates = available.Where(component => component.SystemApplicability == SystemApplicabilityType.Config).ToList<ComponentInfo>();
 
                     // The hidden list may be separated by commas, spaces or both, and empty
                     // entries are dropped. For example "A1, B2,,C3" gives A1, B2 and C3, matched
                     // exactly against ReleaseID.
                     var hiddenList = UserSettings.Default.HiddenUpdatesList.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    list.RemoveAll(update => hiddenList.Contains(update.ReleaseID));
+                    updates.RemoveAll(update => hiddenList.Contains(update.ReleaseID));
                 }
                 else
                 {
-                    list = available;
+                    updates = available;
                 }
             }
 
@@ -334,11 +334,11 @@ namespace Torritix.CommandUpdate.CLI
             output.Add("Data", report);
             // The raw scan report goes out with the count message as log data even when the count
             // is zero.
-            Program.DisplayMessage(String.Format("{0} update(s) were found.", list.Count()), output);
+            Program.DisplayMessage(String.Format("{0} update(s) were found.", updates.Count()), output);
 
-            if (list.Count > 0)
+            if (updates.Count > 0)
             {
-                this.Step2CreateReport(list);
+                this.Step2CreateReport(updates);
             }
             else
             {
@@ -454,9 +454,9 @@ namespace Torritix.CommandUpdate.CLI
                                 icUpdate.vendorVersion = update.Version == String.Empty ? null : update.Version;
                                 // Devices are merged by componentID, so several updates for one
                                 // device end up under one InventoriedDevice element.
-                                var icdevice = ((ISVCertifiedDrivers)report).InventoriedDevice.FirstOrDefault(idd => idd.componentID == icDevice.componentID);
+                                var existingDevice = ((ISVCertifiedDrivers)report).InventoriedDevice.FirstOrDefault(idd => idd.componentID == icDevice.componentID);
 
-                                if (icdevice == null)
+                                if (existingDevice == null)
                                 {
                                     icDevice.Update.Add(icUpdate);
                                     icDevice.Name.Language = null;
@@ -464,8 +464,8 @@ namespace Torritix.CommandUpdate.CLI
                                 }
                                 else
                                 {
-                                    icdevice.Name.Language = null;
-                                    icdevice.Update.Add(icUpdate);
+                                    existingDevice.Name.Language = null;
+                                    existingDevice.Update.Add(icUpdate);
                                 }
 
                                 // The update was already attached to its device, so an early
@@ -581,15 +581,15 @@ namespace Torritix.CommandUpdate.CLI
                     var xDoc = XDocument.Load(stream);
                     // Only the first attribute of each xs:element is compared, so the schema must
                     // declare name before any other attribute.
-                    foreach (var elements in xDoc.Descendants(xsd + ELEMENT))
+                    foreach (var element in xDoc.Descendants(xsd + ELEMENT))
                     {
-                        if (elements.FirstAttribute.Value == elementToLocate)
+                        if (element.FirstAttribute.Value == elementToLocate)
                         {
-                            // If the element has no schemaVersion attribute, attributes is null
-                            // and the next line throws; the catch then logs it and the default is
-                            // used.
-                            var attributes = elements.Elements(xsd + COMPLEXTYPE).Elements(xsd + ATTRIBUTE).FirstOrDefault(x => x.Attribute("name").Value == "schemaVersion");
-                            var fixedSchemaVersionAttribute = attributes.Attributes(FIXED).FirstOrDefault();
+                            // If the element has no schemaVersion attribute,
+                            // schemaVersionDeclaration is null and the next line throws; the catch
+                            // then logs it and the default is used.
+                            var schemaVersionDeclaration = element.Elements(xsd + COMPLEXTYPE).Elements(xsd + ATTRIBUTE).FirstOrDefault(x => x.Attribute("name").Value == "schemaVersion");
+                            var fixedSchemaVersionAttribute = schemaVersionDeclaration.Attributes(FIXED).FirstOrDefault();
                             if (fixedSchemaVersionAttribute != null)
                             {
                                 return fixedSchemaVersionAttribute.Value;

@@ -400,11 +400,11 @@ namespace Torritix.CommandUpdate.CLI
       IsRunning = false;
     }
 
-    void Download_Progress(DownloadProgress results)
+    void Download_Progress(DownloadProgress progress)
     {
       // perform display to CLI
-      double percent = ((double)results.DownloadedBytes / (double)results.TotalBytes) * 100;
-      Program.DisplayMessage(string.Format("Downloading: {0}% complete ({1}) ...  ", (int)percent, Program.FormatBytes(results.DownloadedBytes)), true, false);
+      double percent = ((double)progress.DownloadedBytes / (double)progress.TotalBytes) * 100;
+      Program.DisplayMessage(string.Format("Downloading: {0}% complete ({1}) ...  ", (int)percent, Program.FormatBytes(progress.DownloadedBytes)), true, false);
     }
 
     void Download_Complete(DownloadStatus status, List<ComponentInfo> successful, Dictionary<ComponentInfo, DownloadStatus> failed)
