@@ -141,14 +141,14 @@ namespace Torritix.CommandUpdate.GUI
                 var api = MainViewModel.ApiCommand;
 
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
-                exe.Data.Add("SettingsRegistryPath", PreferencesSettingsProvider.SettingsRegistryPath);
-                exe.Data.Add("SettingsFilePath", PreferencesSettingsProvider.SettingsFilePath);
-                exe.Data.Add("IsAppRunningFromInstallation", InternalSettings.Default.IsAppRunningFromInstallation.ToString());
+                ex.Data.Add("SettingsRegistryPath", PreferencesSettingsProvider.SettingsRegistryPath);
+                ex.Data.Add("SettingsFilePath", PreferencesSettingsProvider.SettingsFilePath);
+                ex.Data.Add("IsAppRunningFromInstallation", InternalSettings.Default.IsAppRunningFromInstallation.ToString());
 
-                var flog = new Torritix.CommandUpdate.Logging.Logger();
-                flog.WriteToLog(exe);
+                var logger = new Torritix.CommandUpdate.Logging.Logger();
+                logger.WriteToLog(ex);
             }
             
             // This must come before the MessageBox setup below, which reads its labels from the
@@ -402,9 +402,9 @@ namespace Torritix.CommandUpdate.GUI
                     MainViewModel.ApiCommand.SetServiceStartValue(InternalSettings.Default.AutoLaunchServiceName, ServiceStartType.Disabled);
                     MainViewModel.ApiCommand.DisarmAutoLaunch();
                 }
-                catch (Exception isx)
+                catch (Exception ex)
                 {
-                    MainViewModel.ApplicationError(isx, "GUI-A3", ApplicationErrorType.Error, false);
+                    MainViewModel.ApplicationError(ex, "GUI-A3", ApplicationErrorType.Error, false);
                 }
 
                 // A non-empty DemoMode opens the main window even when IsTorritixSystem returns
@@ -716,9 +716,9 @@ namespace Torritix.CommandUpdate.GUI
 
         private static int GetPpiSetting()
         {
-            using (System.Drawing.Graphics theGraphicsDriver = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
+            using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
             {
-                return (int)theGraphicsDriver.DpiX;
+                return (int)graphics.DpiX;
             }
         }
 
@@ -1016,7 +1016,7 @@ namespace Torritix.CommandUpdate.GUI
                         __alertRemindTimer = new System.Windows.Threading.DispatcherTimer();
                         __alertRemindTimer.Interval = new TimeSpan(0, 3, 0);
 
-                        __alertRemindTimer.Tick += delegate(object param, EventArgs param2)
+                        __alertRemindTimer.Tick += delegate(object sender, EventArgs e)
                         {
                             alert = new TrayAlert(__trayEventHandler);
                             alert.AlertText = text;

@@ -49,9 +49,9 @@ namespace Torritix.CommandUpdate.GUI
 
         }
 
-        private void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs ea)
+        private void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            MainViewModel.ApplicationError(ea.Exception, "GUI-MW1", ApplicationErrorType.FatalError, true);
+            MainViewModel.ApplicationError(e.Exception, "GUI-MW1", ApplicationErrorType.FatalError, true);
         }
     }
 }

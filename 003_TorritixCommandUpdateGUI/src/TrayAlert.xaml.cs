@@ -66,7 +66,7 @@ namespace Torritix.CommandUpdate.GUI
             // showing.
             autoCloseTimer.Interval = TimeSpan.FromMilliseconds(this.TimeoutMS);
 
-            autoCloseTimer.Tick += (param, e) =>
+            autoCloseTimer.Tick += (sender, e) =>
             {
                 // Stopping first makes Close run only once. The handler learns of the close as
                 // when the user closes the alert.
@@ -74,7 +74,7 @@ namespace Torritix.CommandUpdate.GUI
                 DoClose();
             };
             // An alert the user closed first has told its handler already.
-            this.Closed += (param, e) => autoCloseTimer.Stop();
+            this.Closed += (sender, e) => autoCloseTimer.Stop();
 
             autoCloseTimer.Start();
 
@@ -88,7 +88,7 @@ namespace Torritix.CommandUpdate.GUI
             double height = (useActual) ? this.ActualHeight : this.Height;
             
             // Throws if no taskbar window is found or the query fails.
-            var taskbar = GetPositionInfo(_ABN_CLASSNAME, null);            
+            var taskbar = GetPositionInfo(_TASKBAR_CLASSNAME, null);            
             
             Edge edge = (Edge)taskbar.uEdge;
             // Top taskbar puts the alert top right, left taskbar bottom left, anything else bottom
@@ -119,7 +119,7 @@ namespace Torritix.CommandUpdate.GUI
         }
 
         private const uint _ABM_GETTASKBARPOS = 0x05;
-        private const string _ABN_CLASSNAME = "Shell_TrayWnd";
+        private const string _TASKBAR_CLASSNAME = "Shell_TrayWnd";
         /// <summary>
         /// Field order and types must match the shell's APPBARDATA layout for SHAppBarMessage to
         /// fill it.
