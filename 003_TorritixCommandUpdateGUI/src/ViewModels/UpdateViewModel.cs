@@ -1281,7 +1281,7 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             else
             {
                 // A configured library is taken as it is; verification checks it afterwards.
-                DownloadDriverLibrary(() => MainViewModel.ApiCommand.DownloadDriverLibrary(cabPath, DriverLibraryCallbacks(), DriverLibraryProgress(), DriverLibraryError()));
+                DownloadDriverLibrary(() => MainViewModel.ApiCommand.DownloadDriverLibrary(cabPath, DriverLibraryComplete(), DriverLibraryProgress(), DriverLibraryError()));
             }
         }
 
@@ -1306,7 +1306,7 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             switch (result)
             {
                 case DetermineSystemDriverLibraryResult.Success:
-                    DownloadDriverLibrary(() => MainViewModel.ApiCommand.DownloadDriverLibrary(library, DriverLibraryCallbacks(), DriverLibraryProgress(), DriverLibraryError(), false));
+                    DownloadDriverLibrary(() => MainViewModel.ApiCommand.DownloadDriverLibrary(library, DriverLibraryComplete(), DriverLibraryProgress(), DriverLibraryError(), false));
                     break;
                 case DetermineSystemDriverLibraryResult.OsNotFound:
                     RestoreResult(StateRestoreError, "localRestoreOsNotSupported");
@@ -1344,7 +1344,7 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             ProgressValue = 0;
             try
             {
-                MainViewModel.ApiCommand.DownloadDriverLibraryRetry(DriverLibraryCallbacks(), DriverLibraryProgress(), DriverLibraryError());
+                MainViewModel.ApiCommand.DownloadDriverLibraryRetry(DriverLibraryComplete(), DriverLibraryProgress(), DriverLibraryError());
             }
             catch (Exception ex)
             {
@@ -1352,7 +1352,7 @@ namespace Torritix.CommandUpdate.GUI.ViewModels
             }
         }
 
-        private DriverLibraryDownloadComplete DriverLibraryCallbacks()
+        private DriverLibraryDownloadComplete DriverLibraryComplete()
         {
             int run = _runId;
             return (status, path) => OnUi(run, () => DriverLibraryDownload_Complete(status, path));

@@ -71,15 +71,14 @@ namespace Torritix.CommandUpdate.GUI.Views
             
             if (frameworkElement is not null)
             {
-                    var parent = (Visual)scrollView;
-                    GeneralTransform childTransform = frameworkElement.TransformToAncestor(parent);
+                    GeneralTransform childTransform = frameworkElement.TransformToAncestor(scrollView);
                     // Maps the child's bottom-right corner into scrollView coordinates.
-                    Point topLeftFrameworkElement = childTransform.Transform(new Point(frameworkElement.ActualWidth, frameworkElement.ActualHeight));
+                    Point bottomRightCorner = childTransform.Transform(new Point(frameworkElement.ActualWidth, frameworkElement.ActualHeight));
                     Rect viewportRect = new Rect(new Point(0, 0), scrollView.RenderSize);
                     // The union keeps its size only if the corner lies inside the viewport.
                     // Example: a 300x400 viewport and a corner at (280, 450) give a 300x450 union,
                     // so the child is outside.
-                    if (Rect.Union(viewportRect, topLeftFrameworkElement).Size == viewportRect.Size)
+                    if (Rect.Union(viewportRect, bottomRightCorner).Size == viewportRect.Size)
                     {
                         return false;
                     }
@@ -99,13 +98,12 @@ namespace Torritix.CommandUpdate.GUI.Views
 
             if (frameworkElement is not null)
             {
-                var parent = scrollView as UIElement;
-                GeneralTransform childTransform = frameworkElement.TransformToVisual(parent);
+                GeneralTransform childTransform = frameworkElement.TransformToVisual(scrollView);
                 Point topLeftFrameworkElement = childTransform.Transform(new Point(frameworkElement.Margin.Left, frameworkElement.Margin.Top));
-                Rect viewportRect = new Rect(topLeftFrameworkElement, frameworkElement.RenderSize);
+                Rect elementRect = new Rect(topLeftFrameworkElement, frameworkElement.RenderSize);
                 // Scrolls just far enough to line up the child's bottom with the viewport bottom.
                 // Example: offset 100, bottom 450, height 400 gives 150.
-                Double pos = scrollView.VerticalOffset + (viewportRect.Bottom - scrollView.ViewportHeight);
+                Double pos = scrollView.VerticalOffset + (elementRect.Bottom - scrollView.ViewportHeight);
                 scrollView.ScrollToVerticalOffset(pos < 0 ? 0 : pos);
             }
         }
