@@ -34,8 +34,8 @@ namespace Torritix.CommandUpdate.GUI.Converters
                 // binding marks the entry invalid and leaves the source as it was.
                 if (!DateTime.TryParseExact(time.Trim(), culture.DateTimeFormat.ShortTimePattern, culture, DateTimeStyles.None, out result) && !String.IsNullOrEmpty(time))
                 {
-                    int x = 0;
-                    int y = 0;
+                    int hour = 0;
+                    int minute = 0;
                     bool pm = false;
                     // we have bad data | unexpected format - fix it
                     // assume user only entered an hour
@@ -45,7 +45,7 @@ namespace Torritix.CommandUpdate.GUI.Converters
                     if (!time.Contains(culture.DateTimeFormat.TimeSeparator))
                     {
                         // the user only entered a number (hour)
-                        x = Int32.Parse(time);
+                        hour = Int32.Parse(time);
                     }
                     else
                     {
@@ -69,22 +69,22 @@ namespace Torritix.CommandUpdate.GUI.Converters
                         int splitLength = splitTime.Length;
                         if (splitLength == 1)
                         {
-                            x = Int32.Parse(splitTime[0]);
+                            hour = Int32.Parse(splitTime[0]);
                         }
                         else
                         {
-                            x = Int32.Parse(splitTime[0]);
-                            y = Int32.Parse(splitTime[1]);
+                            hour = Int32.Parse(splitTime[0]);
+                            minute = Int32.Parse(splitTime[1]);
                         }
                     }
                     // PM adds 12 to the hour, so "3:20 PM" becomes 15:20; "12:20 PM" stays 12:20.
                     if(pm)
                     {
-                        result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, x % 12 + 12,y, 0, 0, DateTimeKind.Local);
+                        result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, hour % 12 + 12,minute, 0, 0, DateTimeKind.Local);
                     }
                     else
                     {
-                        result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, x, y, 0, 0, DateTimeKind.Local);
+                        result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, hour, minute, 0, 0, DateTimeKind.Local);
                     }
                 }
 

@@ -16,13 +16,13 @@ namespace Torritix.CommandUpdate.GUI.Converters
             // name, for example "localMonday". Days with no text are left out, and Add throws if
             // two days share a text.
             _convertBackLookupTable = new Dictionary<string, DayOfWeek>();
-            string localization;
+            string dayName;
             foreach (DayOfWeek day in Enum.GetValues(typeof(DayOfWeek)))
             {
-                localization = Application.Current.FindResource(string.Format("local{0}", day)) as string;
-                if (!string.IsNullOrEmpty(localization))
+                dayName = Application.Current.FindResource(string.Format("local{0}", day)) as string;
+                if (!string.IsNullOrEmpty(dayName))
                 {
-                    _convertBackLookupTable.Add(localization, day);
+                    _convertBackLookupTable.Add(dayName, day);
                 }
             }
         }
@@ -32,9 +32,9 @@ namespace Torritix.CommandUpdate.GUI.Converters
             string result = string.Empty;
             try
             {
-                DayOfWeek d = (DayOfWeek)value;
+                DayOfWeek day = (DayOfWeek)value;
                 // A value that is not a DayOfWeek, or a missing resource, gives the empty string.
-                result = Application.Current.FindResource(string.Format("local{0}", d)) as string;
+                result = Application.Current.FindResource(string.Format("local{0}", day)) as string;
             }
             catch (Exception) { }
             return result;
@@ -46,10 +46,10 @@ namespace Torritix.CommandUpdate.GUI.Converters
             DayOfWeek result = DayOfWeek.Monday; // setting a default to silence compiler
             try
             {
-                string d = (string)value;
-                if (!string.IsNullOrEmpty(d))
+                string dayName = (string)value;
+                if (!string.IsNullOrEmpty(dayName))
                 {
-                    result = _convertBackLookupTable[d];
+                    result = _convertBackLookupTable[dayName];
                 }
             }
             catch (Exception) { }

@@ -12,15 +12,15 @@ namespace Torritix.CommandUpdate.GUI.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string result = string.Empty;
-            UpdateComponent data = value as UpdateComponent;
-            if(data != null)
+            UpdateComponent update = value as UpdateComponent;
+            if(update != null)
             {
                 // Only prerequisites get text. Null or other components show the empty string.
-                if(data.IsPrerequisite)
+                if(update.IsPrerequisite)
                 {
                     // The format receives the version of the update that needs this prerequisite
                     // as {0}, and this component's version as {1}.
-                    result = string.Format((string)Application.Current.FindResource("localPrereqInfoFormat"), data.Info.PrerequisiteFor.DisplayVersion, data.Info.DisplayVersion);
+                    result = string.Format((string)Application.Current.FindResource("localPrereqInfoFormat"), update.Info.PrerequisiteFor.DisplayVersion, update.Info.DisplayVersion);
                 }
             }
             return result;

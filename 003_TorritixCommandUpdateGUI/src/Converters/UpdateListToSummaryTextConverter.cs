@@ -19,7 +19,7 @@ namespace Torritix.CommandUpdate.GUI.Converters
     [ValueConversion(typeof(List<UpdateComponent>), typeof(string))]
     public class UpdateListToSummaryTextConverter : IValueConverter
     {
-        ByteSizeConverter _bytes = new ByteSizeConverter();
+        ByteSizeConverter _byteSizeConverter = new ByteSizeConverter();
 
         private long GetSize(List<UpdateComponent> updates)
         {
@@ -33,9 +33,9 @@ namespace Torritix.CommandUpdate.GUI.Converters
         private List<UpdateComponent> GetSelected(List<UpdateComponent> updates)
         {
             // FindAll returns a new list, so the caller's list is left unchanged.
-            List<UpdateComponent> selectedItems = updates.FindAll(update => { return update.IsSelected; });
+            List<UpdateComponent> selectedUpdates = updates.FindAll(update => { return update.IsSelected; });
 
-            return selectedItems;
+            return selectedUpdates;
         }
 
         private int GetTotal(List<UpdateComponent> updates)
@@ -62,45 +62,45 @@ namespace Torritix.CommandUpdate.GUI.Converters
                 {
                     int totalUpdates = GetTotal(list);
                     List<UpdateComponent> selected = GetSelected(list);
-                    int selectedItems = selected.Count;
+                    int selectedCount = selected.Count;
 
                     switch((ComponentUrgencyType)parameter)
                     {
                         case ComponentUrgencyType.Urgent:
                             // A Format1 string takes {0} selected, {1} total and {2} size text.
                             // Format2 has no size and is used when nothing is selected.
-                            if (selectedItems > 0)
+                            if (selectedCount > 0)
                             {
                                 long size = GetSize(selected);
                                 // The byte count goes to ByteSizeConverter as a plain string, e.g.
                                 // 1536 bytes is passed as "1536".
-                                txt = string.Format((string)Application.Current.FindResource("localCriticalUpdatesFormat1"), selectedItems, totalUpdates, _bytes.Convert(size.ToString(), typeof(string), null, culture));
+                                txt = string.Format((string)Application.Current.FindResource("localCriticalUpdatesFormat1"), selectedCount, totalUpdates, _byteSizeConverter.Convert(size.ToString(), typeof(string), null, culture));
                             }
                             else
                             {
-                                txt = string.Format((string)Application.Current.FindResource("localCriticalUpdatesFormat2"), selectedItems, totalUpdates);
+                                txt = string.Format((string)Application.Current.FindResource("localCriticalUpdatesFormat2"), selectedCount, totalUpdates);
                             }
                             break;
                         case ComponentUrgencyType.Recommended:
-                            if (selectedItems > 0)
+                            if (selectedCount > 0)
                             {
                                 long size = GetSize(selected);
-                                txt = string.Format((string)Application.Current.FindResource("localRecommendedUpdatesFormat1"), selectedItems, totalUpdates, _bytes.Convert(size.ToString(), typeof(string), null, culture));
+                                txt = string.Format((string)Application.Current.FindResource("localRecommendedUpdatesFormat1"), selectedCount, totalUpdates, _byteSizeConverter.Convert(size.ToString(), typeof(string), null, culture));
                             }
                             else
                             {
-                                txt = string.Format((string)Application.Current.FindResource("localRecommendedUpdatesFormat2"), selectedItems, totalUpdates);
+                                txt = string.Format((string)Application.Current.FindResource("localRecommendedUpdatesFormat2"), selectedCount, totalUpdates);
                             }
                             break;
                         case ComponentUrgencyType.Optional:
-                            if (selectedItems > 0)
+                            if (selectedCount > 0)
                             {
                                 long size = GetSize(selected);
-                                txt = string.Format((string)Application.Current.FindResource("localOptionalUpdatesFormat1"), selectedItems, totalUpdates, _bytes.Convert(size.ToString(), typeof(string), null, culture));
+                                txt = string.Format((string)Application.Current.FindResource("localOptionalUpdatesFormat1"), selectedCount, totalUpdates, _byteSizeConverter.Convert(size.ToString(), typeof(string), null, culture));
                             }
                             else
                             {
-                                txt = string.Format((string)Application.Current.FindResource("localOptionalUpdatesFormat2"), selectedItems, totalUpdates);
+                                txt = string.Format((string)Application.Current.FindResource("localOptionalUpdatesFormat2"), selectedCount, totalUpdates);
                             }
                             break;
                     }
@@ -111,16 +111,16 @@ namespace Torritix.CommandUpdate.GUI.Converters
                     // with the same counting rules.
                     int total = GetTotal(list);
                     List<UpdateComponent> selected = GetSelected(list);
-                    int selectedItems = selected.Count;
+                    int selectedCount = selected.Count;
 
-                    if(selectedItems > 0)
+                    if(selectedCount > 0)
                     {
                         long size = GetSize(selected);
-                        txt = string.Format((string)Application.Current.FindResource("localSelectedUpdatesFormat1"), selectedItems, total, _bytes.Convert(size.ToString(), typeof(string), null, culture));
+                        txt = string.Format((string)Application.Current.FindResource("localSelectedUpdatesFormat1"), selectedCount, total, _byteSizeConverter.Convert(size.ToString(), typeof(string), null, culture));
                     }
                     else
                     {
-                        txt = string.Format((string)Application.Current.FindResource("localSelectedUpdatesFormat2"), selectedItems, total);
+                        txt = string.Format((string)Application.Current.FindResource("localSelectedUpdatesFormat2"), selectedCount, total);
                     }
                 }
             }

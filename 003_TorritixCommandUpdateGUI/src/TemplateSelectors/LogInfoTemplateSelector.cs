@@ -12,11 +12,11 @@ namespace Torritix.CommandUpdate.GUI.TemplateSelectors
     {
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            FrameworkElement el = container as FrameworkElement;
+            FrameworkElement element = container as FrameworkElement;
 
             LogEntry entry = item as LogEntry;
 
-            if(entry != null && el != null)
+            if(entry != null && element != null)
             {
                 if(entry.Data.ContainsKey("Type"))
                 {
@@ -27,16 +27,16 @@ namespace Torritix.CommandUpdate.GUI.TemplateSelectors
                     if(type == "Log" || type == "Error")
                     {
                         // FindResource throws if the resource is not found from this container.
-                        return el.FindResource("TypeLogOrErrorTemplate") as DataTemplate;
+                        return element.FindResource("TypeLogOrErrorTemplate") as DataTemplate;
                     }
                     else
                     {
-                        return el.FindResource("TypeKeyValueTemplate") as DataTemplate;
+                        return element.FindResource("TypeKeyValueTemplate") as DataTemplate;
                     }
                 }
                 else
                 {
-                    return el.FindResource("TypeKeyValueTemplate") as DataTemplate;
+                    return element.FindResource("TypeKeyValueTemplate") as DataTemplate;
                 }
             }
 
