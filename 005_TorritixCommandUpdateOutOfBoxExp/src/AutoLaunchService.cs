@@ -52,7 +52,6 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Service {
 					// The boot time is compared as a string, so a service restart within the same
 					// boot does not count as a restart.
 					var currentSystemRestart = currentSystem.LastRebootTime().ToString();
-					var registryStoredDataChange = AutoLaunchSettings.Default.LastRebootTimestamp;
 					// The first run after install also counts, since the stored timestamp will not
 					// match yet.
 					if (AutoLaunchSettings.Default.LastRebootTimestamp != currentSystemRestart) {
@@ -97,15 +96,15 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Service {
 			var logEntry = new LogEntry { Level = LogLevel.Info, Message = "Enter function" };
 			logger.WriteToLog(logEntry);
 
-			ServiceController ppservice = new ServiceController(InternalSettings.Default.AutoLaunchServiceName);
+			ServiceController service = new ServiceController(InternalSettings.Default.AutoLaunchServiceName);
 			try {
-				ppservice.Stop();
+				service.Stop();
 				// Blocks with no timeout until the stopped state is reached.
-				ppservice.WaitForStatus(ServiceControllerStatus.Stopped);
+				service.WaitForStatus(ServiceControllerStatus.Stopped);
 			} catch (Exception e) {
 				logger.WriteToLog(e);
 			} finally {
-				ppservice.Dispose();
+				service.Dispose();
 			}
 			logEntry = new LogEntry { Level = LogLevel.Info, Message = "Exit function" };
 			logger.WriteToLog(logEntry);
