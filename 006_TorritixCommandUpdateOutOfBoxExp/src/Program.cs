@@ -81,7 +81,8 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Setup
             };
             logger.WriteToLog(entry);
             // Execution continues after this with no arguments. ParseCommandLine then finds no
-            // option, so line 114 sets BadCmdSpec again and the exit detail stays as set here.
+            // option, so the else branch below sets BadCmdSpec again and the exit detail stays as
+            // set here.
             if (args.Length == 0)
             {
                 exitDetail = "No command arguments specified";
@@ -139,7 +140,7 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Setup
             bool result = false;
             Logger logger = new Logger();
             LogEntry entry;
-            string xmlTask, startTime, tmpConfig;
+            string xmlTask, startTime, quotedAppExePath;
             TemporaryDirectory tmpTaskDir;
             string tmpTaskXmlPath;
             CmdRunner cmdRunner;
@@ -155,8 +156,8 @@ namespace Torritix.CommandUpdate.OutOfBoxExperience.Setup
             xmlTask = InternalSettings.Default.AutoLaunchTaskXml;
             // The quotes keep an installation path that contains spaces as one command in the task
             // XML.
-            tmpConfig = "\"" + (Path.Combine(InternalSettings.Default.AppInstallationPath, InternalSettings.Default.AppExeFile)) + "\"";
-            xmlTask = xmlTask.Replace("$TASK_CMD$", (tmpConfig));
+            quotedAppExePath = "\"" + (Path.Combine(InternalSettings.Default.AppInstallationPath, InternalSettings.Default.AppExeFile)) + "\"";
+            xmlTask = xmlTask.Replace("$TASK_CMD$", (quotedAppExePath));
             xmlTask = xmlTask.Replace("$TASK_ARGS$", (InternalSettings.Default.AutoLaunchTaskCmdArg));
             xmlTask = xmlTask.Replace("$USER_ID$", (Environment.UserDomainName + @"\" + Environment.UserName));
             // The task starts two minutes from now in local time, with seconds forced to zero. At
