@@ -74,11 +74,11 @@ namespace Torritix.CommandUpdate.TaskSetup
         {
           TryWriteLogText(string.Format("{0}: Remove scheduled task", processName), LogMessageType.Normal, EventLogEntryType.Information);
 
-          Commands __commands = new Commands();
-          __commands.ClearSchedule();
+          Commands commands = new Commands();
+          commands.ClearSchedule();
 
           TryWriteLogText(string.Format("{0}: Cleaning up temp directory", processName), LogMessageType.Debug, EventLogEntryType.Information);
-          __commands.CleanupSandboxDirectory();
+          commands.CleanupSandboxDirectory();
 
           if (Directory.Exists(InternalSettings.Default.AppDataDirectory))
           {
@@ -103,8 +103,8 @@ namespace Torritix.CommandUpdate.TaskSetup
         {
           TryWriteLogText(string.Format("{0}: Update scheduled task", processName), LogMessageType.Normal, EventLogEntryType.Information);
 
-          Commands __commands = new Commands();
-          __commands.GetCurrentSchedule();
+          Commands commands = new Commands();
+          commands.GetCurrentSchedule();
           __exitCode = 0;
         }
 
